@@ -154,9 +154,7 @@ namespace galneTra
         {
             Module[] mdules = System.Reflection.Assembly.GetExecutingAssembly().GetModules();
             WorkingDir = System.IO.Path.GetDirectoryName(mdules[0].FullyQualifiedName);
-            // This throws if WorkingDir has no backslash. That would happen only for a bare drive
-            // root.
-            parentRoot = WorkingDir.Substring(0, WorkingDir.LastIndexOf("\\"));
+            parentRoot = System.IO.Path.GetDirectoryName(WorkingDir);
             GUIdirPath = parentRoot + "\\calvivelGUI";
 
 

@@ -26,6 +26,11 @@ namespace galneTra
         public static galneTra.Prog.FormProg03Descaling formDescaling = null;
         public static StatoSelezioniSnack statoSelezioniSnack = new StatoSelezioniSnack();
         public const byte PRIMA_SELEZIONE_SNACK = (byte)'A';
+        /// <summary>
+        /// Byte 3 of the board's X reply on success.
+        /// </summary>
+        public const byte SUCCESS = 1;
+        public const int MAXUSHORTVALUE = 65535;
         private static bool TMON_session_ongoing = false;
         /// <summary>
         /// UTF-7 is used as the shared text encoding.
@@ -105,7 +110,7 @@ namespace galneTra
             if(vmcDataFile.VMCGen.FileVersion < 2) {
                 vmcDataFile.VMCAdv.InstallationFlag = 1;
             }
-            if(vmcDataFile.VMCGen.getVMCType() == eVMCtype.CounterProgram) {
+            if(vmcDataFile.VMCGen.getVMCType() == eVMCType.CounterProgram) {
                 vmcDataFile.VMCAdv.InstallationFlag = 1;
             }
 

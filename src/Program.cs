@@ -1,7 +1,6 @@
 using System;
 using System.Windows.Forms;
 using Newtonsoft.Json.Linq;
-using calvivelCustomControls;
 using galneTra;
 using System.Runtime.InteropServices;
 

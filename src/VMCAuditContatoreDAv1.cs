@@ -138,7 +138,7 @@ namespace galneTra
                 dettaglioPerSelezione[selNum].add(1);   // ho fatto la seselznum
                 // A sale with payment NONE still counts as a selection but adds no money to any
                 // total.
-                if (paymentType != eVMCPaymentType.NONE)
+                if (paymentType != eVMCPaymentType.None)
                 {
                     euro.add(price);
                     // conta anche il pagamento per tipo

@@ -12,6 +12,9 @@ namespace galneTra
         public const byte LEN_MAX_PRODUCT_NAME = 32;
         public const byte NUM_MAX_SELECTIONS = 64;
         public const byte NUM_MAX_ACCENSIONI = 13;
+        public const byte VALVE_SPEED_8 = 8;
+        public const byte VALVE_SPEED_11 = 11;
+        public const byte VALVE_SPEED_15 = 15;
         public const byte NUM_MAX_PRICE_LISTS = 6;
         public const byte NUM_SHOWN_PRICE_PROG = 4;
         public const byte NUM_MAX_DECOUNTER = 20;

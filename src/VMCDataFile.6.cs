@@ -8,51 +8,6 @@ namespace galneTra
 {
     public partial class VMCdataFile
     {
-        /// <summary>
-        /// Per-product container counts; GenerateJsFileWithSelInfo writes each one into the web
-        /// menu data unchanged.
-        /// </summary>
-        public Byte NumContainerCof;
-        public Byte NumContainerCo2;
-        public Byte NumContainerCo3;
-        public Byte NumContainerDec;
-        public Byte NumContainerMil;
-        public Byte NumContainerTea;
-        public Byte NumContainerCho;
-        public Byte NumContainerSug;
-        public Byte NumContainerPmx;
-        public Byte NumContainerPm2;
-        public Byte NumContainerPm3;
-        public Byte NumContainerPm4;
-        /// <summary>
-        /// Alternating start/end instants of the yearly discount bands: an odd index means the
-        /// current time lies inside a band.
-        /// </summary>
-        public DateTime[] YearDiscountTimestamps;
-        /// <summary>
-        /// Only moves forward as time passes, so each call resumes the scan where the previous one
-        /// stopped.
-        /// </summary>
-        public int YearDiscountCurrentIndex;
-        //
-        public bool isNowHappyHour;
-        public bool noCup;
-        //
-        Byte DeviceIDLinkValveH;
-        Byte DeviceIDLinkValveC;
-        Byte DeviceIDLinkMixer;
-        //
-        public Byte[] ProductMixerCombination;
-        public Byte[] ProductValveHCombination;
-        public Byte[] ProductValveCCombination;
-
-        public uint DecimalDiv;
-        public VMCGenType VMCGen;
-        public VMCSelectionType[] VMCSelections;
-        public VMCAdvType VMCAdv;
-        public VMCPayType VMCPay;
-        public VMCTouchType VMCTouch;
-        public VMCPwrType VMCPwr;
         //
 
         public string GetSelectionDisplayName(Byte SelNum)

@@ -691,7 +691,7 @@ namespace galneTra
 
             if (getVMCDataFile().VMCPay.MDBOffsetSel != 0)
             {
-                byte no_cup = getVMCDataFile().VMCPay.MDBOffsetSel;
+                byte no_cup = (byte)getVMCDataFile().VMCPay.MDBOffsetSel;
                 
 
                 if (getVMCDataFile().noCup)

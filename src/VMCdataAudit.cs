@@ -644,6 +644,38 @@ namespace galneTra
         }
 
         /// <summary>
+        /// The error log, as readLavaggiFromFiles reads the washes: the last numMaxEventsToRead
+        /// error events since the last error-log reset, newest first.
+        /// </summary>
+        public string[] readErrorsFromFiles(int numMaxEventsToRead, ref int out_nEventiLetti)
+        {
+            out_nEventiLetti = 0;
+            string[] events = new string[numMaxEventsToRead];
+            if (!File.Exists(FileNameDAEventLog1) || numMaxEventsToRead <= 0)
+                return events;
+
+            System.Collections.Generic.List<string> found = new System.Collections.Generic.List<string>();
+            using (BinaryReader binReader = new BinaryReader(new FileStream(FileNameDAEventLog1, FileMode.Open, FileAccess.Read)))
+            {
+                Byte[] event_ = binReader.ReadBytes(EVENT_SIZE);
+                while (event_.Length == EVENT_SIZE)
+                {
+                    if (event_[0] == EVENT_CODE_ResetErrorLog)
+                        found.Clear();
+                    else if (event_[0] == EVENT_CODE_Error)
+                    {
+                        DateTime evtDt = new DateTime(event_[3] + 2000, (int)event_[2], (int)event_[1], (int)event_[4], (int)event_[5], (int)event_[6]);
+                        found.Add(String.Format("{0:dd/MM/yyyy HH:mm} - E{1}.{2}{3}", evtDt, event_[7], event_[8], (char)event_[9]));
+                    }
+                    event_ = binReader.ReadBytes(EVENT_SIZE);
+                }
+            }
+            for (int i = found.Count - 1; i >= 0 && out_nEventiLetti < numMaxEventsToRead; i--)
+                events[out_nEventiLetti++] = found[i];
+            return events;
+        }
+
+        /// <summary>
         /// Publishes the free-vend state to VMCstatus. When the log is missing, only the flag is
         /// cleared and the previous hours and start time are left untouched.
         /// </summary>

@@ -1217,5 +1217,943 @@ namespace galneTra
 
             return lastLoadErrorCode;
         }
+
+        //-------------------- Load error codes
+
+        public const int XFORM_LOADER_ERROR_NO_ERROR = 0;
+        public const int XFORM_LOADER_FILE_NOT_FOUND_ERROR = 2;
+        /// <summary>
+        /// The data folder exists but holds no .da2 file. Distinct from priv_load's 2, 3 and 4.
+        /// </summary>
+        public const int XFORM_LOADER_NO_DA2_IN_DEFAULT_PATH_ERROR = 5;
+
+        /// <summary>
+        /// Drink codes sent to the CPU in the P frame: the index of the entry that matches the
+        /// selection name (case and spaces ignored). Entry 0 stands for "no known drink".
+        /// </summary>
+        public static string[] DrinkTypeCodes = new string[]
+        {
+            "",
+            "Espresso",
+            "Coffee",
+            "Long Coffee",
+            "Coffee with milk",
+            "Cappuccino",
+            "Latte Macchiato",
+            "Milk",
+            "Chocolate",
+            "Chocolate with milk",
+            "Tea",
+            "Hot Water",
+            "Soup"
+        };
+
+        #region Helpers - forwarders to Globals
+        private VMCstatus getVMCStatus()
+        {
+            return Globals.getVMCStatus();
+        }
+
+        private VMCcom getVMCCom()
+        {
+            return Globals.getVMCCom();
+        }
+
+        private VMCdataAudit getVMCDataAudit()
+        {
+            return Globals.getVMCDataAudit();
+        }
+
+        private VMCdataFile getVMCDataFile()
+        {
+            return Globals.getVMCDataFile();
+        }
+
+        private VMClocale getLocale()
+        {
+            return Globals.getLocale();
+        }
+
+        private string TRANSLATE(eMsgUsr i)
+        {
+            return Globals.getLocale().msg(i);
+        }
+        #endregion
+
+        /// <summary>
+        /// Fills the device lists in the order the programming tree shows them: the products
+        /// first, so that a device's list position is its product number, then hot valves (31..),
+        /// cold valves (51..), mixers (61..) and bag-in-boxes (91..). Product 1 is device 21 on
+        /// every machine but the base one, product 2 is device 22 on espresso2; any other product
+        /// n is device n.
+        /// </summary>
+        private void priv_setup_deviceHelperStuff()
+        {
+            if (deviceIDList == null)
+            {
+                deviceIDList = new byte[VMCConfig.NUM_MAX_DEVICES];
+                deviceStringList = new string[VMCConfig.NUM_MAX_DEVICES];
+            }
+
+            byte n = 0;
+            for (int i = 0; i < VMCGen.NumProducts && i < VMCConfig.NUM_MAX_PRODUCTS; i++)
+            {
+                byte id = (byte)(i + 1);
+                if (i == 0 && VMCGen.getVMCType() != eVMCType.@base)
+                    id = 21;
+                else if (i == 1 && VMCGen.getVMCType() == eVMCType.espresso2)
+                    id = 22;
+                deviceIDList[n] = id;
+                deviceStringList[n++] = VMCGen.ProductsName[i];
+            }
+            for (int i = 0; i < VMCGen.NumValvesHot && i < VMCConfig.NUM_MAX_VALVEHOT; i++)
+            {
+                deviceIDList[n] = (byte)(BASEID_EVHOT + i);
+                deviceStringList[n++] = "Hot valve " + (i + 1);
+            }
+            for (int i = 0; i < VMCGen.NumValvesCold && i < VMCConfig.NUM_MAX_VALVEC; i++)
+            {
+                deviceIDList[n] = (byte)(BASEID_EVCOLD + i);
+                deviceStringList[n++] = "Cold valve " + (i + 1);
+            }
+            for (int i = 0; i < VMCGen.NumMixers && i < VMCConfig.NUM_MAX_MIXER; i++)
+            {
+                deviceIDList[n] = (byte)(BASEID_MIXERHOT + i);
+                deviceStringList[n++] = "Mixer " + (i + 1);
+            }
+            for (int i = 0; i < VMCGen.NumBagBoxes && i < VMCConfig.NUM_MAX_BAGBOX; i++)
+            {
+                deviceIDList[n] = (byte)(BASEID_BAGBOX + i);
+                deviceStringList[n++] = (VMCGen.BagBoxesName[i] != "") ? VMCGen.BagBoxesName[i] : "Bag-in-box " + (i + 1);
+            }
+
+            numDevices = n;
+        }
+
+        /// <summary>
+        /// Mixers and valves are numbered in product order: the one of product p (1-based) is the
+        /// count of products 1..p that have one in assignment. 0 when product p has none.
+        /// </summary>
+        private byte GetOrdinalPositionMixerOrValve(byte[] assignment, byte productPos1B)
+        {
+            if (productPos1B == 0 || productPos1B > assignment.Length || assignment[productPos1B - 1] == 0)
+                return 0;
+
+            byte ordinal = 0;
+            for (int i = 0; i < productPos1B; i++)
+            {
+                if (assignment[i] != 0)
+                    ordinal++;
+            }
+            return ordinal;
+        }
+
+        /// <summary>
+        /// CRC-16/CCITT-FALSE (polynomial 0x1021, initial value 0xFFFF, no reflection, no final
+        /// XOR; "123456789" gives 0x29B1) of buf[start] up to, not including, buf[end]. The
+        /// callers pass the end position, not a length.
+        /// </summary>
+        private ushort CalcCRC16(byte[] buf, int start, int end)
+        {
+            ushort crc = 0xFFFF;
+
+            if (end > buf.Length)
+                end = buf.Length;
+
+            for (int i = Math.Max(start, 0); i < end; i++)
+            {
+                crc ^= (ushort)(buf[i] << 8);
+                for (int bit = 0; bit < 8; bit++)
+                {
+                    if ((crc & 0x8000) != 0)
+                        crc = (ushort)((crc << 1) ^ 0x1021);
+                    else
+                        crc = (ushort)(crc << 1);
+                }
+            }
+            return crc;
+        }
+
+        public bool isVMCModelCode_LuceZeroIH()
+        {
+            return VMCGen.VMCModelCode == VMCModelCode_LuceZeroIH;
+        }
+
+        /// <summary>
+        /// Prepares the vend of selection selNum (1-based; the slot after the last selection is
+        /// the programming menu's test vend): every ignition with a non-zero duration is marked to
+        /// be sent by PrepareSelTiming, and NumAccensioniReali counts them. Selection 0 or out of
+        /// range sends nothing.
+        /// </summary>
+        public void InitCurrentSelIgnitions(byte selNum)
+        {
+            NumAccensioniReali = 0;
+            for (int i = 0; i < IgnitionMarkers.Length; i++)
+            {
+                IgnitionMarkers[i] = IgnitionMarkers_Disabled;
+                IgnitionAdjust[i] = 0;
+            }
+
+            if (selNum == 0 || selNum > VMCSelections.Length || VMCSelections[selNum - 1] == null)
+                return;
+
+            VMCSelectionType sel = VMCSelections[selNum - 1];
+            for (int i = 0; i < sel.NumAccensioni && i < IgnitionMarkers.Length; i++)
+            {
+                if (sel.getIgnitionDuration(i).viewAs_raw() != 0)
+                {
+                    IgnitionMarkers[i] = IgnitionMarkers_Active;
+                    NumAccensioniReali++;
+                }
+            }
+        }
+
+        //-----------------------------------------------------------------
+        //  .da2 data model
+        //-----------------------------------------------------------------
+
+        /// <summary>
+        /// partial keeps the calibration factors, the IDs and the VMCx section already in memory,
+        /// and fills only the ones still zero from the file.
+        /// </summary>
+        public enum eReadOption
+        {
+            full,
+            partial
+        }
+
+        /// <summary>
+        /// What the last load found on file, so that recipes can be converted to the factors
+        /// kept in memory after a partial read.
+        /// </summary>
+        public class DataFileReadInfo
+        {
+            public int numProdotti;
+            public int numVH;
+            public ConvFactorP[] fattoriConversionePOnFile;
+            public ConvFactorVH[] fattoriConversioneVHOnFile;
+
+            public void reset()
+            {
+                numProdotti = 0;
+                numVH = 0;
+                fattoriConversionePOnFile = new ConvFactorP[0];
+                fattoriConversioneVHOnFile = new ConvFactorVH[0];
+            }
+        }
+
+        /// <summary>
+        /// Product conversion factor. The raw value (.da2 "P1".."Pn") is the grams a product
+        /// motor gives in 10 seconds, in tenths of a gram: 250 is 25.0 g per 10 s, 0 is not
+        /// calibrated. Immutable, so a changed factor is always a new object.
+        /// </summary>
+        public class ConvFactorP
+        {
+            private ushort raw;
+
+            public ConvFactorP(ushort raw)
+            {
+                this.raw = raw;
+            }
+
+            public bool isZero()
+            {
+                return raw == 0;
+            }
+
+            public ushort internal_get()
+            {
+                return raw;
+            }
+
+            public decimal calcQuantitaInGrammiProdotta_time_dsec(ushort dsec)
+            {
+                return (decimal)raw * dsec / 1000m;
+            }
+
+            public decimal calcQuantitaInGrammiProdotta_time_sec(decimal sec)
+            {
+                return (decimal)raw * sec / 100m;
+            }
+        }
+
+        /// <summary>
+        /// Hot-valve factor at one speed: whole millilitres the valve gives in 10 seconds (.da2
+        /// "H1", "H1_fast", "H1_slow"). 0 is not calibrated.
+        /// </summary>
+        public class SingleConvFactorVH
+        {
+            private ushort ml_per_10sec;
+
+            public bool isZero()
+            {
+                return ml_per_10sec == 0;
+            }
+
+            public ushort internal_get_ml_sec_per_10()
+            {
+                return ml_per_10sec;
+            }
+
+            public void internal_set_ml_sec_per_10(ushort value)
+            {
+                ml_per_10sec = value;
+            }
+
+            public decimal calcQuantitaInMlProdotta_time_dsec(ushort dsec)
+            {
+                return (decimal)ml_per_10sec * dsec / 100m;
+            }
+
+            public decimal calcQuantitaInMlProdotta_time_sec(decimal sec)
+            {
+                return (decimal)ml_per_10sec * sec / 10m;
+            }
+        }
+
+        /// <summary>
+        /// The three speed factors of one hot valve, indexed by eValveSpeed. getSingleFactor
+        /// returns the held object itself.
+        /// </summary>
+        public class ConvFactorVH
+        {
+            private SingleConvFactorVH[] factors = new SingleConvFactorVH[3];
+
+            public ConvFactorVH()
+            {
+                for (int i = 0; i < factors.Length; i++)
+                    factors[i] = new SingleConvFactorVH();
+            }
+
+            public SingleConvFactorVH getSingleFactor(eValveSpeed speed)
+            {
+                return factors[(int)speed];
+            }
+
+            public void setSingleFactor(eValveSpeed speed, SingleConvFactorVH factor)
+            {
+                factors[(int)speed] = factor;
+            }
+        }
+
+        /// <summary>
+        /// Ignition duration (.da2 ignition "T"): tenths of a second, or cc of water for an
+        /// espresso ignition, where the raw value is shown as it is.
+        /// </summary>
+        public class SelDuration
+        {
+            private ushort raw;
+
+            public SelDuration()
+            {
+            }
+
+            public SelDuration(ushort raw)
+            {
+                this.raw = raw;
+            }
+
+            public ushort viewAs_raw()
+            {
+                return raw;
+            }
+
+            public ushort viewAs_dsec()
+            {
+                return raw;
+            }
+
+            public decimal viewAs_sec()
+            {
+                return raw / 10m;
+            }
+
+            /// <summary>
+            /// Rounded to the nearest tenth of a second and kept within 0..65535 dsec.
+            /// </summary>
+            public void setTimeSec(decimal sec)
+            {
+                raw = (ushort)Math.Max(0m, Math.Min(ushort.MaxValue, Math.Round(sec * 10m, MidpointRounding.AwayFromZero)));
+            }
+
+            public void setTimeDSec(ushort dsec)
+            {
+                raw = dsec;
+            }
+        }
+
+        /// <summary>
+        /// Ignition param1 (.da2 ignition "Y"), one byte whose meaning follows the device: grind
+        /// time in tenths of a second for espresso, speed 8/11/15 for a hot valve, speed 6/8/15
+        /// for a mixer, pre-dose pulses 0..3 for a product.
+        /// </summary>
+        public class SelParam1
+        {
+            private byte raw;
+
+            public SelParam1()
+            {
+            }
+
+            public SelParam1(byte raw)
+            {
+                this.raw = raw;
+            }
+
+            public byte viewAs_raw()
+            {
+                return raw;
+            }
+
+            public ushort viewAs_dsec()
+            {
+                return raw;
+            }
+
+            public decimal viewAs_sec()
+            {
+                return raw / 10m;
+            }
+
+            public eValveSpeed viewAs_valveSpeed()
+            {
+                return Globals.valveIntegerSpeedToValveSpeed(raw);
+            }
+
+            public void setRaw(byte value)
+            {
+                raw = value;
+            }
+
+            /// <summary>
+            /// Rounded to the nearest tenth of a second and kept within 0..255 dsec.
+            /// </summary>
+            public void setTimeSec(decimal sec)
+            {
+                raw = (byte)Math.Max(0m, Math.Min(byte.MaxValue, Math.Round(sec * 10m, MidpointRounding.AwayFromZero)));
+            }
+
+            public void setTimeDSec(ushort dsec)
+            {
+                raw = (byte)Math.Min(dsec, byte.MaxValue);
+            }
+        }
+
+        /// <summary>
+        /// .da2 section "VMCGen": the machine's make-up.
+        /// </summary>
+        public class VMCGenType
+        {
+            public byte FileVersion;
+            public byte VMCModelCode;
+            public string VMCModelName = "";
+            public byte NumProducts;
+            public byte NumBagBoxes;
+            public byte NumMixers;
+            public byte NumValvesHot;
+            public byte NumValvesCold;
+            public byte NumSelections;
+
+            /// <summary>
+            /// Per product: ePrType code, name, mixer/valve present (non-zero), DInta drop
+            /// direction.
+            /// </summary>
+            public byte[] ProductsType = new byte[VMCConfig.NUM_MAX_PRODUCTS];
+            public string[] ProductsName = new string[VMCConfig.NUM_MAX_PRODUCTS];
+            public byte[] Mixer = new byte[VMCConfig.NUM_MAX_PRODUCTS];
+            public byte[] ValveH = new byte[VMCConfig.NUM_MAX_PRODUCTS];
+            public byte[] ValveC = new byte[VMCConfig.NUM_MAX_PRODUCTS];
+            public byte[] DropDir = new byte[VMCConfig.NUM_MAX_PRODUCTS];
+            public byte[] SpiralLen = new byte[VMCConfig.NUM_MAX_PRODUCTS];
+
+            public byte[] BagBoxesType = new byte[VMCConfig.NUM_MAX_BAGBOX];
+            public string[] BagBoxesName = new string[VMCConfig.NUM_MAX_BAGBOX];
+
+            public ushort[] ConvFactor_ValveC = new ushort[VMCConfig.NUM_MAX_VALVEC];
+
+            private eVMCType vmcType = eVMCType.@base;
+            private ConvFactorP[] convFactorP = new ConvFactorP[VMCConfig.NUM_MAX_PRODUCTS];
+            private ConvFactorVH[] convFactorVH = new ConvFactorVH[VMCConfig.NUM_MAX_VALVEHOT];
+
+            public VMCGenType()
+            {
+                for (int i = 0; i < VMCConfig.NUM_MAX_PRODUCTS; i++)
+                    ProductsName[i] = "";
+                for (int i = 0; i < VMCConfig.NUM_MAX_BAGBOX; i++)
+                    BagBoxesName[i] = "";
+                internal_clearConversionFactor();
+            }
+
+            public eVMCType getVMCType()
+            {
+                return vmcType;
+            }
+
+            public void setVMCType(eVMCType type)
+            {
+                vmcType = type;
+            }
+
+            public ConvFactorP getConversionFactorP(int prod)
+            {
+                return convFactorP[prod];
+            }
+
+            public void internal_setConversionFactorP(int prod, ConvFactorP factor)
+            {
+                convFactorP[prod] = factor;
+            }
+
+            public SingleConvFactorVH getSingleConversionFactorVH(eValveSpeed speed, int valve)
+            {
+                return convFactorVH[valve].getSingleFactor(speed);
+            }
+
+            public void internal_setSingleConversionFactorVH(eValveSpeed speed, int valve, SingleConvFactorVH factor)
+            {
+                convFactorVH[valve].setSingleFactor(speed, factor);
+            }
+
+            /// <summary>
+            /// Returns a new holder with the valve's three factors: setting a factor on it does
+            /// not change the machine until internal_setWholeConversionFactorVH, so that recipes
+            /// can still be converted from the old factors.
+            /// </summary>
+            public ConvFactorVH getWholeConversionFactorVH(int valve)
+            {
+                ConvFactorVH copy = new ConvFactorVH();
+                for (int i = 0; i < 3; i++)
+                    copy.setSingleFactor((eValveSpeed)i, convFactorVH[valve].getSingleFactor((eValveSpeed)i));
+                return copy;
+            }
+
+            public void internal_setWholeConversionFactorVH(int valve, ConvFactorVH factor)
+            {
+                for (int i = 0; i < 3; i++)
+                    convFactorVH[valve].setSingleFactor((eValveSpeed)i, factor.getSingleFactor((eValveSpeed)i));
+            }
+
+            public void internal_clearConversionFactor()
+            {
+                for (int i = 0; i < convFactorP.Length; i++)
+                    convFactorP[i] = new ConvFactorP(0);
+                for (int i = 0; i < convFactorVH.Length; i++)
+                    convFactorVH[i] = new ConvFactorVH();
+                for (int i = 0; i < ConvFactor_ValveC.Length; i++)
+                    ConvFactor_ValveC[i] = 0;
+            }
+
+            /// <summary>
+            /// New factor from a calibration: grams weighed after sec seconds of dispensing.
+            /// </summary>
+            public ConvFactorP calcConversionFactorProd(decimal grammi, decimal sec)
+            {
+                if (sec <= 0)
+                    return new ConvFactorP(0);
+                return new ConvFactorP((ushort)Math.Max(0m, Math.Min(ushort.MaxValue, Math.Round(grammi * 100m / sec, MidpointRounding.AwayFromZero))));
+            }
+
+            /// <summary>
+            /// New factor from a calibration: millilitres measured after sec seconds.
+            /// </summary>
+            public SingleConvFactorVH calcSingleConversionFactorVH(decimal ml, decimal sec)
+            {
+                SingleConvFactorVH fc = new SingleConvFactorVH();
+                if (sec > 0)
+                    fc.internal_set_ml_sec_per_10((ushort)Math.Max(0m, Math.Min(ushort.MaxValue, Math.Round(ml * 10m / sec, MidpointRounding.AwayFromZero))));
+                return fc;
+            }
+        }
+
+        /// <summary>
+        /// One selection (.da2 "VMCSel"). Its ignitions are the first NumAccensioni entries of
+        /// the per-ignition arrays; DelayTime is in tenths of a second.
+        /// </summary>
+        public class VMCSelectionType
+        {
+            public string SelFriendlyName = "";
+            public string SelDisplayName = "";
+
+            public byte NumAccensioni;
+            public byte[] DeviceID = new byte[VMCConfig.NUM_MAX_ACCENSIONI];
+            public ushort[] DelayTime = new ushort[VMCConfig.NUM_MAX_ACCENSIONI];
+            public byte[] ProductVar = new byte[VMCConfig.NUM_MAX_ACCENSIONI];
+            public byte[] ignitionParam2 = new byte[VMCConfig.NUM_MAX_ACCENSIONI];
+            private SelDuration[] ignitionDuration = new SelDuration[VMCConfig.NUM_MAX_ACCENSIONI];
+            private SelParam1[] ignitionParam1 = new SelParam1[VMCConfig.NUM_MAX_ACCENSIONI];
+
+            /// <summary>
+            /// Price lists P1..P6 and cup discounts, in the smallest currency unit.
+            /// </summary>
+            public ushort[] Prices = new ushort[VMCConfig.NUM_MAX_PRICE_LISTS];
+            public ushort[] Discounts = new ushort[VMCConfig.NUM_MAX_PRICE_LISTS];
+
+            /// <summary>
+            /// FLAG_CUPSIZE_* value.
+            /// </summary>
+            public byte FlagCupSize;
+            public byte FlagSpade;
+            public byte FlagReleaseTea;
+            public byte FlagReleaseCupCover;
+            public byte ArmDelay;
+            public byte FlagSpadeAfter;
+            public byte FlagSpadeNoSugar;
+            public byte FlagSpare1;
+            public byte FlagSpare2;
+            public byte FlagCoffeeAfter;
+            public byte PreinfusionTime;
+            public byte AddEspresso;
+            public byte Varitherm_Temperature;
+            public byte NumRepJugRFID;
+            public byte SelSpare1;
+            public byte SelSpare2;
+            public byte SelSpare3;
+            public byte ImageCode;
+            public sbyte Varigrind_DeltaGrinder;
+
+            public byte PreSelDeltaSign;
+            public byte PreSelP1;
+            public byte PreSelP2;
+            public short PreSelDeltaAmount;
+            /// <summary>
+            /// For a preselection: non-zero at index n when selection n+1 can be combined with it.
+            /// </summary>
+            public byte[] PreSelActivation = new byte[VMCConfig.NUM_MAX_SELECTIONS];
+
+            private eVMCSelectionType selectionType = eVMCSelectionType.active;
+            private ePreselType preSelectionType = ePreselType.none;
+
+            public VMCSelectionType()
+            {
+                for (int i = 0; i < VMCConfig.NUM_MAX_ACCENSIONI; i++)
+                    priv_clearIgnition(i);
+            }
+
+            public eVMCSelectionType getSelectionType()
+            {
+                return selectionType;
+            }
+
+            public void setSelectionType(eVMCSelectionType type)
+            {
+                selectionType = type;
+            }
+
+            public ePreselType getPreSelectionType()
+            {
+                return preSelectionType;
+            }
+
+            public void setPreSelectionType(ePreselType type)
+            {
+                preSelectionType = type;
+            }
+
+            public SelDuration getIgnitionDuration(int pos)
+            {
+                return ignitionDuration[pos];
+            }
+
+            public void internal_setIgnitionDuration(int pos, SelDuration duration)
+            {
+                ignitionDuration[pos] = duration;
+            }
+
+            /// <summary>
+            /// Returns the stored instance: changing it changes the selection.
+            /// </summary>
+            public SelParam1 getIgnitionParam1(int pos)
+            {
+                return ignitionParam1[pos];
+            }
+
+            public void internal_setIgnitionParam1(int pos, SelParam1 param1)
+            {
+                ignitionParam1[pos] = param1;
+            }
+
+            /// <summary>
+            /// Inserts an empty ignition at pos (0-based, past the end appends) and shifts the
+            /// following ones up. Nothing happens when all NUM_MAX_ACCENSIONI are in use.
+            /// </summary>
+            public void addIgnitionAtPos(int pos)
+            {
+                if (NumAccensioni >= VMCConfig.NUM_MAX_ACCENSIONI)
+                    return;
+                if (pos < 0)
+                    pos = 0;
+                if (pos > NumAccensioni)
+                    pos = NumAccensioni;
+
+                for (int i = NumAccensioni; i > pos; i--)
+                    priv_copyIgnition(i - 1, i);
+
+                priv_clearIgnition(pos);
+                NumAccensioni++;
+            }
+
+            /// <summary>
+            /// Removes the ignition at pos (0-based, past the end removes the last one) and
+            /// shifts the following ones down. Nothing happens when there is none.
+            /// </summary>
+            public void removeIgnitionAtPos(int pos)
+            {
+                if (NumAccensioni == 0)
+                    return;
+                if (pos < 0)
+                    pos = 0;
+                if (pos >= NumAccensioni)
+                    pos = NumAccensioni - 1;
+
+                for (int i = pos; i < NumAccensioni - 1; i++)
+                    priv_copyIgnition(i + 1, i);
+
+                NumAccensioni--;
+                priv_clearIgnition(NumAccensioni);
+            }
+
+            private void priv_copyIgnition(int from, int to)
+            {
+                DeviceID[to] = DeviceID[from];
+                DelayTime[to] = DelayTime[from];
+                ProductVar[to] = ProductVar[from];
+                ignitionParam2[to] = ignitionParam2[from];
+                ignitionDuration[to] = ignitionDuration[from];
+                ignitionParam1[to] = ignitionParam1[from];
+            }
+
+            private void priv_clearIgnition(int pos)
+            {
+                DeviceID[pos] = 0;
+                DelayTime[pos] = 0;
+                ProductVar[pos] = 0;
+                ignitionParam2[pos] = 0;
+                ignitionDuration[pos] = new SelDuration();
+                ignitionParam1[pos] = new SelParam1();
+            }
+
+            /// <summary>
+            /// For a preselection: whether selection sel1B (1-based) can be combined with it.
+            /// </summary>
+            public bool isSelectionEnabledForThisPreselection(byte sel1B)
+            {
+                if (sel1B == 0 || sel1B > PreSelActivation.Length)
+                    return false;
+                return PreSelActivation[sel1B - 1] != 0;
+            }
+
+            /// <summary>
+            /// Reports the devices that need a warm-up: espressoInvolved gets bit 0 for grinder 1
+            /// (device 21) and bit 1 for grinder 2 (22); bit n of evHotMask is hot valve n+1
+            /// (device 31+n). Returns true if any is used.
+            /// </summary>
+            public bool WarmupUsedDevice(ref byte espressoInvolved, ref byte evHotMask)
+            {
+                espressoInvolved = 0;
+                evHotMask = 0;
+
+                for (int i = 0; i < NumAccensioni; i++)
+                {
+                    byte id = DeviceID[i];
+                    if (id == 21 || id == 22)
+                        espressoInvolved |= (byte)(1 << (id - 21));
+                    else if (id >= BASEID_EVHOT && id < BASEID_EVHOT + 8)
+                        evHotMask |= (byte)(1 << (id - BASEID_EVHOT));
+                }
+                return espressoInvolved != 0 || evHotMask != 0;
+            }
+        }
+
+        /// <summary>
+        /// .da2 section "VMCAdv": temperatures, options and counters.
+        /// </summary>
+        public class VMCAdvType
+        {
+            public byte TemperatureSoluble;
+            public byte TemperatureEspresso;
+            public byte TemperatureCoffeeRoom;
+            public byte TemperatureAirbreak;
+            public byte TemperatureCold;
+            /// <summary>
+            /// Machine IDs, sent to the CPU as 16 bits each.
+            /// </summary>
+            public int ID_A;
+            public int ID_B;
+            public int ID_C;
+            public int ID_D;
+            public byte EspressoGroupType;
+            public byte EspressoGrinderType;
+            public byte TabletDissolvingTm;
+            public byte Tm24H;
+            public ushort BingoMode;
+            public ushort BingoCounter;
+            public byte BeepTime;
+            public byte FanTime;
+            /// <summary>
+            /// 0 means no PIN asked to enter programming.
+            /// </summary>
+            public ushort PinCode;
+            public byte SensorPersonTh;
+            public byte SensorCupTh;
+            /// <summary>
+            /// INSTALLATION_FLAG_* value.
+            /// </summary>
+            public byte InstallationFlag;
+            public byte[] SpareAdv = new byte[NUM_MAX_SPARE_ADV];
+            public ushort[] SpareLongAdv = new ushort[NUM_MAX_SPARE_LONG_ADV];
+            public byte HasPersonSensor;
+            public byte HasCupSensor;
+            public byte HasSpade;
+            public byte HasDoubleDB;
+            public byte HasCupCover;
+            public byte HasTeaBag;
+            public byte HasSugarLevel;
+            public byte DefaultSugarLevel;
+            public byte SugarHandling;
+            public byte SugarRelease;
+            public int[] Decounter = new int[VMCConfig.NUM_MAX_DECOUNTER];
+            public eLangCode langCode = eLangCode.English;
+            public byte ColdPreWashingTime;
+            public byte SensorCupDisableFallCheck;
+            public byte CupDoorDelay;
+            public byte GuiOption_A;
+            public byte FreevendKeyHW;
+            public byte DaylightSavingON;
+            public byte GrinderAutoAdjustEnable;
+            public byte Varigrind_SelReference_Grinder_A;
+            public byte Varigrind_SelReference_Grinder_B;
+            public byte Varigrind_NumSelAverage;
+        }
+
+        /// <summary>
+        /// .da2 section "VMCPay": payment system. Amounts are in the smallest currency unit
+        /// (NumCifreDecimali decimals).
+        /// </summary>
+        public class VMCPayType
+        {
+            /// <summary>
+            /// PaymentType_* value.
+            /// </summary>
+            public byte PaymentType;
+            public byte NumCifreDecimali;
+            public byte BanknoteAcceptance;
+            public ushort[] ParallelCoin = new ushort[NUM_MAX_COIN_PARALLEL];
+            public byte MDBChangeDisabled;
+            public ushort MDBMaxCredit;
+            public ushort MDBMaxChange;
+            public ushort MDBTokenValue;
+            public byte MDBVendingType;
+            public byte[] MDBAcceptedWithKey = new byte[NUM_MAX_COIN_MDB];
+            public byte[] MDBAcceptedNoKey = new byte[NUM_MAX_COIN_MDB];
+            public int[] EVADTS_Param = new int[5];
+            public ushort[] TubeVal = new ushort[NUM_MAX_TUBES];
+            public byte[] TubeMin = new byte[NUM_MAX_TUBES];
+            public byte AlgoTubes;
+            public byte EnableEmptyTubesButton;
+            public byte PriceUsage2;
+            public byte PriceUsage3;
+            public byte PriceUsage4;
+            public byte CashlessHardcodedPriceList_Enable;
+            public byte CashlessRechargeDisabled;
+            public byte RFID_SL;
+            public ushort MDBOffsetSelSnack;
+            public ushort MDBOffsetSel;
+            public byte OffsetCashSaleNumber;
+            /// <summary>
+            /// ISO 4217 numeric currency code (.da2 "CurrencyCode"), 0 when not set.
+            /// </summary>
+            public ushort CurrencySymbol;
+            /// <summary>
+            /// Price list (1-based) used per payment device and in happy hour.
+            /// </summary>
+            public byte PriceListCashExecToken;
+            public byte PriceListCashless1;
+            public byte PriceListCashless2;
+            public byte PriceListRFID;
+            public byte PriceListHappyHour;
+        }
+
+        /// <summary>
+        /// .da2 section "VMCTouch": touch areas of the selections, two corners per selection.
+        /// </summary>
+        public class VMCTouchType
+        {
+            public byte FlagEnabled;
+            public ushort TouchSizeX;
+            public ushort TouchSizeY;
+            public sbyte SpaceTh;
+            public ushort TimeTh;
+            public ushort ButtonW;
+            public ushort ButtonH;
+            public ushort[] TouchCoordX = new ushort[VMCConfig.NUM_MAX_SELECTIONS * 2];
+            public ushort[] TouchCoordY = new ushort[VMCConfig.NUM_MAX_SELECTIONS * 2];
+        }
+
+        /// <summary>
+        /// .da2 section "VMCPwr": energy saving per weekday, happy hours, washing times and
+        /// yearly discount bands.
+        /// </summary>
+        public class VMCPwrType
+        {
+            public byte[] VMC_OnHour = new byte[NUM_DAYS_WEEK];
+            public byte[] VMC_OnMinute = new byte[NUM_DAYS_WEEK];
+            public byte[] VMC_OffHour = new byte[NUM_DAYS_WEEK];
+            public byte[] VMC_OffMinute = new byte[NUM_DAYS_WEEK];
+            public byte VMC_TempH_Standby;
+            public byte VMC_TempE_Standby;
+            public byte FlagBacklightOffStandby;
+            public byte[] Happy_OnHour = new byte[NUM_HAPPYTIME_BANDS];
+            public byte[] Happy_OnMinute = new byte[NUM_HAPPYTIME_BANDS];
+            public byte[] Happy_OffHour = new byte[NUM_HAPPYTIME_BANDS];
+            public byte[] Happy_OffMinute = new byte[NUM_HAPPYTIME_BANDS];
+            public byte Washing_1_Hour;
+            public byte Washing_1_Minute;
+            public byte Washing_2_Hour;
+            public byte Washing_2_Minute;
+            public byte YearDiscountBandNum;
+            /// <summary>
+            /// Start and end of each band, "YYMMDDhhmm".
+            /// </summary>
+            public string[] YearDiscountStrings = new string[NUM_MAX_YDISC_BANDS * 2];
+        }
+
+        /// <summary>
+        /// .da2 section "VMCGui": read and ignored.
+        /// </summary>
+        public class VMCGuiType
+        {
+        }
+
+        /// <summary>
+        /// .da2 section "VMCx": machine identity, debug and calibrations.
+        /// </summary>
+        public class VMCxxxType
+        {
+            /// <summary>
+            /// 0xC0 opens the debug window.
+            /// </summary>
+            public byte DisplayDebug;
+            public byte AutoRestart;
+            public string MachineUniqueStringIdentifier = "";
+            /// <summary>
+            /// Dose corrections in percent, CALIB_PERC_MIN..CALIB_PERC_MAX.
+            /// </summary>
+            public sbyte[] CalibP = new sbyte[VMCConfig.NUM_MAX_PRODUCTS];
+            public sbyte[] CalibVH = new sbyte[VMCConfig.NUM_MAX_VALVEHOT];
+            public sbyte[] CalibVC = new sbyte[VMCConfig.NUM_MAX_VALVEC];
+            public sbyte CalibEspressoPump;
+            public byte ComPortNumber;
+            public int GrinderCalibrationFactor_1;
+            public int GrinderCalibrationFactor_2;
+            public byte MachineTypeIdentifier;
+            public byte DB1_CalibrationTime;
+            public byte DB2_CalibrationTime;
+            public ushort Varigrind_Rotation_Grinder_A;
+            public ushort Varigrind_Rotation_Grinder_B;
+            public ushort Varigrind_FlowDefault_A;
+            public ushort Varigrind_FlowDefault_B;
+            public byte enableFastDispensing;
+            public byte pushNotificationMode;
+        }
     }
 }

@@ -2,7 +2,6 @@ using System;
 
 
 
-using Globals = galneTra.VMCGlobals;
 
 
 

@@ -14,6 +14,7 @@ namespace galneTra
 		public const byte TeaBagStateOK = 100;
 		public const byte DBstateOK = 0;
 
+        public const byte TMON_request_NOT_USED = 0;
         //def CPU_REQUEST_WRITE_DEFAULT_SEL_XML(1)
         public const byte TMON_CPU_request_WRITE_XML = 1;
         //def CPU_REQUEST_READ_SEL_XML_SINGLE_SEL(2)
@@ -1346,14 +1347,14 @@ public eVMCSelectionAvailError isSelectionAvailable(byte selNum1Based, bool bFai
     //--sciacquone 1
     if (getVMCDataFile().isSelWithBB1 &&
         (getVMCDataFile().VMCAdv.Decounter[3] != 0) &&
-        ((UInt64)getVMCDataAudit().DACounter.decounters[3] >= getVMCDataFile().VMCAdv.Decounter[3]) )
+        ((UInt64)getVMCDataAudit().DACounter.decounters[3] >= (UInt64)getVMCDataFile().VMCAdv.Decounter[3]) )
         {
             return eVMCSelectionAvailError.BB1Empty;     //Attenzione BB1 Empty
     }
     //--sciacquone 2
     if (getVMCDataFile().isSelWithBB2 &&
         (getVMCDataFile().VMCAdv.Decounter[4] != 0) &&
-        ((UInt64)getVMCDataAudit().DACounter.decounters[4] >= getVMCDataFile().VMCAdv.Decounter[4]))
+        ((UInt64)getVMCDataAudit().DACounter.decounters[4] >= (UInt64)getVMCDataFile().VMCAdv.Decounter[4]))
         {
         return eVMCSelectionAvailError.BB2Empty;     //Attenzione BB2 Empty
     }
@@ -1472,7 +1473,7 @@ public eVMCSelectionAvailError isSelectionAvailable(byte selNum1Based, bool bFai
                                 {
                                     byte dec_idx = (byte) (10 + device_id - 1);
                                     if (datafile.VMCAdv.Decounter[dec_idx] != 0 &&
-                                            (UInt64)getVMCDataAudit().DACounter.decounters[dec_idx] >= datafile.VMCAdv.Decounter[dec_idx])
+                                            (UInt64)getVMCDataAudit().DACounter.decounters[dec_idx] >= (UInt64)datafile.VMCAdv.Decounter[dec_idx])
                                     {
                                         // Only the constructor sets this flag back to true, so a
                                         // selection stays blocked by decounters for the life of

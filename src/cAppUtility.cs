@@ -248,4 +248,602 @@ namespace galneTra
         fast = 2
     }
 
+
+    /// <summary>
+    /// Programming texts, keyed by name in the translation files. DecounterLimitText01..20 and
+    /// EnergySavingMonday..Sunday must stay consecutive: the code walks them by adding to the first.
+    /// </summary>
+    public enum eMsgProg
+    {
+        AdvancedOptionsTitle,
+        ArmDelay,
+        ArmDelay_Desc,
+        BanknoteAcceptance,
+        BanknoteAcceptance_Desc,
+        BingoCounter,
+        BingoCounter_Desc,
+        BingoMode,
+        BingoMode_Desc,
+        Calibration_Failed,
+        Calibration_In_Progress,
+        Calibration_Integrated_Result,
+        ConvFactor_Prod_Desc,
+        ConvFactor_Prod_Desc_2,
+        ConvFactor_Prod_Title,
+        ConvFactor_ValveH_Desc,
+        ConvFactor_ValveH_Title,
+        DA_ResetFullFinished,
+        DA_ResetPartial,
+        DA_ResetPartial_Desc,
+        DA_ResetPartialFinished,
+        DA_Title,
+        DateTimeDay,
+        DateTimeDay_Desc,
+        DateTimeError1,
+        DateTimeError2,
+        DateTimeFinished,
+        DateTimeHour,
+        DateTimeHour_Desc,
+        DateTimeMinute,
+        DateTimeMinute_Desc,
+        DateTimeMonth,
+        DateTimeMonth_Desc,
+        DateTimeSave,
+        DateTimeSave_Desc,
+        DateTimeSecond,
+        DateTimeSecond_Desc,
+        DateTimeTitle,
+        DateTimeYear,
+        DateTimeYear_Desc,
+        DaylightSavingON,
+        DaylightSavingON_Desc,
+        DB1_CalibrationTime,
+        DB1_CalibrationTime_Desc,
+        DecounterFinished,
+        DecounterLimit,
+        DecounterLimit_Desc,
+        DecounterLimitText01,
+        DecounterLimitText02,
+        DecounterLimitText03,
+        DecounterLimitText04,
+        DecounterLimitText05,
+        DecounterLimitText06,
+        DecounterLimitText07,
+        DecounterLimitText08,
+        DecounterLimitText09,
+        DecounterLimitText10,
+        DecounterLimitText11,
+        DecounterLimitText12,
+        DecounterLimitText13,
+        DecounterLimitText14,
+        DecounterLimitText15,
+        DecounterLimitText16,
+        DecounterLimitText17,
+        DecounterLimitText18,
+        DecounterLimitText19,
+        DecounterLimitText20,
+        DecounterReset,
+        DecounterReset_Desc,
+        DecounterTitle,
+        DecounterValue,
+        DecounterValue_Desc,
+        DefaultSugarLevel,
+        DefaultSugarLevel_Desc,
+        Descaling,
+        Descaling_desc,
+        DeviceNameBagInBoxShort,
+        DeviceNameProduct,
+        DeviceNameValveHot,
+        DeviceTest_Desc,
+        DeviceTestCupCover,
+        DeviceTestCupCoverNotReady,
+        DeviceTestDevicesTitle,
+        DeviceTestFinished,
+        DeviceTestInitializing,
+        DeviceTestInProgress,
+        DeviceTestPalette,
+        DeviceTestPalette_Desc,
+        DeviceTestTeaBagNotReady,
+        DeviceTestTitle,
+        DeviceTestVmcNotReady,
+        Eject,
+        EnergySavingMonday,
+        EnergySavingTuesday,
+        EnergySavingWednesday,
+        EnergySavingThursday,
+        EnergySavingFriday,
+        EnergySavingSaturday,
+        EnergySavingSunday,
+        EnergySavingOffHour,
+        EnergySavingOffMinute,
+        EnergySavingOnHour,
+        EnergySavingOnMinute,
+        EnergySavingTempE_Standby,
+        EnergySavingTempE_Standby_Desc,
+        EnergySavingTempH_Standby,
+        EnergySavingTempH_Standby_Desc,
+        EnergySavingTitle,
+        ErrorsLogExplanation,
+        ErrorsLogReset,
+        ErrorsLogReset_Desc,
+        ErrorsLogResetFinished,
+        ErrorsLogTitle,
+        EspressoGrinderType,
+        EspressoGrinderType_Desc,
+        FanTime,
+        FanTime_Desc,
+        FlagReleaseCupCover,
+        FlagReleaseCupCover_Desc,
+        FreevendHoursActionDisabled,
+        FreevendHoursActionEnabled,
+        FreevendHoursActive,
+        FreevendHoursNotActive,
+        FreevendKeyHW,
+        FreevendKeyHW_Desc,
+        FreeVendSel,
+        FreeVendSel_Desc,
+        FreeVendSelFinished,
+        FreeVendSelInit,
+        FreeVendSelInProgress,
+        FreeVendSelWithoutAcc,
+        FreeVendStartEvent,
+        FreeVendStartEvent_Desc,
+        FreeVendTitle,
+        GeneralOptionsTitle,
+        GrinderCalibration,
+        GrinderCalibration_Desc,
+        GrinderCalibrationResult,
+        GroupWashing,
+        GuiOption_A,
+        GuiOption_A_Desc,
+        HappyHourOffHour,
+        HappyHourOffMinute,
+        HappyHourOnHour,
+        HappyHourOnMinute,
+        HappyHourTitle,
+        ID_Desc,
+        InstallationFlag,
+        InstallationFlag_Desc,
+        Language,
+        Language_Desc,
+        MassSetCupDiscount,
+        MassSetCupDiscount_Desc,
+        MassSetPrice,
+        MassSetPrice_Desc,
+        None,
+        NotUsed,
+        NumCifreDecimali,
+        NumCifreDecimali_Desc,
+        NumProd,
+        NumProd_Desc,
+        NumSel,
+        NumSel_Desc,
+        OpInCorso,
+        PaymentCurrencySymbol,
+        PaymentCurrencySymbol_Default,
+        PaymentEvaDtsAddress,
+        PaymentEvaDtsAddress_Desc,
+        PaymentEvaDtsPort,
+        PaymentEvaDtsPort_Desc,
+        PaymentEvaDtsTitle,
+        PaymentMDBAcceptedNoKey,
+        PaymentMDBAcceptedNoKey_Desc,
+        PaymentMDBAcceptedWithKey,
+        PaymentMDBAcceptedWithKey_Desc,
+        PaymentMDBChangeDisabled,
+        PaymentMDBChangeDisabled_Desc,
+        PaymentMDBCoinEject,
+        PaymentMDBCoinEject_Desc,
+        PaymentMDBCoinEnableTableTitle,
+        PaymentMDBMaxChange,
+        PaymentMDBMaxChange_Desc,
+        PaymentMDBMaxCredit,
+        PaymentMDBMaxCredit_Desc,
+        PaymentMDBOffsetSel,
+        PaymentMDBOffsetSel_Desc,
+        PaymentMDBOffsetSelSnack,
+        PaymentMDBOffsetSelSnack_Desc,
+        PaymentMDBTitle,
+        PaymentMDBTokenValue,
+        PaymentMDBTokenValue_Desc,
+        PaymentMDBVendingType,
+        PaymentMDBVendingType_Desc,
+        PaymentParallelCoin,
+        PaymentParallelCoin_Desc,
+        PaymentParallelTitle,
+        PaymentSystemTitle,
+        PaymentType,
+        PaymentType_0ParallelSingle,
+        PaymentType_1ParallelMultiple,
+        PaymentType_2ExecutiveNormal,
+        PaymentType_3ExecutivePriceHolding,
+        PaymentType_4MDB,
+        PaymentType_5ParallelCalvivelSingle,
+        PaymentType_6ParallelCalvivelMultiple,
+        PaymentType_7CalvivelCardParallel,
+        PaymentType_8CalvivelCardParallelCalvivel,
+        PaymentType_9MDBLevel2,
+        PaymentType_Desc,
+        PinCodeEnter,
+        PinCodeOK,
+        PinCodePleaseEnterPinCode,
+        PinCodeWrong,
+        PinCodeWrongRestart,
+        PipeMovementTest,
+        PipeMovementTest_Desc,
+        PreinfusionTime,
+        PreinfusionTime_Desc,
+        PriceList,
+        PriceList1_Title,
+        PriceList2_Title,
+        PriceList3_Title,
+        PriceList4_Title,
+        PriceList5_Title,
+        PricesTitle,
+        Programming,
+        ProgrammingMainTitle,
+        QuickMenu_EnterFull,
+        QuickMenu_Title,
+        QuickMenu_WashingMixer,
+        Rebooting,
+        Reset,
+        Rfid_Jug_Repeat_Nr,
+        Rfid_Jug_Repeat_Nr_Desc,
+        SavingSettings,
+        SelCupDiscount,
+        SelCupDiscount_Desc,
+        SelCupDiscountTitle,
+        SelFlagCupSize,
+        SelFlagCupSize_0Cup1,
+        SelFlagCupSize_1Cup2,
+        SelFlagCupSize_2NoCup,
+        SelFlagCupSize_3Cup1OrCup2,
+        SelFlagCupSize_4Cup2OrCup1,
+        SelFlagSpade,
+        SelFlagSpade_Desc,
+        SelFlagSpadeAfter,
+        SelFlagSpadeAfter_Desc,
+        SelIgnAdd,
+        SelIgnAdd_Desc,
+        SelIgnDecompressionePastiglia,
+        SelIgnDelayTime,
+        SelIgnDelayTime_Desc,
+        SelIgnDeviceID_Desc,
+        SelIgnDurationTime,
+        SelIgnDurationTime_Desc,
+        SelIgnParam1,
+        SelIgnParam1_Desc,
+        SelIgnParam2,
+        SelIgnParam2_Desc,
+        SelIgnParamNotUsed,
+        SelIgnParamNotUsed_Desc,
+        SelIgnRemove,
+        SelIgnRemove_Desc,
+        SelIgnSpeed,
+        SelIgnSpeed_Desc,
+        SelIgnTemperature,
+        SelIgnTemperature_Desc,
+        SelIgnTempoDiMacina,
+        SelIgnTitle,
+        SelIgnTopStop,
+        SelIgnTopStop_Desc,
+        SelNameTitle,
+        SelNumAcc,
+        SelNumAcc_Desc,
+        SelPrice,
+        SelPrice_Desc,
+        SelPriceTitle,
+        SelTitle,
+        SelType,
+        SelType_0Active,
+        SelType_1NotActive,
+        SelType_2Preselection,
+        SelType_Desc,
+        SelWarmupEspressoDuration,
+        SelWarmupEspressoDuration_Desc,
+        SelWarmupEspressoInterval,
+        SelWarmupEspressoInterval_Desc,
+        SelWarmupEvHotDuration,
+        SelWarmupEvHotDuration_Desc,
+        SelWarmupEvHotInterval,
+        SelWarmupEvHotInterval_Desc,
+        SelWarmupEvHotTest,
+        SelWarmupEvHotTest_Desc,
+        SensorCupDisableFallCheck,
+        SensorCupDisableFallCheck_Desc,
+        SensorCupTh,
+        SensorCupTh_Desc,
+        SensorPersonTh,
+        SensorPersonTh_Desc,
+        Start,
+        TabletDissolvingTime,
+        TabletDissolvingTime_Desc,
+        TempAirbreak,
+        TempAirbreak_Desc,
+        TempCoffeeRoom,
+        TempCoffeeRoom_Desc,
+        TempCold,
+        TempCold_Desc,
+        TempEspresso,
+        TempEspresso_Desc,
+        TempSoluble,
+        TempSoluble_Desc,
+        Test,
+        TimetablesTitle,
+        ValveAtFastSpeed,
+        ValveAtNormalSpeed,
+        ValveAtSlowSpeed,
+        VariflexGroupDiameter,
+        VariflexGroupDiameter_Desc,
+        VariousCalibEspressoPump,
+        VariousCalibEspressoPump_Desc,
+        VariousCalibProduct,
+        VariousCalibProduct_Desc,
+        VariousCalibProductTitle,
+        VariousCalibValveCold,
+        VariousCalibValveCold_Desc,
+        VariousCalibValveColdTitle,
+        VariousCalibValveHot,
+        VariousCalibValveHot_Desc,
+        VariousCalibValveHotTitle,
+        VariousDisplayDebug,
+        VariousDisplayDebug_Desc,
+        VariousFirmwareVersions,
+        VariousTitle,
+        Washing_1_Hour,
+        Washing_1_Minute,
+        Washing_2_Hour,
+        Washing_2_Minute,
+        WashingFinished,
+        WashingInProgress,
+        WashingTitle,
+        XtraProgEnter,
+        XtraProgExit
+    }
+
+    /// <summary>
+    /// User texts U1..U16 are the values 1 to 16.
+    /// </summary>
+    public enum eMsgUsr
+    {
+        Selection = 1,
+        MyCupOptionActivated = 2,
+        SelNotAvailable_RemoveCup = 3,
+        SelNotAvailable_VendingMachineNotReady = 4,
+        SelNotAvailable_MissingEspressoCoffee = 5,
+        SelNotAvailable_EspressoGroupFailure = 6,
+        SelNotAvailable_NoSmallCup = 7,
+        SelNotAvailable_NoBigCup = 8,
+        SelNotAvailable_NoColdDrinks = 9,
+        SelNotAvailable_UseYourCup = 10,
+        SelNotAvailable_DecountersLimit = 11,
+        SelNotAvailable_PlaceJug = 12
+    }
+
+    /// <summary>
+    /// State texts, one for each eVMCState that GetVMCStatusMessage shows.
+    /// </summary>
+    public enum eMsgSta
+    {
+        ComErr = 1,
+        Ready,
+        PrepDrinkStatus,
+        Prog,
+        InitialCheck,
+        Off,
+        WashManualMixer,
+        WashManualGruppo,
+        WashAuto,
+        RefillWater,
+        WaitTemperature,
+        LoadCPUFirmware,
+        FirstInstall,
+        Uninstall,
+        FirstInstallOK,
+        UninstallOK,
+        EnergySaving,
+        LavaggioSanitario,
+        DataAuditInProgress,
+        CheckPaymentsInProgress,
+        WaitReboot,
+        SelWarmupInProgress
+    }
+
+    /// <summary>
+    /// The controller board's state byte (R reply byte 2); unknown is 0.
+    /// </summary>
+    public enum eVMCState
+    {
+        unknown = 0,
+        ComError = 1,
+        Disponibile = 2,
+        PreparazioneBevanda = 3,
+        Programmazione = 4,
+        InitialCheck = 5,
+        Errore = 6,
+        LavaggioManualeMixer = 7,
+        LavaggioManualeGruppo = 8,
+        LavaggioAuto = 9,
+        RicaricaAcqua = 10,
+        AttesaTemperatura = 11,
+        LoadCPUFirmware = 12,
+        FirstInstall = 13,
+        Uninstall = 14,
+        FirstInstallOK = 15,
+        UninstallOK = 16,
+        EnergySaving = 17,
+        LavaggioSanitario = 18,
+        DataAuditInProgress = 19,
+        CheckPaymentsInProgress = 20,
+        DescalingInProgress = 21,
+        WaitReboot = 22,
+        SelectionAlmostFinished = 23,
+        StartUp = 24,
+        SelWarmupInProgress = 25
+    }
+
+    /// <summary>
+    /// Hot valve speeds, ordered as eMixerSpeed; raw speeds 8/11/15.
+    /// </summary>
+    public enum eValveSpeed
+    {
+        slow = 0,
+        normal = 1,
+        fast = 2
+    }
+
+    /// <summary>
+    /// Why a selection can't be served; None means it can.
+    /// </summary>
+    public enum eVMCSelectionAvailError
+    {
+        None = 0,
+        UseYourCup,
+        VMCNotReady,
+        MissingEspressoCoffee12,
+        MissingEspressoCoffee1,
+        MissingEspressoCoffee2,
+        EspressoGroupFailure,
+        NoSmallCup,
+        NoBigCup,
+        TeaBagNotReady,
+        RemoveCup,
+        NoColdDrinks,
+        FBTgroupNotAvail,
+        BB1Empty,
+        BB2Empty,
+        DecountersLimit,
+        PlaceJug,
+        SelectionNotAvailable,
+        SnackNotReady,
+        unknown
+    }
+
+    /// <summary>
+    /// How a sale was paid, from the credit type bits; stored in the audit events.
+    /// </summary>
+    public enum eVMCPaymentType
+    {
+        None = 0,
+        Coin = 1,
+        BillReader = 2,
+        Cashless1 = 3,
+        RFID = 4,
+        Token = 5
+    }
+
+    /// <summary>
+    /// Unit of an ignition's parameter.
+    /// </summary>
+    public enum eUnitaMisuraAccensione
+    {
+        nessuna = 0,
+        secondi,
+        grammi,
+        millilitri,
+        cc
+    }
+
+    /// <summary>
+    /// Which parameter of an ignition.
+    /// </summary>
+    public enum eParametroAccensione
+    {
+        duration = 0,
+        param1
+    }
+
+    public enum eVMCDeviceType
+    {
+        unknown = 0,
+        espresso,
+        solubile,
+        EVHot,
+        EVCold,
+        mixerHot
+    }
+
+    /// <summary>
+    /// Preselection type, stored in the .da2 as "PT"; none is an empty slot.
+    /// </summary>
+    public enum ePreselType
+    {
+        none = 0,
+        NO_SUGAR = 1,
+        ESPRESSO_JUG = 2,
+        REPLACE_PROD = 3,
+        NO_CUP = 4,
+        CUP_COVER = 5,
+        INC_SUGAR_BUTTON = 6
+    }
+
+    /// <summary>
+    /// Selection type, stored in the .da2 as "ST", with the values of the SelType combo; bev and
+    /// normal are a regular drink, as active. post_sale is VMCstatus.SelectionTypeTestVend.
+    /// </summary>
+    public enum eVMCSelectionType
+    {
+        active = 0,
+        bev = active,
+        normal = active,
+        notActive = 1,
+        presel = 2,
+        menu = 5,
+        snackSide = 6,
+        washing = 7,
+        post_sale = 12
+    }
+
+    /// <summary>
+    /// Machine type, .da2 "TY".
+    /// </summary>
+    public enum eVMCType
+    {
+        @base = 0,
+        espresso1 = 1,
+        espresso2 = 2,
+        slushEvo = 3,
+        SNK = 4,
+        BTio = 5,
+        Machine = 6,
+        CounterProgram = 7
+    }
+
+    public enum eEspressoGroupType
+    {
+        IDRO = 3
+    }
+
+    /// <summary>
+    /// Key codes as VMCstatus.Kpressed holds them.
+    /// </summary>
+    public enum KP
+    {
+        B0_NO_VALUE = 0,
+        B1_PROGRAMMING = 1,
+        B10_PLUS_TEN = 10,
+        B11_XDATAAUDIT = 11
+    }
+
+    /// <summary>
+    /// Byte constants of the controller board protocol.
+    /// </summary>
+    public static class NeoVMCDim
+    {
+        public const byte SELECTION_TYPE_TESTINDIVIDUAL = VMCstatus.SelectionTypeDeviceTest;
+        public const byte SELECTION_TYPE_Test = VMCstatus.SelectionTypeTestVend;
+        public const byte SELECTION_TYPE_Bingo_BIT4 = 0x10;
+        public const byte SELECTION_TYPE_COFFEE_GRINDER = 14;
+        public const byte BYTE_NOT_USED = 255;
+        public const byte BYTE_PRESEL_NO_CUP = 1;
+        public const byte BYTE_PRESEL_PLASTIC_CUP = 2;
+        public const byte RequestPrinter_MoreToSend = 1;
+        public const byte RequestPrinter_SentAll = 2;
+        public const byte VMC_REQUEST_TMON_READ_MSG_Layout = 1;
+        public const byte VMC_REQUEST_TMON_WRITE_MSG = 2;
+        public const byte VMC_REQUEST_TMON_READ_MSG_SELECTIONS_Layout = 3;
+        public const byte VMC_Err_In_AP = 1;
+        public const byte XTRA_STATUS_ON_IF_DEFINED = VMCstatus.XtraStatus_Ready;
+    }
+
 }

@@ -2,7 +2,7 @@ using System.Windows.Forms;
 
 namespace galneTra.Prog
 {
-    public partial class FormProg01 : galneTra.Prog.FormWithReturnCode
+    public partial class FormProg01 : FormWithReturnCode
     {
         string Get_MDB_TubesStatusString()
         {
@@ -93,7 +93,7 @@ namespace galneTra.Prog
 
                     // valuta il numero di prodotti (ciascuno pu๒ avere stessa strategia di accensione)
                     numAccensioni = getVMCDataFile().VMCGen.NumProducts;
-                    if (getVMCDataFile().VMCGen.getVMCType() == VMCdataFile.VMCGenData.eVMCType.BTio)
+                    if (getVMCDataFile().VMCGen.getVMCType() == eVMCType.BTio)
                     {
                         myDeviceID = 1; // primo motore di prodotto
                     }
@@ -127,7 +127,7 @@ namespace galneTra.Prog
                     getVMCStatus().SelPriceGPU = 0;
                     // The selection runs at price 0 and as post_sale, so no payment is asked for
                     // during the test.
-                    getVMCStatus().SelectionType = eVMCSelectionType.post_sale; // user cmd
+                    getVMCStatus().SelectionType = (byte)eVMCSelectionType.post_sale; // user cmd
                     getVMCStatus().SetSelectionRequestToCPU();
                     showPleaseWait(1);
                     fms.test_start(20, true, labelParamDesc,
@@ -197,7 +197,7 @@ namespace galneTra.Prog
 
                     getVMCStatus().InitializeSel((byte)(numSel + 1));
                     getVMCStatus().SelPriceGPU = 0;
-                    getVMCStatus().SelectionType = eVMCSelectionType.post_sale;
+                    getVMCStatus().SelectionType = (byte)eVMCSelectionType.post_sale;
                     getVMCStatus().SetSelectionRequestToCPU();
                     showPleaseWait(1);
                     fms.test_start(20, true, labelParamDesc,
@@ -338,7 +338,7 @@ namespace galneTra.Prog
 
                     getVMCStatus().InitializeSel((byte)(numSel + 1));
                     getVMCStatus().SelPriceGPU = 0;
-                    getVMCStatus().SelectionType = eVMCSelectionType.post_sale;
+                    getVMCStatus().SelectionType = (byte)eVMCSelectionType.post_sale;
                     getVMCStatus().SetSelectionRequestToCPU();
                     showPleaseWait(1);
                     fms.test_start(20, true, labelParamDesc,
@@ -401,7 +401,7 @@ namespace galneTra.Prog
 
                     getVMCStatus().InitializeSel((byte)(numSel + 1));
                     getVMCStatus().SelPriceGPU = 0;
-                    getVMCStatus().SelectionType = eVMCSelectionType.post_sale;
+                    getVMCStatus().SelectionType = (byte)eVMCSelectionType.post_sale;
                     getVMCStatus().SetSelectionRequestToCPU();
                     showPleaseWait(1);
                     fms.test_start(20, true, labelParamDesc,

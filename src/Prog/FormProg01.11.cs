@@ -453,7 +453,7 @@ namespace galneTra.Prog {
                             int locNdx = GetIndexSelected() + 3;
                             string param1Label = "";
                             string param1Desc = "";
-                            galneTra.Prog.ProgEl.eShow param1Show = ProgEl.eShow.none;
+                            galneTra.ProgEl.eShow param1Show = ProgEl.eShow.none;
                             device_getParam1LabelDescriptionAndAction(iDevId, ref param1Label, ref param1Desc, ref param1Show);
                             myProgEl[locNdx].setLabelNode(INDENTAZIONE_4 + param1Label);
                             myProgEl[locNdx].setDescription(param1Desc);
@@ -505,7 +505,7 @@ namespace galneTra.Prog {
             }
             // While an operation or timer task runs, keys are dropped, except during the MDB tube
             // status fetch.
-            if (this.OperationActive || this.timerTask.what() != FormProg01.TimerTask.eTask.none) {
+            if (this.OperationActive || this.timerTask.what() != FormProg01.TimerTask.eTask.None) {
                 if (this.timerTask.what() != FormProg01.TimerTask.eTask.fetchMDBTubeStatus) {
                     if (Kpressed == PCAP_KEY_7) {
                         Globals.DEBUGMSG("Prog::keyHandler(7) operation discarded");
@@ -530,10 +530,10 @@ namespace galneTra.Prog {
                         this.Refresh();
                         // A nonzero PIN code sends the user through the PIN screen first.
                         if (getVMCDataFile().VMCAdv.PinCode != 0) {
-                            base.closeWithRetCode(FormWithReturnCode.eFormRetCode.FORCE_SHOW_PIN);
+                            base.closeWithRetCode(eFormRetCode.FORCE_SHOW_PIN);
                             return;
                         } else {
-                            base.closeWithRetCode(FormWithReturnCode.eFormRetCode.FORCE_SHOW_FORM_PROG);
+                            base.closeWithRetCode(eFormRetCode.FORCE_SHOW_FORM_PROG);
                         }
                         return;
                     default:
@@ -614,7 +614,7 @@ namespace galneTra.Prog {
                 case 5: // decrease param
                 case 4: // increase param
                     switch (myProgEl[GetIndexSelected()].whatToShow) {
-                        case galneTra.Prog.ProgEl.eShow.numericUpDown:
+                        case galneTra.ProgEl.eShow.numericUpDown:
                             if (paramNumeric.ReadOnly == false) {
                                 decimal fChangeVal = new decimal(iMulti);
                                 if (bParamNumericWithDecimal) {
@@ -630,7 +630,7 @@ namespace galneTra.Prog {
                                 }
                             }
                             break;
-                        case galneTra.Prog.ProgEl.eShow.combo:
+                        case galneTra.ProgEl.eShow.combo:
                             if (Kpressed == 5) {
                                 // Stepping past the ends of the combo throws
                                 // ArgumentOutOfRangeException.
@@ -640,7 +640,7 @@ namespace galneTra.Prog {
                                 this.paramCombo.SelectedIndex += iMulti;
                             }
                             break;
-                        case galneTra.Prog.ProgEl.eShow.action:
+                        case galneTra.ProgEl.eShow.action:
                             if (Kpressed == 5 && this.paramNumeric.Visible && paramNumeric.ReadOnly == false) {
                                 priv_addParamNumericValue(-iMulti);
                             }

@@ -3,23 +3,8 @@ using System.Windows.Forms;
 using System.Drawing;
 using System.Threading;
 
-using calvivelWin32;
-using calvivelDataAudit;
-using calvivelErrLog;
-using calvivelMem;
-using calvivelUtils;
-using galneTraHW;
-using calvivelGIOSys;
-using calvivelDisplay;
-using calvivelLocationData;
-using calvivelGetLangData;
-using galneTraCfg;
 using calvivelVMSerial;
-using calvivelLocationStockout;
-using calvivelTubeStatus;
-using calvivelRating;
 using calvivelCustomControls;
-using calvivelPrinte;
 
 namespace galneTra.Prog
 {
@@ -638,7 +623,7 @@ namespace galneTra.Prog
 							}
 							// The vend is marked as a free coin before EndSelection(true) is
 							// called, so it is closed as a free vend.
-							getVMCStatus().SelectionType = (ushort)eSelectionType.FREEVEND_COIN;
+							getVMCStatus().SelectionType = (byte)eSelectionType.FREEVEND_COIN;
 							getVMCStatus().EndSelection(true);
 							FreeVend_AccLess_End();
 							getVMCStatus().LastSelectionKeyPressed = (int)KP.B0_NO_VALUE;

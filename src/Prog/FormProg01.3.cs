@@ -3,7 +3,6 @@
 #pragma warning disable 0612
 
 using calvivelCommonLib;
-using galneTra.ManageUsers;
 using System.Windows.Forms;
 
 namespace galneTra.Prog {

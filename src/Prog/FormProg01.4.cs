@@ -4,7 +4,6 @@ using System.IO.Ports;
 using System.Windows.Forms;
 
 using _500_Lib;
-using _600_Forms._300_IO;
 
 namespace galneTra.Prog
 {

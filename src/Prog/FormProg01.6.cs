@@ -3,61 +3,11 @@ using System.Collections.Generic;
 using System.Windows.Forms;
 
 
-using CommonTypes;
 
 namespace galneTra.Prog
 {
 	public partial class FormProg01 : FormWithReturnCode
 	{
-		private const int TAGINDEX_NODE_SELNAME_MAX				= 3500;
-		
-		private const int TAGINDEX_NODE_AUDITFIELD				= 4000;
-		private const int TAGINDEX_NODE_AUDITFIELD_MAX			= 4500;
-		
-		private Label labelParamDesc;
-		private ComboBox paramCombo;
-		private TreeView treeViewProg;
-		private Button paramButton;
-		public NumericUpDown paramNumeric;
-		private TextBox paramString;
-		private Label labelUnitaMisura;
-		private Label labelParamNumAsDecimal;
-		private Panel panelSpareUnoEDue;
-
-
-//*************************************************************************************
-		public bool OperationActive;
-		int pIndex;
-
-		bool VarigrindPresent;
-		bool SaveEnabled;
-		byte L2;
-		byte L3;
-		byte L4;
-
-		int TAGINDEX_PAYMENT_SYSTEM;
-		int TAGINDEX_OPZIONI_ADV;
-		int TAGINDEX_DAYLIGHT_SAVING_ON;
-		int TAGINDEX_DECOUNTER;
-		int TAGINDEX_TIME_TABLES;
-		int TAGINDEX_VARIE;
-		int TAGINDEX_INIZIO_SELEZIONI;
-
-		int TAGINDEX_MACHINE_UID;
-		int TAGINDEX_CALIB_MOTORI; 
-
-		byte NumDecounterItemTree;
-
-		int TAGINDEX_FAST_DISPENSING;
-
-		TimerTask timerTask;
-
-		ProgEl[] myProgEl;
-
-
-
-		int[] TAGINDEX_INIZIO_SINGOLA_SELEZIONE;
-
 
 //*************************************************************************************
 		private void SaveNodesVal()
@@ -191,7 +141,7 @@ namespace galneTra.Prog
 				// The espresso and coffee-room temperature nodes exist only on non-normal machine
 				// types. When they are absent, every later node in this section shifts down by
 				// two, so the same conditions must be kept in step with the tree layout.
-				if (getVMCDataFile().VMCGen.getVMCType() != eVMCGenType.normal)
+				if (getVMCDataFile().VMCGen.getVMCType() != eVMCType.@base)
 				{
 					///<summary>
 					/// ProgEl[TAGINDEX_OPZIONI_ADV + 3]
@@ -351,7 +301,7 @@ namespace galneTra.Prog
 
 				// The grinder type, tablet dissolving time and 24H timing nodes are present only
 				// on non-normal machine types.
-				if (getVMCDataFile().VMCGen.getVMCType() != eVMCGenType.normal)
+				if (getVMCDataFile().VMCGen.getVMCType() != eVMCType.@base)
 				{
 					///<summary>
 					/// ProgEl[TAGINDEX_OPZIONI_ADV + 4]
@@ -443,7 +393,7 @@ namespace galneTra.Prog
 				/// VarName:		Selection (Esp) / EVHot(Espresso)
 				/// VarByte:		[Value / boolean]				
 				///<summary>
-				if (getVMCDataFile().VMCGen.getVMCType() != eVMCGenType.normal)
+				if (getVMCDataFile().VMCGen.getVMCType() != eVMCType.@base)
 				{
 					// Warm-up values are read in pairs, selection first and then quantity, and
 					// passed to the data file's setter instead of being assigned field by field.
@@ -1238,7 +1188,7 @@ namespace galneTra.Prog
 				// This Varigrind block exists only on non-normal machines of the LuceZeroIH model.
 				// The check must match the condition used when the tree was built, or the DB1, DB2
 				// and pump calibration values will be read from the wrong nodes.
-				if ((getVMCDataFile().VMCGen.getVMCType() != eVMCGenType.normal)
+				if ((getVMCDataFile().VMCGen.getVMCType() != eVMCType.@base)
 					&& (getVMCDataFile().isVMCModelCode_LuceZeroIH() == true))				// Varigrind
 				{
 					///<summary>
@@ -1326,7 +1276,7 @@ namespace galneTra.Prog
 				getVMCDataFile().VMCxxx.DB2_CalibrationTime = (byte)(myProgEl[pIndex++].value);
 		
 		
-				if (getVMCDataFile().VMCGen.getVMCType() != eVMCGenType.normal)
+				if (getVMCDataFile().VMCGen.getVMCType() != eVMCType.@base)
 				{
 					///<summary>
 					/// ProgEl[pIndex + 1]

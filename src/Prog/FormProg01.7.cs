@@ -1,6 +1,5 @@
 using System;
 using System.Windows.Forms;
-using rheaCommonLib;
 
 namespace galneTra.Prog
 {
@@ -157,7 +156,7 @@ namespace galneTra.Prog
             decimal durationTime = 0;
             // The duration and the first parameter are both read as seconds. Grams and millilitres
             // are derived from those seconds through the calibration factors.
-            if (what == eParametroAccensione.durata)
+            if (what == eParametroAccensione.duration)
             {
                 durationTime = this.getVMCDataFile().VMCSelections[selNum].getIgnitionDuration(accensioneNum).viewAs_sec();
             }
@@ -171,7 +170,7 @@ namespace galneTra.Prog
                 // In cc the raw stored value is shown and returned without conversion.
                 case eUnitaMisuraAccensione.cc:
                     ushort rawData = 0;
-                    if (what == eParametroAccensione.durata)
+                    if (what == eParametroAccensione.duration)
                     {
                         rawData = this.getVMCDataFile().VMCSelections[selNum].getIgnitionDuration(accensioneNum).viewAs_raw();
                     }

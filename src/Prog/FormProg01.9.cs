@@ -219,7 +219,7 @@ namespace galneTra.Prog
 
                 // Device IDs: a Base machine uses 1 + index, otherwise the group range 21 + index.
                 // For example, index 1 on a group machine gives device 22.
-                if (getVMCDataFile().VMCGen.getVMCType() == eVMCType.Base)
+                if (getVMCDataFile().VMCGen.getVMCType() == eVMCType.@base)
                 {
                     devID = (byte)(1 + myProgEl[GetIndexSelected()].ArrayIndex);
                 }

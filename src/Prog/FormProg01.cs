@@ -1,6 +1,5 @@
 using System;
 using System.Windows.Forms;
-using galneTra.RRDD;
 using System.ComponentModel;
 using System.Runtime.InteropServices;
 

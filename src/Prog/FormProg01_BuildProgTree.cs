@@ -1,5 +1,3 @@
-using galneTra.audit;
-using galneTra.device;
 using System;
 using System.Collections.Generic;
 using System.Windows.Forms;
@@ -99,19 +97,19 @@ namespace galneTra.Prog
             // translation that contains another "1", or none, produces a wrong or unchanged label.
             myProgEl[pIndex] = new ProgEl(0, "VMCPay_MassSetPrice", 0, 0,
                                           TRANSLATE(eMsgProg.MassSetPrice),
-                                          TRANSLATE(eMsgProg.MassSetPrice_Desc), 0, calvivelTypes.Constants.MAXUSHORTVALUE, ProgEl.eShow.action, false, pIndex);
+                                          TRANSLATE(eMsgProg.MassSetPrice_Desc), 0, Globals.MAXUSHORTVALUE, ProgEl.eShow.action, false, pIndex);
             treeViewProg.Nodes[L0].Nodes[L1].Nodes.Add(myProgEl[pIndex++].pNode);
             myProgEl[pIndex] = new ProgEl(0, "VMCPay_MassSetPrice", 0, 1,
                                           TRANSLATE(eMsgProg.MassSetPrice).Replace("1","2"),
-                                          TRANSLATE(eMsgProg.MassSetPrice_Desc).Replace("1", "2"), 0, calvivelTypes.Constants.MAXUSHORTVALUE, ProgEl.eShow.action, false, pIndex);
+                                          TRANSLATE(eMsgProg.MassSetPrice_Desc).Replace("1", "2"), 0, Globals.MAXUSHORTVALUE, ProgEl.eShow.action, false, pIndex);
             treeViewProg.Nodes[L0].Nodes[L1].Nodes.Add(myProgEl[pIndex++].pNode);
             myProgEl[pIndex] = new ProgEl(0, "VMCPay_MassSetPrice", 0, 2,
                                           TRANSLATE(eMsgProg.MassSetPrice).Replace("1", "3"),
-                                          TRANSLATE(eMsgProg.MassSetPrice_Desc).Replace("1", "3"), 0, calvivelTypes.Constants.MAXUSHORTVALUE, ProgEl.eShow.action, false, pIndex);
+                                          TRANSLATE(eMsgProg.MassSetPrice_Desc).Replace("1", "3"), 0, Globals.MAXUSHORTVALUE, ProgEl.eShow.action, false, pIndex);
             treeViewProg.Nodes[L0].Nodes[L1].Nodes.Add(myProgEl[pIndex++].pNode);
             myProgEl[pIndex] = new ProgEl(0, "VMCPay_MassSetPrice", 0, 3,
                                           TRANSLATE(eMsgProg.MassSetPrice).Replace("1", "4"),
-                                          TRANSLATE(eMsgProg.MassSetPrice_Desc).Replace("1", "4"), 0, calvivelTypes.Constants.MAXUSHORTVALUE, ProgEl.eShow.action, false, pIndex);
+                                          TRANSLATE(eMsgProg.MassSetPrice_Desc).Replace("1", "4"), 0, Globals.MAXUSHORTVALUE, ProgEl.eShow.action, false, pIndex);
             treeViewProg.Nodes[L0].Nodes[L1].Nodes.Add(myProgEl[pIndex++].pNode);
 
 

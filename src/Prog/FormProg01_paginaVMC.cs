@@ -145,6 +145,11 @@ namespace galneTra.Prog
             panelPlsWait.BringToFront();
             Application.DoEvents();
         }
+        private void showPleaseWait(eMsgProg msg)
+        {
+            labelPlsWait.Text = TRANSLATE(msg);
+            showPleaseWait(0);
+        }
         /// <summary>
         /// Blocks until the minimum visible time from showPleaseWait has passed, pumping messages
         /// every 80 ms so the window keeps repainting. If the deadline has already passed, the
