@@ -100,7 +100,6 @@ namespace galneTra
 
 			// The designer size is overridden by the configured screen size.
 			this.ClientSize = new System.Drawing.Size(VMCConfig.getScreenW(), VMCConfig.getScreenH());
-			this.webBrowserPage.Size = this.ClientSize;
 
 			Globals.form40LuceX2 = this;
 
@@ -464,7 +463,7 @@ namespace galneTra
 			{
 				bounds = new Rectangle(dirs.PB_posX, dirs.PB_posY, dirs.PB_dimX, dirs.PB_dimY);
 			}
-			progressBarSelection.Bounds = bounds;
+			progressBarSelection.Bounds = priv_keepOnScreen(bounds);
 			progressBarSelection.Value = 0;
 			progressBarSelection.Maximum = Math.Max(1, totalTimeMSec);
 		}
@@ -717,8 +716,18 @@ namespace galneTra
 			dirs.GetSugarBarInfo();
 			if (dirs.SB_dimX > 0 && dirs.SB_dimY > 0)
 			{
-				SugarBar.Bounds = new Rectangle(dirs.SB_posX, dirs.SB_posY, dirs.SB_dimX, dirs.SB_dimY);
+				SugarBar.Bounds = priv_keepOnScreen(new Rectangle(dirs.SB_posX, dirs.SB_posY, dirs.SB_dimX, dirs.SB_dimY));
 			}
+		}
+
+		/// <summary>
+		/// The defaults were drawn for 240x320: on a lower screen a control is moved up into it.
+		/// </summary>
+		private Rectangle priv_keepOnScreen(Rectangle r)
+		{
+			r.Y = Math.Max(0, Math.Min(r.Y, ClientSize.Height - r.Height));
+			r.X = Math.Max(0, Math.Min(r.X, ClientSize.Width - r.Width));
+			return r;
 		}
 
 		private static void priv_placeLabel(Label label, int x, int y, int w, int h, int fontDim, Color back, Color fore)
@@ -793,6 +802,7 @@ namespace galneTra
 			// 
 			// webBrowserPage
 			// 
+			this.webBrowserPage.Anchor = ((System.Windows.Forms.AnchorStyles)((((System.Windows.Forms.AnchorStyles.Top | System.Windows.Forms.AnchorStyles.Bottom) | System.Windows.Forms.AnchorStyles.Left) | System.Windows.Forms.AnchorStyles.Right)));
 			this.webBrowserPage.Location = new System.Drawing.Point(0, 0);
 			this.webBrowserPage.Name = "webBrowserPage";
 			this.webBrowserPage.ScrollBarsEnabled = false;
@@ -801,6 +811,7 @@ namespace galneTra
 			// 
 			// labelState
 			// 
+			this.labelState.Anchor = ((System.Windows.Forms.AnchorStyles)(((System.Windows.Forms.AnchorStyles.Top | System.Windows.Forms.AnchorStyles.Left) | System.Windows.Forms.AnchorStyles.Right)));
 			this.labelState.BackColor = System.Drawing.Color.White;
 			this.labelState.Font = new System.Drawing.Font("Tahoma", 10F, System.Drawing.FontStyle.Bold);
 			this.labelState.Location = new System.Drawing.Point(0, 0);
@@ -811,6 +822,7 @@ namespace galneTra
 			// 
 			// labelMessage
 			// 
+			this.labelMessage.Anchor = ((System.Windows.Forms.AnchorStyles)(((System.Windows.Forms.AnchorStyles.Top | System.Windows.Forms.AnchorStyles.Left) | System.Windows.Forms.AnchorStyles.Right)));
 			this.labelMessage.BackColor = System.Drawing.Color.White;
 			this.labelMessage.Font = new System.Drawing.Font("Tahoma", 10F, System.Drawing.FontStyle.Regular);
 			this.labelMessage.ForeColor = System.Drawing.Color.DarkRed;
@@ -822,6 +834,7 @@ namespace galneTra
 			// 
 			// labelPresel
 			// 
+			this.labelPresel.Anchor = ((System.Windows.Forms.AnchorStyles)(((System.Windows.Forms.AnchorStyles.Top | System.Windows.Forms.AnchorStyles.Left) | System.Windows.Forms.AnchorStyles.Right)));
 			this.labelPresel.BackColor = System.Drawing.Color.White;
 			this.labelPresel.Font = new System.Drawing.Font("Tahoma", 8F, System.Drawing.FontStyle.Regular);
 			this.labelPresel.Location = new System.Drawing.Point(10, 105);
@@ -873,6 +886,7 @@ namespace galneTra
 			this.BackColor = System.Drawing.Color.White;
 			this.ClientSize = new System.Drawing.Size(240, 320);
 			this.ControlBox = false;
+			this.Location = new System.Drawing.Point(0, 0);
 			this.Controls.Add(this.SugarBar);
 			this.Controls.Add(this.progressBarSelection);
 			this.Controls.Add(this.labelCredit);
@@ -885,6 +899,7 @@ namespace galneTra
 			this.MaximizeBox = false;
 			this.MinimizeBox = false;
 			this.Name = "Form40LuceX2";
+			this.StartPosition = System.Windows.Forms.FormStartPosition.Manual;
 			this.Text = "Form40LuceX2";
 			this.TopMost = true;
 			this.ResumeLayout(false);

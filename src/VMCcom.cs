@@ -1777,7 +1777,7 @@ namespace galneTra
                                           // a volte blocca il driver di comunicazione
             serialTouch.RtsEnable = false;
             serialTouch.Open();
-            serialTouch.ReadExisting();
+            if (serialTouch.BytesToRead > 0) serialTouch.ReadExisting();
             EnableCommTouch();
             
             string COMMCPU_COMPORT_VALUE = "COM2";
@@ -1880,7 +1880,7 @@ namespace galneTra
         {
             CommCPUEnableFlag = 1;
             serialCPU.Open();
-            serialCPU.ReadExisting();
+            if (serialCPU.BytesToRead > 0) serialCPU.ReadExisting();
             CommunicationCPUStatus = Comm_CPU_Free;
             CommCPUidleCounter = (Int16)IntervalCommandCPUCheckStatus;
             return 0;
@@ -1893,7 +1893,7 @@ namespace galneTra
         {
             CommCPUEnableFlag = 0;
             ClearCommunicationStatus();
-            serialCPU.ReadExisting();
+            if (serialCPU.BytesToRead > 0) serialCPU.ReadExisting();
             serialCPU.Close();
             return 0;
         }
@@ -2087,7 +2087,7 @@ namespace galneTra
         public byte EnableCommTouch()
         {
             CommTouchEnableFlag = 1;
-            serialTouch.ReadExisting();
+            if (serialTouch.BytesToRead > 0) serialTouch.ReadExisting();
             return 0;
 
         }

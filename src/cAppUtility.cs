@@ -815,14 +815,14 @@ namespace galneTra
     }
 
     /// <summary>
-    /// Key codes as VMCstatus.Kpressed holds them.
+    /// Key codes as VMCstatus.Kpressed holds them (VMCstatus.KpressedVal*).
     /// </summary>
     public enum KP
     {
         B0_NO_VALUE = 0,
-        B1_PROGRAMMING = 1,
-        B10_PLUS_TEN = 10,
-        B11_XDATAAUDIT = 11
+        B1_PROGRAMMING = VMCstatus.KpressedValProg,
+        B10_PLUS_TEN = VMCstatus.KpressedValFreeVend,
+        B11_XDATAAUDIT = VMCstatus.KpressedValShowDataAudit
     }
 
     /// <summary>

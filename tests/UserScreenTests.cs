@@ -104,6 +104,7 @@ public class UserScreenTests : IDisposable
         Assert.Equal(new[] { 'V', 'S' }, commands.FindAll(c => c == 'V' || c == 'S'));
         Assert.Equal(Money(50), Shown("labelPrice"));
         Assert.Equal("Coffee", Shown("labelMessage"));
+        Assert.Equal(Globals.getLocale().msg(eMsgSta.PrepDrinkStatus), Shown("labelState"));
 
         Assert.True(TickUntil(() => Globals.getVMCStatus().SelectionStatus == VMCstatus.SelectionStatusNoSel), Diag());
         ProgressBar progress = (ProgressBar)screen.Controls["progressBarSelection"];
