@@ -258,7 +258,7 @@ namespace galneTra
         /// folder, each kept as .old the way VMCdataFile.save keeps it. Other files overwrite their
         /// target; folders are copied over theirs.
         /// </summary>
-        private void install(Update u)
+        private static void install(Update u)
         {
             if (u.isSettings)
             {

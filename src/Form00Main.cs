@@ -279,6 +279,7 @@ namespace galneTra
 				//Last chance to check if VMC.DA2 is currently missing... 
 				if (getVMCDataFile().getLastLoadErrorCode() == 0)
 				{
+					if (initErrorCode == 1) initErrorCode = 0;   // 1 means only the settings file failed, and it is now loaded
 					break;
 				}
 				else

@@ -97,6 +97,7 @@ namespace galneTra
             this.MaximizeBox = false;
             this.MinimizeBox = false;
             this.Name = "FormDebugCOM";
+            this.StartPosition = System.Windows.Forms.FormStartPosition.Manual;
             this.Text = "FormDebugCOM";
             this.TopMost = true;
             this.Closing += new System.ComponentModel.CancelEventHandler(this.FormDebugCOM_Closing);

@@ -29,10 +29,10 @@ install -D -m755 "$ROOT/stubs/svchost1/svchost1.sh" /Windows/svchost1.exe \
     || say "cannot install /Windows/svchost1.exe (needs root): a restart of galneTra will fail"
 
 # ---- runtime folders, beside run/bin ----
-mkdir -p "$RUN/calvivelData" "$RUN/calvivelMessages" "$RUN/calvivelDataAudit" "$RUN/calvivelGUI/web"
-if ! compgen -G "$RUN/calvivelData/*.da2" >/dev/null && compgen -G "$ROOT/src/calvivelData/*.da2" >/dev/null; then
-    cp "$ROOT"/src/calvivelData/*.da2 "$RUN/calvivelData/"   # saved settings survive restarts
+if [ ! -d "$RUN/calvivelData" ]; then   # only when first laid out: saved (or removed) settings stay
+    mkdir -p "$RUN/calvivelData" && cp "$ROOT"/src/calvivelData/*.da2 "$RUN/calvivelData/"
 fi
+mkdir -p "$RUN/calvivelMessages" "$RUN/calvivelDataAudit" "$RUN/calvivelGUI/web"
 for d in calvivelMessages calvivelGUI rheaCustomization; do
     [ -d "$ROOT/src/$d" ] && mkdir -p "$RUN/$d" && cp -rn "$ROOT/src/$d/." "$RUN/$d/"
 done
