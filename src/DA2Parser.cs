@@ -441,7 +441,7 @@ namespace galneTra
 
             /// <summary>
             /// The accepted grammar is a run of name = value ; entries. A name starts with a
-            /// letter, and a value is a quoted string, "?" or unsigned digits. The first error
+            /// letter or a digit ("24H"), and a value is a quoted string, "?" or unsigned digits. The first error
             /// stops parsing and returns a message with its position. Running out of text in the
             /// middle of an entry just ends the loop without an error.
             /// </summary>
@@ -463,7 +463,8 @@ namespace galneTra
                     int i_start = i;
                     char ch = sXML[i];
                     if (((ch >= 'a') && (ch <= 'z')) ||
-                       ((ch >= 'A') && (ch <= 'Z')))
+                       ((ch >= 'A') && (ch <= 'Z')) ||
+                       ((ch >= '0') && (ch <= '9')))
                     {
                         // ok continuo a macinare caratteri finchè non trovo uno spazio, oppure "="
                         i++;

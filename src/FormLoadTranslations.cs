@@ -77,6 +77,7 @@ namespace galneTra
             this.MaximizeBox = false;
             this.MinimizeBox = false;
             this.Name = "FormLoadTranslations";
+            this.StartPosition = System.Windows.Forms.FormStartPosition.Manual;
             this.TopMost = true;
             this.pnlTop.ResumeLayout(false);
             this.ResumeLayout(false);

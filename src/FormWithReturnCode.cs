@@ -9,6 +9,15 @@ namespace galneTra
 	{
 		private eFormRetCode formBase_ReturnCode;
 
+		/// <summary>
+		/// Every screen fills the display from its top-left corner, as on the device.
+		/// </summary>
+		public FormWithReturnCode()
+		{
+			StartPosition = FormStartPosition.Manual;
+			Location = new System.Drawing.Point(0, 0);
+		}
+
 		public eFormRetCode getRetCode()
 		{
 			return formBase_ReturnCode;

@@ -25,6 +25,7 @@ namespace galneTra
         public static Form40LuceX2 form40LuceX2 = null;
         public static galneTra.Prog.FormProg03Descaling formDescaling = null;
         public static StatoSelezioniSnack statoSelezioniSnack = new StatoSelezioniSnack();
+        public static OSMemoryInformation osMemoryInformation = new OSMemoryInformation();
         public const byte PRIMA_SELEZIONE_SNACK = (byte)'A';
         /// <summary>
         /// Byte 3 of the board's X reply on success.
@@ -105,6 +106,8 @@ namespace galneTra
                 retCode = 5;
             }
 
+            vmcDataFile.GenerateJsFileWithSelInfo();
+            vmcDataFile.GenerateJsFileWithStatisticSales();
 
             // only from FW 3.10
             if(vmcDataFile.VMCGen.FileVersion < 2) {

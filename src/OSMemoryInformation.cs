@@ -88,6 +88,7 @@ namespace galneTra
         //*************************************************************************************
         private void doLogToFile(string whatToLog)
         {
+            Globals.DEBUGMSG(whatToLog != "" ? whatToLog : getInfoAsString());
         }
         //*************************************************************************************
         private bool wasASignificativeUpdate()

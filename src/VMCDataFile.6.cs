@@ -407,7 +407,7 @@ namespace galneTra
             xmlToSend.parseXMLFromFile(getCurrentDa2FilePathAndName());
             string sCompleteXml = xmlToSend.getDA2AsXMLString(true, "\r");
             //
-            priv_sendXMLToTMON(sCompleteXml, "<rheavendorsVMCSettings>", "</rheavendorsVMCSettings>", true);
+            priv_sendXMLToTMON(sCompleteXml, "<quaradexVMCSettings>", "</quaradexVMCSettings>", true);
         }
         public void TMON_answer_SELECTION(Byte selNum)
         {
@@ -435,14 +435,14 @@ namespace galneTra
             //
             xmlThis.parseXMLFromFile(this.getCurrentDa2FilePathAndName());
             lowerExpected += "<?xml version=\"1.0\"?>\r";
-            lowerExpected += "<rheavendorsVMCSettings>\r";
+            lowerExpected += "<quaradexVMCSettings>\r";
             for (Int32 i = start; i <= end; i++)
             {
                 // Each selection is requested with a "?" value, which
                 // resolveQuestionMarkUsingThisOne fills from the current settings file.
                 lowerExpected += "<VMCSel S=\"" + (i + 1) + "\">?</VMCSel>\r";
             }
-            lowerExpected += "</rheavendorsVMCSettings>\r";
+            lowerExpected += "</quaradexVMCSettings>\r";
             //
             DA2Parser xmlToSend = new DA2Parser();
             xmlToSend.parseXMLFromString(lowerExpected);
@@ -509,7 +509,7 @@ namespace galneTra
             // just before it.
             string sFirstPart = xml_string.Substring(0, EndPos);
             sFirstPart += "<CRC>c=" + sCRC + ";</CRC>\r";
-            xml_string = sFirstPart + "</rheavendorsVMCSettings>\r";
+            xml_string = sFirstPart + "</quaradexVMCSettings>\r";
             //
             Globals.DEBUGMSG("VMCDataFile::priv_sendXMLToTMON (KP): Begin\nkeyStart=" + keyS + "keyEnd=" + keyE + " " + InitPos + "," + EndPos + " CRC=" + sCRC);
             //
@@ -574,7 +574,7 @@ namespace galneTra
                     Globals.DEBUGMSG("TMON_parse_XML_received: ERR => " + res);
                     return res;
                 }
-                this.priv_sendXMLToTMON(da2Received.getDA2AsXMLString(true, "\r"), "<rheavendorsVMCSettings>", "</rheavendorsVMCSettings>", true);
+                this.priv_sendXMLToTMON(da2Received.getDA2AsXMLString(true, "\r"), "<quaradexVMCSettings>", "</quaradexVMCSettings>", true);
                 bSendBackDataToTMON = true;
 
                 Globals.DEBUGMSG("TMON_parse_XML_received: an xml need to be sent back to TMON");

@@ -1019,7 +1019,7 @@ namespace galneTra
                     RxTimeoutCPU--;
                     if (RxTimeoutCPU == 0)
                     {
-                        if (RequestInitialParameter > 2)
+                        if (RequestInitialParameter > 2 && RequestInitialParameter < 7)
                         {
                             RequestInitialParameter = 7;
                             EndCommandCPU();
@@ -1794,6 +1794,7 @@ namespace galneTra
             myInterruptTimer = new System.Windows.Forms.Timer();
             myInterruptTimer.Interval = 100;
             myInterruptTimer.Tick += new EventHandler(myInterruptTimerTick);
+            myInterruptTimer.Tick += delegate { Globals.osMemoryInformation.update(Globals.getTimeNowMSec()); };
             myInterruptTimer.Enabled = true;
         }
 

@@ -991,6 +991,7 @@ namespace galneTra
             UpdateDACounters(getVMCDataFile().isNowHappyHour);
 
             counterFile_serializeAndWrite();
+            getVMCDataFile().GenerateJsFileWithStatisticSales();
         }
 
         VMCdataFile getVMCDataFile()

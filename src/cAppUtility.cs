@@ -831,7 +831,7 @@ namespace galneTra
     public static class NeoVMCDim
     {
         public const byte SELECTION_TYPE_TESTINDIVIDUAL = VMCstatus.SelectionTypeDeviceTest;
-        public const byte SELECTION_TYPE_Test = VMCstatus.SelectionTypeTestVend;
+        public const byte SELECTION_TYPE_Test = VMCstatus.SelectionTypeWashingManual;
         public const byte SELECTION_TYPE_Bingo_BIT4 = 0x10;
         public const byte SELECTION_TYPE_COFFEE_GRINDER = 14;
         public const byte BYTE_NOT_USED = 255;
@@ -839,9 +839,9 @@ namespace galneTra
         public const byte BYTE_PRESEL_PLASTIC_CUP = 2;
         public const byte RequestPrinter_MoreToSend = 1;
         public const byte RequestPrinter_SentAll = 2;
-        public const byte VMC_REQUEST_TMON_READ_MSG_Layout = 1;
-        public const byte VMC_REQUEST_TMON_WRITE_MSG = 2;
-        public const byte VMC_REQUEST_TMON_READ_MSG_SELECTIONS_Layout = 3;
+        public const byte VMC_REQUEST_TMON_READ_MSG_Layout = VMCstatus.TMON_CPU_request_READ_XML_ALL_SEL;
+        public const byte VMC_REQUEST_TMON_WRITE_MSG = VMCstatus.TMON_CPU_request_WRITE_XML;
+        public const byte VMC_REQUEST_TMON_READ_MSG_SELECTIONS_Layout = VMCstatus.TMON_CPU_request_READ_XML_SINGLE_SEL;
         public const byte VMC_Err_In_AP = 1;
         public const byte XTRA_STATUS_ON_IF_DEFINED = VMCstatus.XtraStatus_Ready;
     }

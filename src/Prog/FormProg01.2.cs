@@ -559,6 +559,8 @@ namespace galneTra.Prog
 							this.Refresh();
 
 							getVMCCom().RequestInitialParameter = 0;
+							// showPleaseWait left the form disabled, and a disabled form does not close.
+							Enabled = true;
 							closeWithRetCode(eFormRetCode.FORCE_RESTART);
 						}
 						break;

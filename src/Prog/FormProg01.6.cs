@@ -166,20 +166,15 @@ namespace galneTra.Prog
 				}
 
 
-				// The airbreak temperature node exists only for the LuceZeroIH model code and
-				// shifts the following nodes in the same way.
-				if (getVMCDataFile().isVMCModelCode_LuceZeroIH() == true)
-				{
-					///<summary>
-					/// ProgEl[TAGINDEX_OPZIONI_ADV + 4]
-					/// Node:			Temperatura airbreak					
-					/// Context:		VMCAdv
-					/// VarName:		TemperatureAirbreak
-					/// VarByte + 
-					///				[temperatura in gradi]			
-					///<summary>
-					getVMCDataFile().VMCAdv.TemperatureAirbreak = (byte)(myProgEl[pIndex++].value);
-				}
+				///<summary>
+				/// ProgEl[TAGINDEX_OPZIONI_ADV + 4]
+				/// Node:			Temperatura airbreak					
+				/// Context:		VMCAdv
+				/// VarName:		TemperatureAirbreak
+				/// VarByte + 
+				///				[temperatura in gradi]			
+				///<summary>
+				getVMCDataFile().VMCAdv.TemperatureAirbreak = (byte)(myProgEl[pIndex++].value);
 
 
 				///<summary>

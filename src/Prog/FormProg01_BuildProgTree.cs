@@ -1086,6 +1086,11 @@ namespace galneTra.Prog
                                           "Auto Restart", "Auto Restart: 0=Disabled, 1=Enabled", 0, 1, ProgEl.eShow.numericUpDown, false, pIndex);
             treeViewProg.Nodes[L0].Nodes.Add(myProgEl[pIndex++].pNode);
             L1++;
+            TAGINDEX_MACHINE_UID = pIndex;
+            myProgEl[pIndex] = new ProgEl(getVMCDataFile().VMCxxx.MachineUniqueStringIdentifier, "VMCxxx_MachineUniqueStringIdentifier", 0, 0,
+                                          "Machine UID", "Machine identification string", 0, 0, ProgEl.eShow.message, false, pIndex);
+            treeViewProg.Nodes[L0].Nodes.Add(myProgEl[pIndex++].pNode);
+            L1++;
             TAGINDEX_FCONVP_START = pIndex;
             treeViewProg.Nodes[L0].Nodes.Add(TRANSLATE(eMsgProg.ConvFactor_Prod_Title));
             TempByte = 0;

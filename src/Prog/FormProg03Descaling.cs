@@ -449,7 +449,7 @@ namespace galneTra.Prog
             this.TimeRemain.BorderStyle = System.Windows.Forms.BorderStyle.None;
             this.TimeRemain.Enabled = false;
             this.TimeRemain.Font = new System.Drawing.Font("Tahoma", 12F, System.Drawing.FontStyle.Bold);
-            this.TimeRemain.ForeColor = System.Drawing.SystemColors.InactiveBorder;
+            this.TimeRemain.ForeColor = System.Drawing.SystemColors.GrayText;
             this.TimeRemain.Location = new System.Drawing.Point(33, 167);
             this.TimeRemain.Name = "TimeRemain";
             this.TimeRemain.Size = new System.Drawing.Size(300, 26);
@@ -464,7 +464,7 @@ namespace galneTra.Prog
             this.ButtonBar.BorderStyle = System.Windows.Forms.BorderStyle.None;
             this.ButtonBar.Enabled = false;
             this.ButtonBar.Font = new System.Drawing.Font("Tahoma", 14F, System.Drawing.FontStyle.Bold);
-            this.ButtonBar.ForeColor = System.Drawing.SystemColors.InactiveBorder;
+            this.ButtonBar.ForeColor = System.Drawing.SystemColors.GrayText;
             this.ButtonBar.Location = new System.Drawing.Point(33, 216);
             this.ButtonBar.Name = "ButtonBar";
             this.ButtonBar.Size = new System.Drawing.Size(300, 29);
@@ -487,6 +487,7 @@ namespace galneTra.Prog
             this.AutoScaleMode = System.Windows.Forms.AutoScaleMode.None;
             this.ClientSize = new System.Drawing.Size(320, 240);
             this.ControlBox = false;
+            this.Location = new System.Drawing.Point(0, 0);
             this.Controls.Add(this.Progress);
             this.Controls.Add(this.ButtonBar);
             this.Controls.Add(this.TimeRemain);
@@ -495,6 +496,7 @@ namespace galneTra.Prog
             this.MaximizeBox = false;
             this.MinimizeBox = false;
             this.Name = "FormProg03Descaling";
+            this.StartPosition = System.Windows.Forms.FormStartPosition.Manual;
             this.Text = "FormProg03Descaling";
             this.TopMost = true;
             this.Load += new System.EventHandler(this.FormProg03Descaling_Load);

@@ -90,11 +90,12 @@ namespace BoardStandIn
             if (verbose) Program.Log("COM2 -> " + (char)f[1] + " " + Program.Hex(f));
             if (Sum(f, f.Length - 1) != f[f.Length - 1])
                 Program.Log("COM2: bad checksum in '" + (char)f[1] + "' frame (answered anyway)");
+            if (m.Muted) return;   // typed mute: CpuBoard.Background.cs
             lock (m)
             {
                 switch ((char)f[1])
                 {
-                    case 'R': Send(StatusBody(f)); break;
+                    case 'R': DescalingBeforeStatus(); m.AuditFold(); VendBeforeStatus(f); Send(StatusBody(f)); break;
                     case 'F': m.CurrentForm = f[3]; Send(Y); break;
                     case 'P': Send(InitialParametersReply()); break;
                     case 'p': StoreEvaParams(f); StorePrices(f, 61, 0); Send(Y); break;
@@ -111,6 +112,12 @@ namespace BoardStandIn
                         break;
                     case 'C': SetClock(f); Send(Y); break;
                     case 'G': HandleG(f); break;
+                    case 'X': HandleX(f); break;
+                    case 'V': HandleSellRequest(f); break;
+                    case 'v': HandleSellRequestCheck(f); break;
+                    case 'J': HandleSellRequestDeny(f); break;
+                    case 'S': HandleStartSelection(f); break;
+                    case 'K': HandleWarmup(f); break;
                     default:
                         Program.Log("COM2: command '" + (char)f[1] + "' not handled by the stand-in yet, answered 'N'");
                         Send((byte)'N');
@@ -215,6 +222,7 @@ namespace BoardStandIn
             switch (f[3])
             {
                 case 0x03: Send(0x03); break;    // additional init params: reply ignored
+                case 0x01: Send(SnackReply()); break;   // snack availability: CpuBoard.Background.cs
                 case 0x02:                       // price list [4] (0-3): [2]=2, [3]=list, [4]=n, u16 prices
                     {
                         int l = f[4] & 3;
@@ -241,7 +249,9 @@ namespace BoardStandIn
         {
             switch (f[3])
             {
-                case 12: Send(12, 0, 0); break;   // Xtra units connected: [4] mask, none
+                case 12: Send(12, 0, m.XtraMask); break;   // Xtra units connected: [4] mask
+                case 16: case 17: case 18: HandleTmonG(f); break;   // TMON: CpuBoard.Background.cs
+                case 2: case 3: case 4: case 8: case 11: case 13: case 19: case 20: HandleAuditG(f); break;   // CpuBoard.Audit.cs
                 default:
                     Program.Log("COM2: G type " + f[3] + " not handled by the stand-in yet, answered 'N'");
                     Send((byte)'N');

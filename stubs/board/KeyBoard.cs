@@ -13,7 +13,7 @@ using System.Threading;
 
 namespace BoardStandIn
 {
-    class KeyBoard
+    partial class KeyBoard
     {
         readonly Pty port;
         readonly bool verbose;
@@ -51,7 +51,7 @@ namespace BoardStandIn
             {
                 case 'P': SendFrame('P', 1, 0, 24, 0); break;   // version 1.0, 24 pads
                 case 'I':
-                    if (f.Length >= 8) { LedA = f[3]; LedB = f[4]; LedC = f[5]; LedState = f[6]; }
+                    if (f.Length >= 8) { LedA = f[3]; LedB = f[4]; LedC = f[5]; LedState = f[6]; ShowLeds(); }
                     break;
                 default:
                     Program.Log("COM4: frame '" + (char)f[1] + "' not handled by the stand-in");

@@ -26,6 +26,13 @@ namespace BoardStandIn
   price S C [L]   selection S costs C cents in price list L (0-3; default all) on the board, and
                   the board asks the program to read its prices (R byte 27 bit 7 until U)
   rbyte I [V]     R reply byte I (2-31) is always V; without V the override is removed
+  descaling       start a descaling cycle (state 21; buttons: key 1 / key 13 with 600 ms)
+  refuse N        the board refuses selection N (again: accepts it; 'refuse 0' accepts all)
+  cashless N      credit N cents on a cashless key (each vend approved 1 s later: V answer 'W')
+  door CODE [ID]  an RFID card asks to open the door (R message 'E'); type CODE on the keys
+  sales           the board's own sales counters per selection
+" + AuditCommands.Help + @"
+" + BackgroundCommands.Help + @"
   status          show the board's state
   help            this text
   quit            stop the stand-in";
@@ -136,6 +143,10 @@ namespace BoardStandIn
                         }
                         return w.Length > 2 ? "R byte " + i + " = " + Arg(w, 2, 0) : "R byte " + i + " back to the board's value";
                     }
+                case "descaling": lock (m) return m.DescalingStart();
+                case "mute": case "unmute": case "snack": case "tmon": return BackgroundCommands.Run(w, m);   // CpuBoard.Background.cs
+                case "coin": case "tubes": case "xtra": return AuditCommands.Command(w, m);   // CpuBoard.Audit.cs
+                case "refuse": case "cashless": case "door": case "sales": return VendCommands.Run(w, m);
                 case "status":
                     lock (m)
                         return string.Format("state {0}, credit {1}, form {2}, EVA {3}/{4}/{5}, {6} selection names, LEDs {7:X2} {8:X2} {9:X2}, clock {10:yyyy-MM-dd HH:mm:ss}, list 0 prices {11}",

@@ -121,7 +121,7 @@ namespace calvivelVMSerial
     /// </summary>
     public enum E_GetTypes
     {
-        Stampa_Stampa = galneTra.VMCcom.CommandCPUGettType_PrintDataAudit
+        Stampa_Stampa = galneTra.VMCcom.CommandCPUGettType_CoinMechTubes
     }
 
     /// <summary>
