@@ -392,7 +392,7 @@ namespace galneTra
 
 			if (getVMCCom().serialTouch != null)
 			{
-				getVMCCom().serialTouch.ReadExisting();
+				if (getVMCCom().serialTouch.BytesToRead > 0) getVMCCom().serialTouch.ReadExisting();
 				getVMCCom().serialTouch.Close();
 			}
 

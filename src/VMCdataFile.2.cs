@@ -440,21 +440,21 @@ namespace galneTra
 		/// <summary>
 		/// A tag only matches at the start of an item: after ';', after a space, or at position 0.
 		/// This keeps "P1=" from matching inside "SP1=". The return value is the index of the tag
-		/// itself.
+		/// itself. Position 0 comes first, so a repeated key (the G entries) is found in order.
 		/// </summary>
 		private int priv_findTagInString(string sXML, string tagVal)
 		{
-			int i = sXML.IndexOf(";" + tagVal);
+			int i = sXML.IndexOf(tagVal);
+			if (i == 0)
+				return 0;
+
+			i = sXML.IndexOf(";" + tagVal);
 			if (i >= 0)
 				return i + 1;
 
 			i = sXML.IndexOf(" " + tagVal);
 			if (i >= 0)
 				return i + 1;
-
-			i = sXML.IndexOf(tagVal);
-			if (i == 0)
-				return 0;
 
 			return -1;
 		}

@@ -831,7 +831,7 @@ namespace galneTra
     public static class NeoVMCDim
     {
         public const byte SELECTION_TYPE_TESTINDIVIDUAL = VMCstatus.SelectionTypeDeviceTest;
-        public const byte SELECTION_TYPE_Test = VMCstatus.SelectionTypeWashingManual;
+        public const byte SELECTION_TYPE_Test = VMCstatus.SelectionTypeTestVend;
         public const byte SELECTION_TYPE_Bingo_BIT4 = 0x10;
         public const byte SELECTION_TYPE_COFFEE_GRINDER = 14;
         public const byte BYTE_NOT_USED = 255;

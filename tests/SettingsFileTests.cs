@@ -37,7 +37,7 @@ public class SettingsFileTests : IDisposable
         Directory.Delete(root, true);
     }
 
-    private static string priv_shippedSettingsFile([CallerFilePath] string thisFile = "")
+    internal static string priv_shippedSettingsFile([CallerFilePath] string thisFile = "")
     {
         return Path.Combine(Path.GetDirectoryName(thisFile), "..", "src", "calvivelData", "VMC.da2");
     }

@@ -27,7 +27,7 @@ public class UserScreenTests : IDisposable
         "<VMCSel>ST=0;FN=\"Milk\";DN=\"Milk\";P1=60;NI=1;<I>X=1;D=0;T=30;V=0;Y=0;Z=0;</I></VMCSel>\r\n" +
         "</quaradexVMCSettings>\r\n";
 
-    private const BindingFlags ANY = BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.Static;
+    internal const BindingFlags ANY = BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.Static;
     private const byte COMM_CPU_RX = 2;
 
     private readonly string root = Path.Combine(Path.GetTempPath(), "user" + Guid.NewGuid().ToString("N"));
@@ -35,8 +35,6 @@ public class UserScreenTests : IDisposable
     private readonly Line touchLine = new Line();
     private readonly VMCcom com;
     private readonly Form40LuceX2 screen;
-    private readonly MethodInfo interruptTick = typeof(VMCcom).GetMethod("myInterruptTimerTick", ANY);
-    private readonly FieldInfo commStatus = typeof(VMCcom).GetField("CommunicationCPUStatus", ANY);
 
     // The board's side.
     private readonly List<char> commands = new List<char>();
@@ -48,19 +46,38 @@ public class UserScreenTests : IDisposable
 
     public UserScreenTests()
     {
+        InitMachine(root);
+        com = NewComOnLines(cpuLine, touchLine);
+
+        Globals.getVMCStatus().InitDefaultSugar();
+        screen = new Form40LuceX2();
+        Globals.pushForm(screen, eFormID.user);
+    }
+
+    /// <summary>
+    /// A machine in the folder root with the settings SETTINGS (or settings), loaded by Globals.init.
+    /// </summary>
+    internal static void InitMachine(string root, string settings = SETTINGS)
+    {
         Directories dirs = Globals.getDirectories();
         dirs.parentRoot = root;
         dirs.dataFileDirectoryPath = Path.Combine(root, "calvivelData");
         dirs.dataAuditDirectoryPath = Path.Combine(root, "calvivelDataAudit");
         Directory.CreateDirectory(dirs.dataFileDirectoryPath);
-        File.WriteAllText(Path.Combine(dirs.dataFileDirectoryPath, "VMC.da2"), SETTINGS);
+        File.WriteAllText(Path.Combine(dirs.dataFileDirectoryPath, "VMC.da2"), settings);
 
         // VMCcom cannot open COM2/COM4 here, so init leaves it out; it is built below on the
         // loopback lines instead.
         Globals.init();
         Assert.Equal(0, Globals.getVMCDataFile().getLastLoadErrorCode());
+    }
 
-        com = (VMCcom)FormatterServices.GetUninitializedObject(typeof(VMCcom));
+    /// <summary>
+    /// The program's VMCcom on the two loopback lines, made Globals' own.
+    /// </summary>
+    internal static VMCcom NewComOnLines(Line cpuLine, Line touchLine)
+    {
+        VMCcom com = (VMCcom)FormatterServices.GetUninitializedObject(typeof(VMCcom));
         try
         {
             // Runs the field initialisers; InitCom then fails to open COM4.
@@ -75,10 +92,7 @@ public class UserScreenTests : IDisposable
         com.CommCPUEnableFlag = 1;
         com.CommTouchEnableFlag = 1;
         typeof(Globals).GetField("vmcCom", ANY).SetValue(null, com);
-
-        Globals.getVMCStatus().InitDefaultSugar();
-        screen = new Form40LuceX2();
-        Globals.pushForm(screen, eFormID.user);
+        return com;
     }
 
     public void Dispose()
@@ -189,13 +203,23 @@ public class UserScreenTests : IDisposable
     /// </summary>
     private void Tick()
     {
-        interruptTick.Invoke(com, new object[] { null, null });
-        touchLine.Drain();
-        if ((byte)commStatus.GetValue(com) == COMM_CPU_RX)
+        TickCom(com, cpuLine, touchLine, frame =>
         {
-            byte[] frame = cpuLine.ReadFrame();
             commands.Add((char)frame[1]);
-            cpuLine.Send(Reply(frame));
+            return Reply(frame);
+        });
+    }
+
+    /// <summary>
+    /// One 100 ms tick of com; a frame it has just sent on cpuLine gets board's reply.
+    /// </summary>
+    internal static void TickCom(VMCcom com, Line cpuLine, Line touchLine, Func<byte[], byte[]> board)
+    {
+        typeof(VMCcom).GetMethod("myInterruptTimerTick", ANY).Invoke(com, new object[] { null, null });
+        touchLine.Drain();
+        if ((byte)typeof(VMCcom).GetField("CommunicationCPUStatus", ANY).GetValue(com) == COMM_CPU_RX)
+        {
+            cpuLine.Send(board(cpuLine.ReadFrame()));
         }
     }
 
@@ -248,7 +272,7 @@ public class UserScreenTests : IDisposable
         return WithChecksum(r);
     }
 
-    private static byte[] WithChecksum(byte[] frame)
+    internal static byte[] WithChecksum(byte[] frame)
     {
         byte sum = 0;
         for (int i = 0; i < frame.Length - 1; i++)
@@ -263,7 +287,7 @@ public class UserScreenTests : IDisposable
     /// A serial line: a connected pair of loopback sockets. Port is a System.IO.Ports.SerialPort
     /// made open on the program's end, so that VMCcom's own reads and writes go through it.
     /// </summary>
-    private sealed class Line : IDisposable
+    internal sealed class Line : IDisposable
     {
         public readonly SerialPort Port;
         private readonly Socket program;

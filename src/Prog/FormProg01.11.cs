@@ -362,6 +362,10 @@ namespace galneTra.Prog {
                                 treeViewProg.Focus();
                                 treeViewEvent();
                             } else if (nuovoNumAccensioni < vecchioNumAccens) { // rimozione
+                                // As for adding: the other nodes are saved with the old count.
+                                myProgEl[GetIndexSelected()].value = vecchioNumAccens;
+                                SaveNodesVal();
+                                myProgEl[GetIndexSelected()].value = nuovoNumAccensioni;
                                 int locNumAccens = getVMCDataFile().VMCSelections[iSelNum].NumAccensioni;
                                 Globals.DEBUGMSG("Remove accensione. Sel=" + (iSelNum+1).ToString() + ", accensione=" + locNumAccens.ToString());
                                 int saveSelectedIndex = this.GetIndexSelected();

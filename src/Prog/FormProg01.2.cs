@@ -378,6 +378,9 @@ namespace galneTra.Prog
 										{
 											Globals.DEBUGMSG("KeyHandler MVCSelections_ to button click");
 											paramButton_Click(null, null);
+											// Clears the key so the same press does not remove a second
+											// ignition on the next tick.
+											getVMCStatus().Kpressed = (int)KP.B0_NO_VALUE;
 										}
 									}
 						}

@@ -673,8 +673,7 @@ namespace galneTra.Prog
                 labelParamDescSet(TRANSLATE(eMsgProg.DeviceTestInitializing), false);
 
                 // Indexes from NumMixers up are CNTR devices, numbered from 0x5B. For example,
-                // with 3 mixers index 4 gives 0x5C. Lower indexes are the mixer number itself,
-                // washed with its hot valve by the washing test frame (type 254).
+                // with 3 mixers index 4 gives 0x5C. Lower indexes are the mixer number itself.
                 if (myProgEl[GetIndexSelected()].ArrayIndex >= getVMCDataFile().VMCGen.NumMixers) // valvole + mixers comandati da CNTR
                 {
                     indexCNTRDevice = (byte)(0x5B + (myProgEl[GetIndexSelected()].ArrayIndex - getVMCDataFile().VMCGen.NumMixers));
@@ -684,7 +683,6 @@ namespace galneTra.Prog
                 {
                     indexMix = (byte)(myProgEl[GetIndexSelected()].ArrayIndex);
                     getVMCCom().runDeviceTest(indexMix, NUM_EVENTS_TO_DISPLAY, 0x00, 0x00);
-                    getVMCStatus().SelectionType = VMCstatus.SelectionTypeWashingManual;
                 }
 
                 timerTask.setWhat(FormProg01.TimerTask.eTask.Washing);

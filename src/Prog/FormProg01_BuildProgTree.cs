@@ -835,10 +835,11 @@ namespace galneTra.Prog
             treeViewProg.Nodes.Add(TRANSLATE(eMsgProg.WashingTitle));
             L1 = 0;
             // One washing action per bag-in-box. The index L1 + 1 is the 1-based box number, with
-            // the box name as description.
+            // the box name as description; the subindex counts after the mixers, as the washing
+            // action reads it (bag-in-box i is CNTR device 0x5B + i).
             for (i = 0; i < getVMCDataFile().VMCGen.NumBagBoxes; i++)
             {
-                myProgEl[pIndex] = new ProgEl(0, "Washing", (byte)(L1 + 1), (byte)L1, TRANSLATE(eMsgProg.DeviceNameBagInBoxShort) + (i + 1).ToString(), getVMCDataFile().VMCGen.BagBoxesName[i], 0, 0, ProgEl.eShow.action, false, pIndex);
+                myProgEl[pIndex] = new ProgEl(0, "Washing", (byte)(L1 + 1), (byte)(getVMCDataFile().VMCGen.NumMixers + L1), TRANSLATE(eMsgProg.DeviceNameBagInBoxShort) + (i + 1).ToString(), getVMCDataFile().VMCGen.BagBoxesName[i], 0, 0, ProgEl.eShow.action, false, pIndex);
                 treeViewProg.Nodes[L0].Nodes.Add(myProgEl[pIndex++].pNode);
                 L1++;
             }

@@ -487,7 +487,6 @@ namespace galneTra.Prog
             this.AutoScaleMode = System.Windows.Forms.AutoScaleMode.None;
             this.ClientSize = new System.Drawing.Size(320, 240);
             this.ControlBox = false;
-            this.Location = new System.Drawing.Point(0, 0);
             this.Controls.Add(this.Progress);
             this.Controls.Add(this.ButtonBar);
             this.Controls.Add(this.TimeRemain);
@@ -496,7 +495,6 @@ namespace galneTra.Prog
             this.MaximizeBox = false;
             this.MinimizeBox = false;
             this.Name = "FormProg03Descaling";
-            this.StartPosition = System.Windows.Forms.FormStartPosition.Manual;
             this.Text = "FormProg03Descaling";
             this.TopMost = true;
             this.Load += new System.EventHandler(this.FormProg03Descaling_Load);

@@ -16,8 +16,8 @@
 //       is device, delay low, delay high (low nibble) + duration high (high nibble) <<4, duration
 //       low, param1, param2; delay and duration in tenths of a second. The board reports
 //       PreparazioneBevanda (3) until the last ignition ends (delay + duration, at least
-//       MinPreparation), for a user's sale SelectionAlmostFinished (23) in its last second, then
-//       Disponibile (2) with the credit lowered by the accepted price.
+//       MinPreparation), then Disponibile (2) with the credit lowered by the accepted price.
+//       (It does not report SelectionAlmostFinished: the status text reads that as ComErr.)
 //   K [35,'K',11,0x30,6 warm-up tenths of a second,cs] -> [42,6,'K',0x30,0,cs]; the board
 //       reports SelWarmupInProgress (25) for the longest of them, then Disponibile.
 //   Typed "door CODE": one R reply carries the message 'E' at [32..43]: [33] length 10,
@@ -42,7 +42,7 @@ namespace BoardStandIn
 
     partial class Machine
     {
-        public const byte StateReady = 2, StatePreparation = 3, StateAlmostFinished = 23, StateWarmup = 25;
+        public const byte StateReady = 2, StatePreparation = 3, StateWarmup = 25;
         public const byte CreditTypeCashless = 4;
 
         /// <summary>The board's sales counters per selection number (1-based); S frames of tests
@@ -183,18 +183,14 @@ namespace BoardStandIn
                 Program.Log("vend: warm-up finished");
             }
             if (!m.Vending) return;
-            if (m.State != Machine.StatePreparation && m.State != Machine.StateAlmostFinished)
+            if (m.State != Machine.StatePreparation)
             {
                 Program.Log("vend: state changed to " + m.State + ", selection " + m.VendSel + " abandoned");
                 m.Vending = false;
                 return;
             }
+            if (now < m.VendEnd) return;
             bool sale = m.VendType == TypeNormal || m.VendType == TypeMenu;
-            if (now < m.VendEnd)
-            {
-                if (sale && now >= m.VendEnd.AddSeconds(-1)) m.State = Machine.StateAlmostFinished;
-                return;
-            }
             m.Vending = false;
             m.State = Machine.StateReady;
             SelectionSales s = m.SalesOf(m.VendSel);
