@@ -260,11 +260,11 @@ public class BackgroundTests : IDisposable
     {
         Start(Shipped());
         VMCdataFile before = Globals.getVMCDataFile();
-        moduleXml = Encoding.ASCII.GetBytes("<?xml version=\"1.0\"?>\r<quaradexVMCSettings>\r<VMCSel S=\"2\">P1=80;DN=?;</VMCSel>\r" + ROOT_END + "\r");
+        moduleXml = Encoding.ASCII.GetBytes("<?xml version=\"1.0\"?>\r<quaradexVMCSettings>\r<VMCSel S=\"2\">P1=80;DN=?;</VMCSel>\r<VMCSel S=\"3\">?</VMCSel>\r" + ROOT_END + "\r");
         tmonRequest = VMCstatus.TMON_CPU_request_WRITE_XML;
         TickUntil(() => Frames('G', VMCcom.CommandCPUGettType_TMON_READ_XML).Exists(f => f[7] == 1));
 
-        Assert.Equal(3, Frames('G', VMCcom.CommandCPUGettType_TMON_WRITE_XML).Count);
+        Assert.Equal(4, Frames('G', VMCcom.CommandCPUGettType_TMON_WRITE_XML).Count);
         Assert.Empty(Frames('G', VMCcom.CommandCPUGettType_TMON_SEND_RESULT_CPU));
         VMCdataFile after = Globals.getVMCDataFile();
         Assert.NotSame(before, after);
@@ -275,9 +275,11 @@ public class BackgroundTests : IDisposable
         Assert.Equal(1, after.VMCAdv.InstallationFlag);   // written after "24H" in VMCAdv
         Assert.Equal(3, after.VMCSelections[2].NumAccensioni);
 
-        // The question is answered: that selection's display name, in the G18 answer.
+        // The questions are answered in G18 chunks: that selection's display name, all of another.
         string answer = XmlFromG18();
+        Assert.True(Frames('G', VMCcom.CommandCPUGettType_TMON_READ_XML).Count > 1);
         Assert.Contains("<VMCSel S=\"2\">P1=80;DN=\"Milk\";</VMCSel>", answer);
+        Assert.Contains("<VMCSel S=\"3\">ST=0;FN=\"Chocolate\";DN=\"Chocolate\";P1=70;", answer);
         AssertCrc(answer, answer.IndexOf("<quaradexVMCSettings>") + "<quaradexVMCSettings>".Length);
     }
 
@@ -304,7 +306,7 @@ public class BackgroundTests : IDisposable
         Assert.Equal(eVMCState.Disponibile, Globals.getVMCStatus().VMCstate);
 
         // Until the last request sent has timed out too.
-        for (int i = 0; i < 12 || !com.IsCommunicationIdle(); i++)
+        for (int i = 0; i < 40 && (i < 12 || !com.IsCommunicationIdle()); i++)
         {
             SilentTick();
         }
