@@ -974,8 +974,8 @@ namespace galneTra
         
         /// <summary>
         /// Does nothing when no selection is pressed (0). Otherwise it logs the selection first,
-        /// then updates the counters, then saves them. Saving last persists the counter changes
-        /// made by this call.
+        /// then updates the counters, then saves them, so the save persists the counter changes
+        /// made by this call; the web menu's sales file follows them.
         /// </summary>
         public void UpdateDataAudit()
         {
