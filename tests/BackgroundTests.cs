@@ -39,28 +39,8 @@ public class BackgroundTests : IDisposable
             Globals.popCurrentFormID();
             screen.Dispose();
         }
-        if (com != null)
-        {
-            com.myInterruptTimer.Dispose();
-        }
-        cpuLine.Dispose();
-        touchLine.Dispose();
         Globals.getDirectories().GUIdirPath = guiDirBefore;
-        Directory.Delete(root, true);
-    }
-
-    /// <summary>
-    /// The shipped settings file, with each pair of texts in edits replaced.
-    /// </summary>
-    private static string Shipped(params string[] edits)
-    {
-        string s = File.ReadAllText(SettingsFileTests.priv_shippedSettingsFile());
-        for (int i = 0; i < edits.Length; i += 2)
-        {
-            Assert.Contains(edits[i], s);
-            s = s.Replace(edits[i], edits[i + 1]);
-        }
-        return s;
+        TestMachine.TearDown(com, cpuLine, touchLine, root);
     }
 
     /// <summary>
@@ -84,19 +64,21 @@ public class BackgroundTests : IDisposable
 
     private void Ticks(int n)
     {
-        for (int i = 0; i < n; i++)
-        {
-            UserScreenTests.TickCom(com, cpuLine, touchLine, Board);
-        }
+        TestMachine.Ticks(n, Tick);
     }
 
     private void TickUntil(Func<bool> done)
     {
         for (DateTime end = DateTime.Now.AddSeconds(10); !done() && DateTime.Now < end; )
         {
-            UserScreenTests.TickCom(com, cpuLine, touchLine, Board);
+            Tick();
         }
         Assert.True(done(), "frames: " + Sent());
+    }
+
+    private void Tick()
+    {
+        UserScreenTests.TickCom(com, cpuLine, touchLine, Board);
     }
 
     /// <summary>
@@ -224,7 +206,7 @@ public class BackgroundTests : IDisposable
     [Fact]
     public void TheModuleReadsTheSettingsInChunksWithTheirCrc()
     {
-        Start(Shipped());
+        Start(TestMachine.Shipped());
         tmonRequest = VMCstatus.TMON_CPU_request_READ_XML_ALL_SEL;
         TickUntil(() => Frames('G', VMCcom.CommandCPUGettType_TMON_READ_XML).Exists(f => f[7] == 1));
         Ticks(10);
@@ -244,7 +226,7 @@ public class BackgroundTests : IDisposable
     [Fact]
     public void TheModuleReadsOneSelection()
     {
-        Start(Shipped());
+        Start(TestMachine.Shipped());
         tmonRequest = VMCstatus.TMON_CPU_request_READ_XML_SINGLE_SEL;
         tmonSel = 2;
         TickUntil(() => Frames('G', VMCcom.CommandCPUGettType_TMON_READ_XML).Exists(f => f[7] == 1));
@@ -258,7 +240,7 @@ public class BackgroundTests : IDisposable
     [Fact]
     public void TheModulesXmlIsMergedIntoTheSettingsFileWhichIsReloaded()
     {
-        Start(Shipped());
+        Start(TestMachine.Shipped());
         VMCdataFile before = Globals.getVMCDataFile();
         moduleXml = Encoding.ASCII.GetBytes("<?xml version=\"1.0\"?>\r<quaradexVMCSettings>\r<VMCSel S=\"2\">P1=80;DN=?;</VMCSel>\r<VMCSel S=\"3\">?</VMCSel>\r" + ROOT_END + "\r");
         tmonRequest = VMCstatus.TMON_CPU_request_WRITE_XML;
@@ -286,7 +268,7 @@ public class BackgroundTests : IDisposable
     [Fact]
     public void ABrokenModuleXmlIsReportedWithG17AndChangesNothing()
     {
-        Start(Shipped());
+        Start(TestMachine.Shipped());
         string file = Globals.getVMCDataFile().getCurrentDa2FilePathAndName();
         byte[] settings = File.ReadAllBytes(file);
         moduleXml = Encoding.ASCII.GetBytes("<?xml version=\"1.0\"?>\r<quaradexVMCSettings>\r<VMCSel S=\"2\">P1=80;</VMCSel>\r");
@@ -301,7 +283,7 @@ public class BackgroundTests : IDisposable
     [Fact]
     public void NoStatusReplyMeansComErrorUntilTheBoardAnswersAgain()
     {
-        Start(Shipped());
+        Start(TestMachine.Shipped());
         Ticks(6);
         Assert.Equal(eVMCState.Disponibile, Globals.getVMCStatus().VMCstate);
 
@@ -320,7 +302,7 @@ public class BackgroundTests : IDisposable
     [Fact]
     public void ATimeoutInTheStartUpExchangeSkipsToItsEnd()
     {
-        Start(Shipped());
+        Start(TestMachine.Shipped());
         Ticks(6);
         com.RequestInitialParameter = 4;
 
@@ -336,8 +318,8 @@ public class BackgroundTests : IDisposable
     public void SnackAvailabilityFromTheBoardEnablesTheSelectionAndItsLed()
     {
         // "Hot Water" also hands out snack A of the Xtra unit.
-        Start(Shipped("FN=\"Hot Water\";DN=\"Hot Water\";P1=20;P2=20;P3=0;P4=0;P5=0;P6=0;CD1=0;CD2=0;CD3=0;CD4=0;CD5=0;CD6=0;NI=1;AD=0;S1=0;",
-                      "FN=\"Hot Water\";DN=\"Hot Water\";P1=20;P2=20;P3=0;P4=0;P5=0;P6=0;CD1=0;CD2=0;CD3=0;CD4=0;CD5=0;CD6=0;NI=1;AD=0;S1=65;"));
+        Start(TestMachine.Shipped("FN=\"Hot Water\";DN=\"Hot Water\";P1=20;P2=20;P3=0;P4=0;P5=0;P6=0;CD1=0;CD2=0;CD3=0;CD4=0;CD5=0;CD6=0;NI=1;AD=0;S1=0;",
+                                  "FN=\"Hot Water\";DN=\"Hot Water\";P1=20;P2=20;P3=0;P4=0;P5=0;P6=0;CD1=0;CD2=0;CD3=0;CD4=0;CD5=0;CD6=0;NI=1;AD=0;S1=65;"));
         OnUserScreen();
         xtraStatus = VMCstatus.XtraStatus_Ready;
         snackBits[0] = 0x3F;   // A sold out
@@ -363,7 +345,7 @@ public class BackgroundTests : IDisposable
     [Fact]
     public void TheWebMenuFilesHoldTheSettingsAndTheSales()
     {
-        Start(Shipped());
+        Start(TestMachine.Shipped());
         string selInfo = File.ReadAllText(WebFile("pageMenuSelInfo.js"));
         Assert.StartsWith("function InitData_Rheaction()\r\n{\r\nNut_T_P[1]=new Array(40); Nut_T_stP[1]=new Array(40); Nut_T_V[1]=new Array(40); Nut_T_P[1][1]=20; Nut_T_stP[1][1]=0; Nut_T_V[1][1]=60; Nut_T_P[1][2]=0;", selInfo);
         Assert.Contains("Nut_T_P[3]=new Array(40); Nut_T_stP[3]=new Array(40); Nut_T_P[3][1]=0;", selInfo);
@@ -406,7 +388,7 @@ public class BackgroundTests : IDisposable
         {
             bands += "C" + i + "=" + hour * 100 + ";D" + i + "=" + (hour * 100 + 59) + ";";
         }
-        Start(Shipped("PL5=0;", "PL5=2;", "<VMCPwr>F=0;", "<VMCPwr>" + bands + "F=0;"));
+        Start(TestMachine.Shipped("PL5=0;", "PL5=2;", "<VMCPwr>F=0;", "<VMCPwr>" + bands + "F=0;"));
         Assert.Equal(hour, Globals.getVMCDataFile().VMCPwr.Happy_OnHour[0]);
         Assert.Equal(59, Globals.getVMCDataFile().VMCPwr.Happy_OffMinute[2]);
         Globals.getVMCStatus().CreditType = 1;   // coins
@@ -428,7 +410,7 @@ public class BackgroundTests : IDisposable
     {
         string start = DateTime.Now.AddDays(startDays).ToString("yyMMddHHmm");
         string end = DateTime.Now.AddDays(endDays).ToString("yyMMddHHmm");
-        Start(Shipped("PL5=0;", "PL5=2;", "<VMCPwr>F=0;", "<VMCPwr>F=1;G=\"" + start + "\";G=\"" + end + "\";"));
+        Start(TestMachine.Shipped("PL5=0;", "PL5=2;", "<VMCPwr>F=0;", "<VMCPwr>F=1;G=\"" + start + "\";G=\"" + end + "\";"));
         Globals.getVMCStatus().CreditType = 1;
 
         Assert.Equal(inside, Globals.getVMCDataFile().isNowWithingHappyHourFunction());
@@ -441,7 +423,7 @@ public class BackgroundTests : IDisposable
         Directory.CreateDirectory(Path.Combine(root, "rheaCustomization"));
         File.WriteAllText(Path.Combine(root, "rheaCustomization", "customization.xml"),
                           "<?xml version=\"1.0\"?>\r\n<customization><totcount> 1 </totcount></customization>\r\n");
-        Start(Shipped());
+        Start(TestMachine.Shipped());
         Assert.Equal(GPUCustomization.eTOTCOUNT.onlyTotals, Globals.getGPUCustomization().getCustomization_TotCount());
         Assert.Equal(GPUCustomization.eFREEVEND.standard, Globals.getGPUCustomization().getCustomization_Freevend());
 

@@ -21,15 +21,7 @@ public class DebugWindowTests : IDisposable
 
     public DebugWindowTests()
     {
-        Directories dirs = Globals.getDirectories();
-        dirs.parentRoot = root;
-        dirs.dataFileDirectoryPath = Path.Combine(root, "calvivelData");
-        dirs.dataAuditDirectoryPath = Path.Combine(root, "calvivelDataAudit");
-        Directory.CreateDirectory(dirs.dataFileDirectoryPath);
-        File.WriteAllText(Path.Combine(dirs.dataFileDirectoryPath, "VMC.da2"), SETTINGS);
-        Globals.init();
-        Assert.Equal(0, Globals.getVMCDataFile().getLastLoadErrorCode());
-
+        UserScreenTests.InitMachine(root, SETTINGS);
         form = new FormDebugCOM();
     }
 

@@ -40,10 +40,7 @@ public class DescalingTests : IDisposable
     {
         Globals.formDescaling?.Dispose();
         Globals.formDescaling = null;
-        com.myInterruptTimer.Dispose();
-        cpuLine.Dispose();
-        touchLine.Dispose();
-        Directory.Delete(root, true);
+        TestMachine.TearDown(com, cpuLine, touchLine, root);
     }
 
     [Fact]
@@ -266,23 +263,12 @@ public class DescalingTests : IDisposable
 
     private void Ticks(int n)
     {
-        for (int i = 0; i < n; i++)
-        {
-            Tick();
-        }
+        TestMachine.Ticks(n, Tick);
     }
 
     private bool TickUntil(Func<bool> done)
     {
-        for (int i = 0; i < 100; i++)
-        {
-            Tick();
-            if (done())
-            {
-                return true;
-            }
-        }
-        return false;
+        return TestMachine.TickUntil(done, 100, Tick);
     }
 
     private void Tick()

@@ -33,7 +33,7 @@ public class ProgMenuTests : IDisposable
 
     private void Start(string settings = null)
     {
-        UserScreenTests.InitMachine(root, settings ?? Shipped());
+        UserScreenTests.InitMachine(root, settings ?? TestMachine.Shipped());
         com = UserScreenTests.NewComOnLines(cpuLine, touchLine);
         Globals.getVMCStatus().InitDefaultSugar();
         Push(new Form40LuceX2(), eFormID.user);
@@ -68,14 +68,8 @@ public class ProgMenuTests : IDisposable
             {
                 Pop();
             }
-            com.myInterruptTimer.Dispose();
         }
-        cpuLine.Dispose();
-        touchLine.Dispose();
-        if (Directory.Exists(root))
-        {
-            Directory.Delete(root, true);
-        }
+        TestMachine.TearDown(com, cpuLine, touchLine, root);
     }
 
     // ---- the jobs ----
@@ -83,7 +77,7 @@ public class ProgMenuTests : IDisposable
     [Fact]
     public void ThePinScreenFromTheProgKeyTakesThreeKeysAndOpensProgramming()
     {
-        Start(Shipped(";PC=0;", ";PC=258;"));
+        Start(TestMachine.Shipped(";PC=0;", ";PC=258;"));
 
         keypadOnce = PROG;
         Ticks(8);
@@ -115,13 +109,13 @@ public class ProgMenuTests : IDisposable
 
         Select(El("VMCSelections_AddAccensione", 4));                   // "Hot Water" has 1
         Prog<NumericUpDown>("paramNumeric").Value = 2;
-        Click();
-        Assert.Same(El("VMCSelections_DeviceID", 4, 1).Node, Tree.SelectedNode);
+        TestMachine.Click(prog);
+        Assert.Same(El("VMCSelections_DeviceID", 4, 1).pNode, Tree.SelectedNode);
         Choose(El("VMCSelections_DeviceID", 4, 1), 62);
         Edit(El("VMCSelections_DelayTime", 4, 1), 5);
-        Save();
+        TestMachine.Save(prog);
 
-        VMCdataFile back = Reloaded();
+        VMCdataFile back = TestMachine.Reloaded();
         Assert.Equal(75, back.VMCSelections[0].Prices[0]);
         Assert.Equal(90, back.VMCAdv.TemperatureSoluble);
         Assert.Equal(7, back.VMCPwr.VMC_OnHour[0]);
@@ -145,12 +139,12 @@ public class ProgMenuTests : IDisposable
 
         Select(El("DateTime_Save"));
         Assert.True(Globals.getVMCStatus().LastSetDateFlag);
-        Assert.True(ProgTickUntil(() => Task() == "None"));
+        Assert.True(ProgTickUntil(() => TestMachine.Task(prog) == "None"));
 
         byte[] c = frames.Single(f => f[1] == 'C');
         Assert.Equal(14, c.Length);
         Assert.Equal(DateTime.Now.Year - 2000, c[3]);
-        Assert.StartsWith(Globals.getLocale().msg(eMsgProg.DateTimeFinished), Desc());
+        Assert.StartsWith(Globals.getLocale().msg(eMsgProg.DateTimeFinished), TestMachine.Desc(prog));
     }
 
     [Fact]
@@ -182,11 +176,11 @@ public class ProgMenuTests : IDisposable
         prog.Show();
 
         keypadOnce = PROG;
-        Assert.True(ProgTickUntil(() => closed), Task());
+        Assert.True(ProgTickUntil(() => closed), TestMachine.Task(prog));
 
         Assert.Equal(eFormRetCode.FORCE_RESTART, prog.getRetCode());
         Assert.Contains(frames, f => f[1] == 'U');
-        Assert.Equal(80, Reloaded().VMCSelections[0].Prices[0]);
+        Assert.Equal(80, TestMachine.Reloaded().VMCSelections[0].Prices[0]);
     }
 
     // ---- the rules they rest on ----
@@ -199,12 +193,12 @@ public class ProgMenuTests : IDisposable
         string[] values = { "UID=\"\"", "UID=\"VM-7\"", "TA=0;", "TA=12;" };
         string[] espresso = { "TY=0;MC=52;", "TY=1;MC=" + VMCdataFile.VMCModelCode_LuceZeroIH + ";", ";E=0;F=0;G=0;H=0;", ";E=0;F=1;G=0;H=0;",
                               "ET=0;", "ET=" + (int)calvivelCommonLib.EsprCoffeType.Varigrind_SyntheticDosing_Q_Finely_Groups3_v2 + ";" };
-        Start(Shipped(espressoMachine ? values.Concat(espresso).ToArray() : values));
+        Start(TestMachine.Shipped(espressoMachine ? values.Concat(espresso).ToArray() : values));
         Assert.Equal(0, Globals.getVMCDataFile().save());
         string before = File.ReadAllText(DataFile());
         OpenProg();
 
-        Save();
+        TestMachine.Save(prog);
 
         Assert.Equal(before, File.ReadAllText(DataFile()));
     }
@@ -220,8 +214,8 @@ public class ProgMenuTests : IDisposable
         Select(El("VMCSelections_AddAccensione", 1));
         Prog<NumericUpDown>("paramNumeric").Maximum = 20;
         Prog<NumericUpDown>("paramNumeric").Value = 9;
-        Click();
-        Assert.Same(El("VMCSelections_DeviceID", 1, 3).Node, Tree.SelectedNode);
+        TestMachine.Click(prog);
+        Assert.Same(El("VMCSelections_DeviceID", 1, 3).pNode, Tree.SelectedNode);
         Assert.Equal(4, Globals.getVMCDataFile().VMCSelections[0].NumAccensioni);
 
         // Key 7 on "remove" with position 1: one press removes the first ignition only, though the
@@ -231,13 +225,13 @@ public class ProgMenuTests : IDisposable
         prog.KeyHandler(7);
         for (int i = 0; i < 3; i++)
         {
-            Call("myTimerTick", null, null);
+            TestMachine.Call(prog, "myTimerTick", null, null);
         }
 
         VMCdataFile.VMCSelectionType coffee = Globals.getVMCDataFile().VMCSelections[0];
         Assert.Equal(3, coffee.NumAccensioni);
         Assert.Equal(new byte[] { 31, 61, 0 }, coffee.DeviceID.Take(3));
-        Assert.Equal(3, El("VMCSelections_NumAccensioni", 1).Value);
+        Assert.Equal(3, El("VMCSelections_NumAccensioni", 1).value);
     }
 
     [Fact]
@@ -248,9 +242,9 @@ public class ProgMenuTests : IDisposable
         Edit(El("VMCSelections_Prices", 1, 0), 77);
 
         Edit(El("VMCSelections_NumAccensioni", 2), 2);     // "Milk" 2, 31, 61: the last goes
-        Save();
+        TestMachine.Save(prog);
 
-        VMCdataFile back = Reloaded();
+        VMCdataFile back = TestMachine.Reloaded();
         Assert.Equal(77, back.VMCSelections[0].Prices[0]);
         Assert.Equal(2, back.VMCSelections[1].NumAccensioni);
         Assert.Equal(new byte[] { 2, 31 }, back.VMCSelections[1].DeviceID.Take(2));
@@ -259,16 +253,16 @@ public class ProgMenuTests : IDisposable
     [Fact]
     public void MassPriceAndCupDiscountSetEverySelectionButPreselections()
     {
-        Start(Shipped("<VMCSel>ST=0;FN=\"Chocolate\"", "<VMCSel>ST=2;FN=\"Chocolate\""));
+        Start(TestMachine.Shipped("<VMCSel>ST=0;FN=\"Chocolate\"", "<VMCSel>ST=2;FN=\"Chocolate\""));
         OpenProg();
 
         Edit(El("VMCPay_MassSetPrice", 0, 1), 33);
-        Click();
+        TestMachine.Click(prog);
         Edit(El("VMCPay_MassSetCupDiscount", 0, 0), 2);
-        Click();
-        Save();
+        TestMachine.Click(prog);
+        TestMachine.Save(prog);
 
-        VMCdataFile back = Reloaded();
+        VMCdataFile back = TestMachine.Reloaded();
         Assert.Equal(new ushort[] { 33, 33, 65, 33 }, back.VMCSelections.Take(4).Select(s => s.Prices[1]));
         Assert.Equal(new ushort[] { 2, 2, 0, 2 }, back.VMCSelections.Take(4).Select(s => s.Discounts[0]));
     }
@@ -276,7 +270,7 @@ public class ProgMenuTests : IDisposable
     [Fact]
     public void AWrongPinIsCountedAndTheThirdLocksTheScreen()
     {
-        Start(Shipped(";PC=0;", ";PC=258;"));
+        Start(TestMachine.Shipped(";PC=0;", ";PC=258;"));
         Pop();
         FormProg00PinCode pin = new FormProg00PinCode();
         Push(pin, eFormID.pinCode);
@@ -303,7 +297,7 @@ public class ProgMenuTests : IDisposable
         Select(El("DateTime_Save"));
         ProgTicks(10);
 
-        Assert.Equal(Globals.getLocale().msg(eMsgProg.DateTimeError1), Desc());
+        Assert.Equal(Globals.getLocale().msg(eMsgProg.DateTimeError1), TestMachine.Desc(prog));
         Assert.DoesNotContain(frames, f => f[1] == 'C');
     }
 
@@ -318,7 +312,7 @@ public class ProgMenuTests : IDisposable
         prog.KeyHandler(4);                 // +1
         prog.KeyHandler(19);                // +1,000,000
         prog.KeyHandler(12);                // -100
-        Assert.Equal(999901m, El("DecounterLimit", 0, 0).Value);
+        Assert.Equal(999901m, El("DecounterLimit", 0, 0).value);
         prog.KeyHandler(20);
         prog.KeyHandler(20);                // below the minimum: 0
         Assert.Equal(0m, numeric.Value);
@@ -330,11 +324,11 @@ public class ProgMenuTests : IDisposable
         Select(El("VMCSelections_DurationTime", 1, 0));   // Coffee 3.0 g (2.0 s): tenths of a gram
         prog.KeyHandler(9);                 // +10 tenths: 4.0 g asked, 2.6 s give 3.9 g
         Assert.Equal(26, Globals.getVMCDataFile().VMCSelections[0].getIgnitionDuration(0).viewAs_dsec());
-        Assert.Equal(3.9m, El("VMCSelections_DurationTime", 1, 0).Value);
+        Assert.Equal(3.9m, El("VMCSelections_DurationTime", 1, 0).value);
 
         Select(El("VMCSelections_FlagCupSize", 1));       // combo: the next entry
         prog.KeyHandler(4);
-        Assert.Equal(1m, El("VMCSelections_FlagCupSize", 1).Value);
+        Assert.Equal(1m, El("VMCSelections_FlagCupSize", 1).value);
     }
 
     [Fact]
@@ -359,122 +353,56 @@ public class ProgMenuTests : IDisposable
         Start();
         OpenProg();
         VMClocale texts = Globals.getLocale();
-        Save();
+        TestMachine.Save(prog);
         Assert.Same(texts, Globals.getLocale());
 
         Choose(El("VMCAdv_LanguageCode"), 1);
-        Click();
+        TestMachine.Click(prog);
 
         Assert.NotSame(texts, Globals.getLocale());
-        Assert.Equal(Globals.getLocale().msg(eMsgProg.Language_Desc), Desc());
-        Assert.Same(El("VMCAdv_LanguageCode").Node, Tree.Nodes[0]);   // the tree was built again
+        Assert.Equal(Globals.getLocale().msg(eMsgProg.Language_Desc), TestMachine.Desc(prog));
+        Assert.Same(El("VMCAdv_LanguageCode").pNode, Tree.Nodes[0]);   // the tree was built again
     }
 
     // ---- the menu ----
 
-    private static string Shipped(params string[] replacements)
-    {
-        string s = File.ReadAllText(SettingsFileTests.priv_shippedSettingsFile());
-        for (int i = 0; i < replacements.Length; i += 2)
-        {
-            Assert.Contains(replacements[i], s);
-            s = s.Replace(replacements[i], replacements[i + 1]);
-        }
-        return s;
-    }
-
     private T Prog<T>(string field)
     {
-        return (T)typeof(FormProg01).GetField(field, UserScreenTests.ANY).GetValue(prog);
+        return (T)TestMachine.Field(prog, field);
     }
 
     private TreeView Tree => Prog<TreeView>("treeViewProg");
 
-    private object Call(string method, params object[] args)
-    {
-        return typeof(FormProg01).GetMethod(method, UserScreenTests.ANY).Invoke(prog, args);
-    }
-
     /// <summary>The menu's element (its internal ProgEl) of a ParamKey, selection and index.</summary>
-    private Element El(string key, int selNum = 0, int arrayIndex = 0)
+    private TestMachine.Element El(string key, int selNum = 0, int arrayIndex = 0)
     {
-        int n = Prog<int>("numTotNodes");
-        return ((Array)Prog<object>("myProgEl")).Cast<object>().Take(n).Select(e => new Element(e))
-            .First(e => e.Get<string>("ParamKey") == key && e.Get<byte>("SelNum") == selNum && e.Get<byte>("ArrayIndex") == arrayIndex);
+        return TestMachine.Elements(prog).First(e => e.ParamKey == key && e.SelNum == selNum && e.ArrayIndex == arrayIndex);
     }
 
-    private sealed class Element
+    private void Select(TestMachine.Element e)
     {
-        private readonly object el;
-
-        public Element(object el)
-        {
-            this.el = el;
-        }
-
-        public T Get<T>(string field)
-        {
-            return (T)el.GetType().GetField(field).GetValue(el);
-        }
-
-        public TreeNode Node => Get<TreeNode>("pNode");
-        public decimal Value => Get<decimal>("value");
-        public decimal[] ComboValues => Get<decimal[]>("ComboValues");
-    }
-
-    private void Select(Element e)
-    {
-        Tree.SelectedNode = e.Node;
+        Tree.SelectedNode = e.pNode;
     }
 
     /// <summary>A numeric parameter set as its up/down control does.</summary>
-    private void Edit(Element e, decimal value)
+    private void Edit(TestMachine.Element e, decimal value)
     {
         Select(e);
         Prog<NumericUpDown>("paramNumeric").Value = value;
-        Assert.Equal(value, e.Value);
+        Assert.Equal(value, e.value);
     }
 
     /// <summary>A combo parameter set to the entry of value.</summary>
-    private void Choose(Element e, decimal value)
+    private void Choose(TestMachine.Element e, decimal value)
     {
         Select(e);
         Prog<ComboBox>("paramCombo").SelectedIndex = Array.IndexOf(e.ComboValues, value);
-        Assert.Equal(value, e.Value);
-    }
-
-    private void Click()
-    {
-        Call("paramButton_Click", null, null);
-    }
-
-    private void Save()
-    {
-        Call("buttonSave_Click", null, null);
-    }
-
-    private string Desc()
-    {
-        return Prog<Label>("labelParamDesc").Text;
-    }
-
-    /// <summary>The menu's timer task.</summary>
-    private string Task()
-    {
-        object task = Prog<object>("timerTask");
-        return task.GetType().GetMethod("what", UserScreenTests.ANY).Invoke(task, null).ToString();
+        Assert.Equal(value, e.value);
     }
 
     private string DataFile()
     {
         return Path.Combine(Globals.getDirectories().dataFileDirectoryPath, "VMC.da2");
-    }
-
-    private static VMCdataFile Reloaded()
-    {
-        VMCdataFile back = new VMCdataFile();
-        Assert.Equal(0, back.loadFirstDA2FromCalvivelDataFolder(VMCdataFile.eReadOption.full));
-        return back;
     }
 
     private void Push(Form form, eFormID id)
@@ -536,33 +464,25 @@ public class ProgMenuTests : IDisposable
 
     private void ProgTick()
     {
-        Call("myTimerTick", null, null);
-        Tick();
+        TestMachine.ProgTick(prog, Tick);
     }
 
     private void ProgTicks(int n)
     {
-        for (int i = 0; i < n; i++)
-        {
-            ProgTick();
-        }
+        TestMachine.Ticks(n, ProgTick);
     }
 
+    /// <summary>
+    /// As TestMachine.TickUntil, but with no tick when done holds already.
+    /// </summary>
     private bool ProgTickUntil(Func<bool> done, int max = 60)
     {
-        for (int i = 0; i < max && !done(); i++)
-        {
-            ProgTick();
-        }
-        return done();
+        return done() || TestMachine.TickUntil(done, max, ProgTick);
     }
 
     private void Ticks(int n)
     {
-        for (int i = 0; i < n; i++)
-        {
-            Tick();
-        }
+        TestMachine.Ticks(n, Tick);
     }
 
     private void Tick()

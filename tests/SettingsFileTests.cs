@@ -19,17 +19,10 @@ public class SettingsFileTests : IDisposable
     public SettingsFileTests()
     {
         Directories dirs = Globals.getDirectories();
-        dirs.parentRoot = root;
-        dirs.dataFileDirectoryPath = Path.Combine(root, "calvivelData");
-        dirs.dataAuditDirectoryPath = Path.Combine(root, "calvivelDataAudit");
         dirs.msgFileDirectoryPath = Path.Combine(root, "calvivelMessages");
         dirs.EWF_FilePhase2 = Path.Combine(root, "EWF02.txt");
-        Directory.CreateDirectory(dirs.dataFileDirectoryPath);
-        File.Copy(priv_shippedSettingsFile(), Path.Combine(dirs.dataFileDirectoryPath, "VMC.da2"));
-
-        Globals.init();
+        UserScreenTests.InitMachine(root, TestMachine.Shipped());
         df = Globals.getVMCDataFile();
-        Assert.Equal(VMCdataFile.XFORM_LOADER_ERROR_NO_ERROR, df.getLastLoadErrorCode());
     }
 
     public void Dispose()

@@ -18,10 +18,7 @@ public class StartupTests : IDisposable
 
     public void Dispose()
     {
-        Globals.getVMCCom().myInterruptTimer.Dispose();
-        cpuLine.Dispose();
-        touchLine.Dispose();
-        Directory.Delete(root, true);
+        TestMachine.TearDown(Globals.getVMCCom(), cpuLine, touchLine, root);
     }
 
     [Fact]

@@ -65,14 +65,7 @@ public class TranslationTests : IDisposable
         Assert.Equal(CURRENCIES, File.ReadAllText(Path.Combine(msgDir, "Currencies.json")));
 
         // Globals.init builds VMClocale from the settings file.
-        Directories dirs = Globals.getDirectories();
-        dirs.parentRoot = root;
-        dirs.dataFileDirectoryPath = Path.Combine(root, "calvivelData");
-        dirs.dataAuditDirectoryPath = Path.Combine(root, "calvivelDataAudit");
-        Directory.CreateDirectory(dirs.dataFileDirectoryPath);
-        File.WriteAllText(Path.Combine(dirs.dataFileDirectoryPath, "VMC.da2"), SETTINGS);
-        Globals.init();
-        Assert.Equal(0, Globals.getVMCDataFile().getLastLoadErrorCode());
+        UserScreenTests.InitMachine(root, SETTINGS);
 
         Assert.Equal("Pronto", Globals.getLocale().msg(eMsgSta.Ready));
         Assert.Equal("Communication error", Globals.getLocale().msg(eMsgSta.ComErr));   // from language 0

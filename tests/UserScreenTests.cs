@@ -99,10 +99,7 @@ public class UserScreenTests : IDisposable
     {
         Globals.popCurrentFormID();
         screen.Dispose();
-        com.myInterruptTimer.Dispose();
-        cpuLine.Dispose();
-        touchLine.Dispose();
-        Directory.Delete(root, true);
+        TestMachine.TearDown(com, cpuLine, touchLine, root);
     }
 
     [Fact]
@@ -179,23 +176,12 @@ public class UserScreenTests : IDisposable
 
     private void Ticks(int n)
     {
-        for (int i = 0; i < n; i++)
-        {
-            Tick();
-        }
+        TestMachine.Ticks(n, Tick);
     }
 
     private bool TickUntil(Func<bool> done)
     {
-        for (int i = 0; i < 100; i++)
-        {
-            Tick();
-            if (done())
-            {
-                return true;
-            }
-        }
-        return false;
+        return TestMachine.TickUntil(done, 100, Tick);
     }
 
     /// <summary>

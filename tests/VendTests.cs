@@ -52,10 +52,7 @@ public class VendTests : IDisposable
     {
         Globals.popCurrentFormID();
         user?.Dispose();
-        com?.myInterruptTimer.Dispose();
-        cpuLine.Dispose();
-        touchLine.Dispose();
-        Directory.Delete(root, true);
+        TestMachine.TearDown(com, cpuLine, touchLine, root);
     }
 
     /// <summary>
@@ -63,12 +60,7 @@ public class VendTests : IDisposable
     /// </summary>
     private static string Shipped(params string[] replacements)
     {
-        string s = File.ReadAllText(SettingsFileTests.priv_shippedSettingsFile()).Replace("NB=0;", "NB=1;");
-        for (int i = 0; i < replacements.Length; i += 2)
-        {
-            s = s.Replace(replacements[i], replacements[i + 1]);
-        }
-        return s;
+        return TestMachine.Shipped(replacements).Replace("NB=0;", "NB=1;");
     }
 
     [Fact]
@@ -79,33 +71,33 @@ public class VendTests : IDisposable
         {
             Globals.pushForm(prog, eFormID.prog);
             Assert.True(TickUntil(() => Globals.getVMCStatus().isVMCReady()));
-            foreach (object el in (Array)Field(prog, "myProgEl"))
+            foreach (TestMachine.Element el in TestMachine.Elements(prog))
             {
-                if (el != null && (string)Field(el, "ParamKey") == "Washing")
+                if (el.ParamKey == "Washing")
                 {
                     // As a touch on the node: the tree selects it and raises AfterSelect.
-                    ((TreeView)Field(prog, "treeViewProg")).SelectedNode = (TreeNode)Field(el, "pNode");
-                    Call(prog, "treeViewProg_AfterSelect", null, null);
+                    ((TreeView)TestMachine.Field(prog, "treeViewProg")).SelectedNode = el.pNode;
+                    TestMachine.Call(prog, "treeViewProg_AfterSelect", null, null);
                     break;
                 }
             }
             frames.Clear();
             boardPolls = 12;
 
-            Call(prog, "paramButton_Click", null, EventArgs.Empty);
+            TestMachine.Call(prog, "paramButton_Click", null, EventArgs.Empty);
             List<string> texts = new List<string>();
             for (int i = 0; i < 60 && prog.OperationActive; i++)
             {
                 Ticks(3);
-                Call(prog, "myTimerTick", null, EventArgs.Empty);
-                string text = ((Label)Field(prog, "labelParamDesc")).Text;
+                TestMachine.Call(prog, "myTimerTick", null, EventArgs.Empty);
+                string text = ((Label)TestMachine.Field(prog, "labelParamDesc")).Text;
                 if (!texts.Contains(text))
                 {
                     texts.Add(text);
                 }
             }
             Globals.popCurrentFormID();
-            ((Timer)Field(prog, "myTimer")).Enabled = false;
+            ((Timer)TestMachine.Field(prog, "myTimer")).Enabled = false;
 
             // Bag-in-box 1 is device 0x5B, tested for NUM_EVENTS_TO_DISPLAY (50) tenths of a second.
             byte[] s = frames.Find(f => f[1] == 'S');
@@ -202,35 +194,19 @@ public class VendTests : IDisposable
         return s;
     }
 
-    private static object Field(object o, string name)
-    {
-        return o.GetType().GetField(name, ANY).GetValue(o);
-    }
-
-    private static void Call(object o, string name, params object[] args)
-    {
-        o.GetType().GetMethod(name, ANY).Invoke(o, args);
-    }
-
     private void Ticks(int n)
     {
-        for (int i = 0; i < n; i++)
-        {
-            UserScreenTests.TickCom(com, cpuLine, touchLine, Board);
-        }
+        TestMachine.Ticks(n, Tick);
     }
 
     private bool TickUntil(Func<bool> done, int max = 100)
     {
-        for (int i = 0; i < max; i++)
-        {
-            Ticks(1);
-            if (done())
-            {
-                return true;
-            }
-        }
-        return false;
+        return TestMachine.TickUntil(done, max, Tick);
+    }
+
+    private void Tick()
+    {
+        UserScreenTests.TickCom(com, cpuLine, touchLine, Board);
     }
 
     /// <summary>
