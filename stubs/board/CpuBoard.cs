@@ -40,29 +40,11 @@ namespace BoardStandIn
         readonly Pty port;
         readonly Machine m;
         readonly bool verbose;
-        readonly List<byte> rx = new List<byte>();
 
         public CpuBoard(Pty port, Machine m, bool verbose)
         {
             this.port = port; this.m = m; this.verbose = verbose;
-            port.StartReader(OnData);
-        }
-
-        void OnData(byte[] buf, int n)
-        {
-            for (int i = 0; i < n; i++)
-            {
-                byte b = buf[i];
-                if (rx.Count == 0 && b != 0x23) continue;   // wait for '#'
-                rx.Add(b);
-                if (rx.Count == 3 && rx[2] < 4) { rx.Clear(); continue; }
-                if (rx.Count >= 3 && rx.Count == rx[2])
-                {
-                    byte[] f = rx.ToArray();
-                    rx.Clear();
-                    Handle(f);
-                }
-            }
+            port.StartReader(0x23, Handle);
         }
 
         static byte Sum(byte[] b, int count)

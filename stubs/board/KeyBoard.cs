@@ -17,31 +17,13 @@ namespace BoardStandIn
     {
         readonly Pty port;
         readonly bool verbose;
-        readonly List<byte> rx = new List<byte>();
         static readonly int[] keyOfBit = { 1, 2, 3, 4, 8, 7, 6, 5 };
         public byte LedA, LedB, LedC, LedState;
 
         public KeyBoard(Pty port, bool verbose)
         {
             this.port = port; this.verbose = verbose;
-            port.StartReader(OnData);
-        }
-
-        void OnData(byte[] buf, int n)
-        {
-            for (int i = 0; i < n; i++)
-            {
-                byte b = buf[i];
-                if (rx.Count == 0 && b != 0x2A) continue;   // wait for '*'
-                rx.Add(b);
-                if (rx.Count == 3 && rx[2] < 4) { rx.Clear(); continue; }
-                if (rx.Count >= 3 && rx.Count == rx[2])
-                {
-                    byte[] f = rx.ToArray();
-                    rx.Clear();
-                    Handle(f);
-                }
-            }
+            port.StartReader(0x2A, Handle);
         }
 
         void Handle(byte[] f)

@@ -3,6 +3,7 @@
 // master side. It keeps its own slave fd open so the pty stays alive while the program closes
 // and reopens the port (restart).
 using System;
+using System.Collections.Generic;
 using System.Runtime.InteropServices;
 using System.Threading;
 
@@ -52,16 +53,30 @@ namespace BoardStandIn
         }
 
         /// <summary>Starts a thread that hands every received chunk to onData.</summary>
-        public void StartReader(Action<byte[], int> onData)
+        /// <summary>Reads frames that begin with <paramref name="start"/> and carry their total
+        /// length at [2]; bytes before a start byte are dropped.</summary>
+        public void StartReader(byte start, Action<byte[]> onFrame)
         {
             var th = new Thread(() =>
             {
                 var buf = new byte[4096];
+                var rx = new List<byte>();
                 while (true)
                 {
                     long n = (long)Libc.read(master, buf, (IntPtr)buf.Length);
                     if (n <= 0) { Thread.Sleep(20); continue; }
-                    onData(buf, (int)n);
+                    for (int i = 0; i < n; i++)
+                    {
+                        if (rx.Count == 0 && buf[i] != start) continue;
+                        rx.Add(buf[i]);
+                        if (rx.Count == 3 && rx[2] < 4) { rx.Clear(); continue; }
+                        if (rx.Count >= 3 && rx.Count == rx[2])
+                        {
+                            byte[] f = rx.ToArray();
+                            rx.Clear();
+                            onFrame(f);
+                        }
+                    }
                 }
             });
             th.IsBackground = true;
