@@ -524,11 +524,9 @@ namespace galneTra
             this.Controls.Add(this.labelStatus);
             this.Controls.Add(this.labelInitStatus);
             this.FormBorderStyle = System.Windows.Forms.FormBorderStyle.None;
-            this.Location = new System.Drawing.Point(0, 0);
             this.MaximizeBox = false;
             this.MinimizeBox = false;
             this.Name = "Form00Boot";
-            this.StartPosition = System.Windows.Forms.FormStartPosition.Manual;
             this.TopMost = true;
             this.Load += new System.EventHandler(this.Form00Boot_Load);
             this.ResumeLayout(false);

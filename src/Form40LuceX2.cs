@@ -886,7 +886,6 @@ namespace galneTra
 			this.BackColor = System.Drawing.Color.White;
 			this.ClientSize = new System.Drawing.Size(240, 320);
 			this.ControlBox = false;
-			this.Location = new System.Drawing.Point(0, 0);
 			this.Controls.Add(this.SugarBar);
 			this.Controls.Add(this.progressBarSelection);
 			this.Controls.Add(this.labelCredit);
@@ -899,7 +898,6 @@ namespace galneTra
 			this.MaximizeBox = false;
 			this.MinimizeBox = false;
 			this.Name = "Form40LuceX2";
-			this.StartPosition = System.Windows.Forms.FormStartPosition.Manual;
 			this.Text = "Form40LuceX2";
 			this.TopMost = true;
 			this.ResumeLayout(false);
