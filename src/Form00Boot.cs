@@ -106,8 +106,8 @@ namespace galneTra
         /// <summary>
         /// Installs the ticked lines and says how the screen ends: FORCE_RESTART once anything but
         /// a settings file is installed, NONE when only a settings file was installed and it has
-        /// been loaded again, or FORCE_SHOW_FORM_BOOT to stay (nothing ticked, or an error, which
-        /// labelStatus shows).
+        /// been loaded again (the start screen then sends it to the board), or FORCE_SHOW_FORM_BOOT
+        /// to stay (nothing ticked, or an error, which labelStatus shows).
         /// </summary>
         public eFormRetCode installTicked()
         {
@@ -150,6 +150,9 @@ namespace galneTra
             }
             writeAuditEvent(VMCdataAudit.WriteReadFileType_ReadConfigurationfile);
             Globals.reloadLocale();
+            // The board still holds the old settings: from 0 the start screen asks for the exchange again.
+            if (getVMCCom() != null)
+                getVMCCom().RequestInitialParameter = 0;
             return eFormRetCode.NONE;
         }
 

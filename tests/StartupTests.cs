@@ -30,7 +30,7 @@ public class StartupTests : IDisposable
 
         for (int i = 0; i < 40 && com.RequestInitialParameter != 7; i++)
         {
-            UserScreenTests.TickCom(com, cpuLine, touchLine, Board);
+            UserScreenTests.TickCom(com, cpuLine, touchLine, Record);
         }
 
         Assert.Equal(7, com.RequestInitialParameter);
@@ -43,16 +43,23 @@ public class StartupTests : IDisposable
         boardState = (byte)eVMCState.EnergySaving;
         for (int i = 0; i < 12 && Globals.getVMCStatus().VMCstate != eVMCState.EnergySaving; i++)
         {
-            UserScreenTests.TickCom(com, cpuLine, touchLine, Board);
+            UserScreenTests.TickCom(com, cpuLine, touchLine, Record);
         }
         Assert.Equal(eVMCState.EnergySaving, Globals.getVMCStatus().VMCstate);
     }
 
-    private byte[] Board(byte[] frame)
+    private byte[] Record(byte[] frame)
     {
-        char command = (char)frame[1];
-        commands.Add(command);
-        switch (command)
+        commands.Add((char)frame[1]);
+        return Board(frame, boardState);
+    }
+
+    /// <summary>
+    /// The board's reply to frame, reporting the state boardState.
+    /// </summary>
+    internal static byte[] Board(byte[] frame, byte boardState)
+    {
+        switch ((char)frame[1])
         {
             case 'P':
                 // 'Y', the board's clock (26-12-14 10:20:30), then the CPU and power versions.
