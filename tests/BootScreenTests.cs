@@ -15,6 +15,9 @@ public class BootScreenTests : IDisposable
 
     private readonly string root = Path.Combine(Path.GetTempPath(), "boot" + Guid.NewGuid().ToString("N"));
     private readonly string usb;
+    private readonly UserScreenTests.Line cpuLine = new UserScreenTests.Line();
+    private readonly UserScreenTests.Line touchLine = new UserScreenTests.Line();
+    private VMCcom com;
 
     public BootScreenTests()
     {
@@ -30,7 +33,7 @@ public class BootScreenTests : IDisposable
 
     public void Dispose()
     {
-        Directory.Delete(root, true);
+        TestMachine.TearDown(com, cpuLine, touchLine, root);
     }
 
     [Fact]
@@ -77,45 +80,36 @@ public class BootScreenTests : IDisposable
     [Fact]
     public void ASettingsFileInstalledOverLoadedOnesReachesTheBoardThroughTheStartScreen()
     {
-        UserScreenTests.Line cpuLine = new UserScreenTests.Line();
-        UserScreenTests.Line touchLine = new UserScreenTests.Line();
         UserScreenTests.InitMachine(root, TestMachine.Shipped());
-        VMCcom com = UserScreenTests.NewComOnLines(cpuLine, touchLine);
+        com = UserScreenTests.NewComOnLines(cpuLine, touchLine);
         List<byte[]> sent = new List<byte[]>();
         Action tick = () => UserScreenTests.TickCom(com, cpuLine, touchLine, f =>
         {
             sent.Add(f);
             return StartupTests.Board(f, (byte)eVMCState.Disponibile);
         });
-        try
+        // As Form00Main shows the boot screen: the exchange runs with the old settings.
+        com.RequestInitialParameter = 1;
+        Assert.True(TestMachine.TickUntil(() => com.RequestInitialParameter == 7 && Globals.getVMCStatus().isVMCReady(), 40, tick));
+
+        File.WriteAllText(Path.Combine(usb, "NEW.da2"), TestMachine.Shipped("FN=\"Coffee\";DN=\"Coffee\";P1=50;", "FN=\"Espresso\";DN=\"Espresso\";P1=75;"));
+        using (Form00Boot boot = new Form00Boot())
         {
-            // As Form00Main shows the boot screen: the exchange runs with the old settings.
-            com.RequestInitialParameter = 1;
-            Assert.True(TestMachine.TickUntil(() => com.RequestInitialParameter == 7 && Globals.getVMCStatus().isVMCReady(), 40, tick));
-
-            File.WriteAllText(Path.Combine(usb, "NEW.da2"), TestMachine.Shipped("FN=\"Coffee\";DN=\"Coffee\";P1=50;", "FN=\"Espresso\";DN=\"Espresso\";P1=75;"));
-            using (Form00Boot boot = new Form00Boot())
-            {
-                Assert.Equal(eFormRetCode.NONE, boot.installTicked());
-            }
-            sent.Clear();
-
-            using (Form01Start start = new Form01Start(0))
-            {
-                System.Windows.Forms.Timer timer = (System.Windows.Forms.Timer)TestMachine.Field(start, "myTimer");
-                Assert.True(TestMachine.TickUntil(() => !timer.Enabled, 80, () =>
-                {
-                    TestMachine.Call(start, "myTimerTick", null, null);
-                    TestMachine.Ticks(3, tick);
-                }));
-            }
-
-            Assert.Contains(sent, f => f[1] == 'p' && BitConverter.ToUInt16(f, 62) == 75);
-            Assert.Contains(sent, f => f[1] == 'N' && System.Text.Encoding.ASCII.GetString(f).Contains("Espresso"));
+            Assert.Equal(eFormRetCode.NONE, boot.installTicked());
         }
-        finally
+        sent.Clear();
+
+        using (Form01Start start = new Form01Start(0))
         {
-            TestMachine.TearDown(com, cpuLine, touchLine, Path.Combine(root, "none"));
+            System.Windows.Forms.Timer timer = (System.Windows.Forms.Timer)TestMachine.Field(start, "myTimer");
+            Assert.True(TestMachine.TickUntil(() => !timer.Enabled, 80, () =>
+            {
+                TestMachine.Call(start, "myTimerTick", null, null);
+                TestMachine.Ticks(3, tick);
+            }));
         }
+
+        Assert.Contains(sent, f => f[1] == 'p' && BitConverter.ToUInt16(f, 62) == 75);
+        Assert.Contains(sent, f => f[1] == 'N' && System.Text.Encoding.ASCII.GetString(f).Contains("Espresso"));
     }
 }
