@@ -168,6 +168,11 @@ namespace galneTra
             return true;
         }
 
+        private static string escapeXmlText(string s)
+        {
+            return s.Replace("&", "&amp;").Replace("<", "&lt;").Replace(">", "&gt;");
+        }
+
         private class Section
         {
             private bool bAllSectionIsAQuestion;
@@ -401,7 +406,7 @@ namespace galneTra
                                         }
                                     }
                                     Section nuovaVoce = addSubsection(name1, szcount);
-                                    nuovaVoce.parseXML(xmlReader);
+                                    rapporto += nuovaVoce.parseXML(xmlReader);
                                 }
                                 break;
                             case XmlNodeType.EndElement:
@@ -716,7 +721,7 @@ namespace galneTra
                                   // quoted string.
                                   if (ilsuo=="?")
                                     ilsuo = ""; // come dire, tra 2 ' '.
-                                  inner += s.getName() + "=\"" + ilsuo + "\";";
+                                  inner += s.getName() + "=\"" + escapeXmlText(ilsuo) + "\";";
                                 }
                                 else
                                 {
@@ -732,7 +737,7 @@ namespace galneTra
                             if (s.isANumber())
                                 inner += s.getName() + "=" + s.getValueAsString() + ";";
                             else
-                                inner += s.getName() + "=\"" + s.getValueAsString() + "\";";
+                                inner += s.getName() + "=\"" + escapeXmlText(s.getValueAsString()) + "\";";
                         }
                     }
                 }
@@ -817,7 +822,7 @@ namespace galneTra
                 using (XmlTextReader textReader = new XmlTextReader(filename))
                 {
                     textReader.XmlResolver = null;
-                    priv_doParseXML(textReader);
+                    rapporto = priv_doParseXML(textReader);
                     textReader.Close();
                 }
 
@@ -863,7 +868,7 @@ namespace galneTra
 
                     using (XmlReader xmlReader = XmlReader.Create(sr))
                     {
-                        priv_doParseXML(xmlReader);
+                        rapporto = priv_doParseXML(xmlReader);
 
                         xmlReader.Close();
                     }
