@@ -55,12 +55,13 @@ namespace galneTra
             }
 
             string value = "";
+            int parsed;
             // value is only read after a successful lookup, so the value left over from the
             // previous node is never used.
-            if (this.priv_getNodeValue(xml, "//customization/totcount", ref value))    // "//nfo" soluzione rozza ma funziona
-                this.custom_totcount = (eTOTCOUNT)int.Parse(value);
-             if (this.priv_getNodeValue(xml, "//customization/freevend", ref value))    // "//nfo" soluzione rozza ma funziona
-                this.custom_freevend = (eFREEVEND)int.Parse(value);
+            if (this.priv_getNodeValue(xml, "//customization/totcount", ref value) && int.TryParse(value, out parsed))    // "//nfo" soluzione rozza ma funziona
+                this.custom_totcount = (eTOTCOUNT)parsed;
+             if (this.priv_getNodeValue(xml, "//customization/freevend", ref value) && int.TryParse(value, out parsed))    // "//nfo" soluzione rozza ma funziona
+                this.custom_freevend = (eFREEVEND)parsed;
         }
         private bool priv_getNodeValue(XmlDocument xml, string path, ref string out_value)
         {
