@@ -62,6 +62,7 @@ namespace galneTra.Prog
                     // can put it back.
                     fms.sugarRelease_old = getVMCDataFile().VMCAdv.SugarRelease;
                     getVMCDataFile().VMCAdv.SugarRelease = 1; // abilita sugar release 
+                    fms.status++;
                     break;
                 case 2:
                     // SGANCIAMENTO COPPA E MATERIALI DI PRODOTTO
@@ -278,6 +279,7 @@ namespace galneTra.Prog
                     // it on this path too.
                     fms.sugarRelease_old = getVMCDataFile().VMCAdv.SugarRelease;
                     getVMCDataFile().VMCAdv.SugarRelease = 1; // abilita sugar release 
+                    fms.status++;
                     break;
                 case 21:
                     hidePleaseWaitNow();
