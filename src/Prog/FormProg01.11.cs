@@ -550,7 +550,7 @@ namespace galneTra.Prog {
             }
             try {
                 // For the selection type the higher keys edit the spare fields; errors, such as a
-                // value outside a control's range, are ignored.
+                // value outside a control's range, consume the key.
                 if (myProgEl[GetIndexSelected()].ParamKey == "VMCSelections_SelType") {
                     if (Kpressed == 9) { numericSpare1.Value++; return; }
                     if (Kpressed == 10) { numericSpare1.Value--; return; }
@@ -562,7 +562,7 @@ namespace galneTra.Prog {
                     if (Kpressed == 15) { numericPrezzoSpare2.Value++; return; }
                     if (Kpressed == 16) { numericPrezzoSpare2.Value--; return; }
                 }
-            } catch { }
+            } catch { return; }
             int iMulti = 1;
             // The mechanical sugar keys act as increase and decrease.
             if (this.getVMCStatus().SugarKeyPlus_MechPressed != 0) {
@@ -636,12 +636,12 @@ namespace galneTra.Prog {
                             break;
                         case galneTra.ProgEl.eShow.combo:
                             if (Kpressed == 5) {
-                                // Stepping past the ends of the combo throws
-                                // ArgumentOutOfRangeException.
-                                this.paramCombo.SelectedIndex -= iMulti;
+                                // Stepping past the ends of the combo stops at the
+                                // first or last entry.
+                                this.paramCombo.SelectedIndex = Math.Max(0, this.paramCombo.SelectedIndex - iMulti);
                             }
                             if (Kpressed == 4) {
-                                this.paramCombo.SelectedIndex += iMulti;
+                                this.paramCombo.SelectedIndex = Math.Min(this.paramCombo.Items.Count - 1, this.paramCombo.SelectedIndex + iMulti);
                             }
                             break;
                         case galneTra.ProgEl.eShow.action:
