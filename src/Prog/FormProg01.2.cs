@@ -478,9 +478,10 @@ namespace galneTra.Prog
 					{
 						switch (Globals.form40LuceX2.havetoreadDataAudit)
 						{
-							// A value of 1000 is set only just before the subtree is built, so
-							// this case rebuilds a subtree that was left at that point.
+							// 1000 is reached when the transfer ends or the tick count runs out;
+							// the audit collected so far is written and the subtree built from it.
 							case 1000:
+								getVMCCom().Eva_WriteFileFromArray(getVMCDataAudit().FileNameDA_EVA);
 								buildDataAuditSubtree(nodeDataAudit, false);
 								Globals.form40LuceX2.havetoreadDataAudit = 10000;
 								break;
@@ -509,8 +510,7 @@ namespace galneTra.Prog
 							default:
 								// The counter goes up once per 250 ms tick while packets arrive.
 								// If the transfer takes longer than about 250 seconds, the counter
-								// passes 1000 and this branch stops running: the file is not
-								// written and the state stays stuck.
+								// reaches 1000 and the audit collected so far is written and shown.
 								if (Globals.form40LuceX2.havetoreadDataAudit <= 1000)
 								{
 									if (getVMCCom().Flag_isDataAuditFromCpuActive)
@@ -698,18 +698,21 @@ namespace galneTra.Prog
 								{
 									// Factor is last pastille height * 1000 / SelParam1. For
 									// example, height 45 and SelParam1 90 give 45 * 1000 / 90 =
-									// 500. A SelParam1 of zero throws DivideByZeroException inside
-									// the timer tick.
-									int grinderCalibrationFactor = getVMCStatus().Variflex_PastilleHeightLastSel * 1000 / getVMCStatus().SelParam1;
-									// Device 21 writes GrinderCalibrationFactor_1. Every other
-									// device ID, not only 22, writes GrinderCalibrationFactor_2.
-									if (getVMCStatus().DeviceID == 21)
+									// 500. With a SelParam1 of zero no factor is computed or stored.
+									int grinderCalibrationFactor = 0;
+									if (getVMCStatus().SelParam1 != 0)
 									{
-										getVMCDataFile().VMCxxx.GrinderCalibrationFactor_1 = grinderCalibrationFactor;
-									}
-									else
-									{
-										getVMCDataFile().VMCxxx.GrinderCalibrationFactor_2 = grinderCalibrationFactor;
+										grinderCalibrationFactor = getVMCStatus().Variflex_PastilleHeightLastSel * 1000 / getVMCStatus().SelParam1;
+										// Device 21 writes GrinderCalibrationFactor_1. Every other
+										// device ID, not only 22, writes GrinderCalibrationFactor_2.
+										if (getVMCStatus().DeviceID == 21)
+										{
+											getVMCDataFile().VMCxxx.GrinderCalibrationFactor_1 = grinderCalibrationFactor;
+										}
+										else
+										{
+											getVMCDataFile().VMCxxx.GrinderCalibrationFactor_2 = grinderCalibrationFactor;
+										}
 									}
 									labelParamDesc.Text = string.Format(TRANSLATE(eMsgProg.GrinderCalibrationResult), getVMCStatus().Variflex_PastilleHeightLastSel, grinderCalibrationFactor);
 								}
@@ -810,6 +813,7 @@ namespace galneTra.Prog
 							if ((timerTask.getCounter() * myTimer.Interval) >= 5000)
 							{
 								OperationActive = false;
+								timerTask.setWhat(TimerTask.eTask.None);
 							}
 						}
 						break;
