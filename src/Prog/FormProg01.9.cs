@@ -1071,8 +1071,8 @@ namespace galneTra.Prog
                 return;
             }
 
-            // Espresso warmup needs a nonzero duration. If the start fails, OperationActive stays
-            // set.
+            // Espresso warmup needs a nonzero duration. If the start fails, OperationActive is
+            // cleared at the end of the method.
             if ("VMCAdv_SelEspressoWarmupDuration" == myProgEl[GetIndexSelected()].ParamKey )
             {
                 if ((myProgEl[GetIndexSelected()].value != 0) && 
@@ -1116,9 +1116,12 @@ namespace galneTra.Prog
                         timerTask.setWhat(FormProg01.TimerTask.eTask.SelectioWarmupActivation);
                         showPleaseWait(1);                        
                         Refresh();
+                        return;
                     }
                 }
             }
+
+            OperationActive = false;
         }
 
         public void DebugMessage(string text) 
