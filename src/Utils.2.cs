@@ -503,10 +503,12 @@ namespace galneTra
 		    if(!File.Exists("\\Nandflash\\calvivelGUI\\images\\backgrounds\\" + backgroundFileName))
                 return;
 
-            Bitmap oImg = new Bitmap("\\Nandflash\\calvivelGUI\\images\\backgrounds\\" + backgroundFileName);
-            // The image is stretched over the whole client area. The bitmap is never disposed, so
-            // its file stays locked until it is collected.
-            e.Graphics.DrawImage(oImg, CurrentForm.ClientRectangle, new Rectangle(0, 0, oImg.Width, oImg.Height), GraphicsUnit.Pixel);
+            using (Bitmap oImg = new Bitmap("\\Nandflash\\calvivelGUI\\images\\backgrounds\\" + backgroundFileName))
+            {
+                // The image is stretched over the whole client area. The bitmap is disposed after
+                // drawing, which releases its file.
+                e.Graphics.DrawImage(oImg, CurrentForm.ClientRectangle, new Rectangle(0, 0, oImg.Width, oImg.Height), GraphicsUnit.Pixel);
+            }
 		}
 
 
