@@ -268,6 +268,7 @@ namespace galneTra
                         fs.Close();
                     br = null;
                     fs = null;
+                    reset();
                     // Forces finalizers to run so any handle still open on the file is released
                     // before the next try.
                     System.GC.Collect();
