@@ -1082,6 +1082,7 @@ namespace galneTra
                         {
                             ComStatus = ComStatusError;
                         }
+                        return;
                     }
                 }
             }
@@ -1433,7 +1434,7 @@ namespace galneTra
 
                     if (RxBufCPU[2] == (byte)'Y' || RequestInitialParameterCNT > 0)
                     {
-                        if(RequestInitialParameterCNT>0)
+                        if(RequestInitialParameterCNT>0 || RequestInitialParameter == 7)
                         {
                             RequestInitialParameter = 7;                            
                             EndCommandCPU();
@@ -1446,8 +1447,6 @@ namespace galneTra
                             if (PrepareCommandSelDisplayName_N())
                             {
                                 RequestInitialParameter = 7;
-                                EndCommandCPU();
-                                PrepareCommandCheckStatus_R();
                             }
                             else
                             {
@@ -2799,6 +2798,7 @@ namespace galneTra
                     }
                     catch (Exception)
                     {
+                        return 0;
                     }
                 }
             }
