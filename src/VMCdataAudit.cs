@@ -549,8 +549,10 @@ namespace galneTra
 
                                 eventsCircBuffer[indexFirstUnusedItemOfCircBuffer] = String.Format("{0:dd/MM/yyyy HH:mm} - {1}", evtDt, strEvent);
 
-                                if ((indexFirstUnusedItemOfCircBuffer == firstWrittenEventOfCircBuffer) || (firstWrittenEventOfCircBuffer == -1))
+                                if (firstWrittenEventOfCircBuffer == -1)
                                     firstWrittenEventOfCircBuffer = indexFirstUnusedItemOfCircBuffer;
+                                else if (indexFirstUnusedItemOfCircBuffer == firstWrittenEventOfCircBuffer)
+                                    firstWrittenEventOfCircBuffer = (indexFirstUnusedItemOfCircBuffer + 1) % eventsCircBuffer.Length;
 
                                 if (++indexFirstUnusedItemOfCircBuffer == eventsCircBuffer.Length)
                                     indexFirstUnusedItemOfCircBuffer = 0;
@@ -581,8 +583,10 @@ namespace galneTra
                                     string strEvent = Globals.getLocale().msg(eMsgSta.InitialCheck);
 
                                     eventsCircBuffer[indexFirstUnusedItemOfCircBuffer] = String.Format("{0:dd/MM/yyyy HH:mm} - {1}", evtDt, strEvent);
-                                    if ((indexFirstUnusedItemOfCircBuffer == firstWrittenEventOfCircBuffer) || (firstWrittenEventOfCircBuffer == -1))
+                                    if (firstWrittenEventOfCircBuffer == -1)
                                         firstWrittenEventOfCircBuffer = indexFirstUnusedItemOfCircBuffer;
+                                    else if (indexFirstUnusedItemOfCircBuffer == firstWrittenEventOfCircBuffer)
+                                        firstWrittenEventOfCircBuffer = (indexFirstUnusedItemOfCircBuffer + 1) % eventsCircBuffer.Length;
 
                                     if (++indexFirstUnusedItemOfCircBuffer == eventsCircBuffer.Length)
                                         indexFirstUnusedItemOfCircBuffer = 0;
