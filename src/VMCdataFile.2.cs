@@ -706,8 +706,6 @@ namespace galneTra
 				this.readItemValueInt(ref sXML, "C" + (j + 1), ref num);
 				if (readOptionFlag != eReadOption.partial || this.VMCGen.ConvFactor_ValveC[j] == 0)
 					this.VMCGen.ConvFactor_ValveC[j] = (ushort)num;
-
-				this.VMCGen.ConvFactor_ValveC[j] = 0;
 			}
 			return 0;
 		}
