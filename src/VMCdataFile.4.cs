@@ -492,10 +492,12 @@ namespace galneTra
                             if (this.EspressoAlternateCurrentGrinder == 0)
                             {
                                 devID = 21;
+                                Espresso = 1;
                             }
                             else
                             {
                                 devID = 22;
+                                Espresso = 2;
                             }
 
                             //Toggle flag for next espresso utilization
