@@ -374,13 +374,17 @@ namespace galneTra {
 
       TxBufCPU[ui8_size++] = 0x02;        // formato prezzi A/B
 
-      // Unlike part B, there is no cap here. More than 125 selections would overflow the byte
-      // length counter and the two 2-byte price blocks written here.
-      for (int i = 0; i < VMCGen.NumSelections; i++) {
+      // At most 61 selections are sent, so the byte-sized length counter, with the checksum the
+      // caller adds, stays within 255 for the two 2-byte price blocks written here.
+      int tmpNumSel = VMCGen.NumSelections;
+      if (tmpNumSel > 61)
+        tmpNumSel = 61;
+
+      for (int i = 0; i < tmpNumSel; i++) {
         TxBufCPU[ui8_size++] = (byte)VMCSelections[i].Prices[2];
         TxBufCPU[ui8_size++] = (byte)(VMCSelections[i].Prices[2] >> 8);
       }
-      for (int i = 0; i < VMCGen.NumSelections; i++) {
+      for (int i = 0; i < tmpNumSel; i++) {
         TxBufCPU[ui8_size++] = (byte)VMCSelections[i].Prices[3];
         TxBufCPU[ui8_size++] = (byte)(VMCSelections[i].Prices[3] >> 8);
       }
