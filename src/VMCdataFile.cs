@@ -923,8 +923,8 @@ namespace galneTra
                         UInt16 temp = priv_ricalcolaTempoAccensione_dsec(orig, orig_fc, new_fattoriConversioneP[prodNum]);
 
                         // Espresso param1 is stored as a byte. A recalculated time above 255 dsec
-                        // is truncated.
-                        VMCSelections[i].internal_setIgnitionParam1(j, new SelParam1((byte)temp));
+                        // is capped at 255.
+                        VMCSelections[i].internal_setIgnitionParam1(j, new SelParam1((byte)Math.Min(temp, (UInt16)byte.MaxValue)));
                     }
                     else if (IsIgnition_Soluble(deviceID))
                     {
