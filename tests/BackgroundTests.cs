@@ -266,6 +266,19 @@ public class BackgroundTests : IDisposable
     }
 
     [Fact]
+    public void AModulesNameWithAnAmpersandIsWrittenSoTheSettingsFileLoadsAgain()
+    {
+        Start(TestMachine.Shipped());
+        VMCdataFile before = Globals.getVMCDataFile();
+        moduleXml = Encoding.ASCII.GetBytes("<?xml version=\"1.0\"?>\r<quaradexVMCSettings>\r<VMCSel S=\"2\">DN=\"Milk &amp; Sugar\";</VMCSel>\r" + ROOT_END + "\r");
+        tmonRequest = VMCstatus.TMON_CPU_request_WRITE_XML;
+        TickUntil(() => Globals.getVMCDataFile() != before);
+
+        Assert.Equal(0, Globals.getVMCDataFile().getLastLoadErrorCode());
+        Assert.StartsWith("Milk &", Globals.getVMCDataFile().VMCSelections[1].SelDisplayName);
+    }
+
+    [Fact]
     public void ABrokenModuleXmlIsReportedWithG17AndChangesNothing()
     {
         Start(TestMachine.Shipped());

@@ -251,6 +251,21 @@ public class ProgMenuTests : IDisposable
     }
 
     [Fact]
+    public void AWarmupTestWithNoDurationLeavesTheButtonsWorking()
+    {
+        Start();
+        OpenProg();
+
+        Edit(El("VMCAdv_SelEvHotWarmupDuration"), 0);
+        Select(El("VMCAdv_SelEvHotWarmupTest"));
+        TestMachine.Click(prog);            // nothing to warm up
+        Edit(El("VMCPay_MassSetPrice", 0, 1), 33);
+        TestMachine.Click(prog);
+        TestMachine.Save(prog);
+        Assert.Equal(33, TestMachine.Reloaded().VMCSelections[0].Prices[1]);
+    }
+
+    [Fact]
     public void MassPriceAndCupDiscountSetEverySelectionButPreselections()
     {
         Start(TestMachine.Shipped("<VMCSel>ST=0;FN=\"Chocolate\"", "<VMCSel>ST=2;FN=\"Chocolate\""));
@@ -329,6 +344,8 @@ public class ProgMenuTests : IDisposable
         Select(El("VMCSelections_FlagCupSize", 1));       // combo: the next entry
         prog.KeyHandler(4);
         Assert.Equal(1m, El("VMCSelections_FlagCupSize", 1).value);
+        prog.KeyHandler(10);                // -10: the first entry
+        Assert.Equal(0m, El("VMCSelections_FlagCupSize", 1).value);
     }
 
     [Fact]

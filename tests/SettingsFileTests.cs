@@ -73,6 +73,16 @@ public class SettingsFileTests : IDisposable
     }
 
     [Fact]
+    public void AColdValveFactorIsLoadedAndSaved()
+    {
+        UserScreenTests.InitMachine(root, TestMachine.Shipped("NC=0;", "NC=1;", "H2_slow=75;", "H2_slow=75;C1=50;"));
+        Assert.Equal(50, Globals.getVMCDataFile().VMCGen.ConvFactor_ValveC[0]);
+
+        Assert.Equal(0, Globals.getVMCDataFile().save());
+        Assert.Equal(50, TestMachine.Reloaded().VMCGen.ConvFactor_ValveC[0]);
+    }
+
+    [Fact]
     public void ProductFactorIsGramsIn10SecondsAndKeepsRecipeGrams()
     {
         // Coffee: 15.0 g in 10 s, its ignition in "Coffee" runs 2.0 s, so 3.0 g.

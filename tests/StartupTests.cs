@@ -14,6 +14,7 @@ public class StartupTests : IDisposable
     private readonly UserScreenTests.Line cpuLine = new UserScreenTests.Line();
     private readonly UserScreenTests.Line touchLine = new UserScreenTests.Line();
     private readonly List<char> commands = new List<char>();
+    private readonly List<byte> selNames = new List<byte>();   // N frames' [3]
     private byte boardState = (byte)eVMCState.Disponibile;
 
     public void Dispose()
@@ -46,11 +47,17 @@ public class StartupTests : IDisposable
             UserScreenTests.TickCom(com, cpuLine, touchLine, Record);
         }
         Assert.Equal(eVMCState.EnergySaving, Globals.getVMCStatus().VMCstate);
+        // The N frames: each selection's name, then 0, the end of the list.
+        Assert.Equal(new byte[] { 1, 2, 0 }, selNames);
     }
 
     private byte[] Record(byte[] frame)
     {
         commands.Add((char)frame[1]);
+        if (frame[1] == 'N')
+        {
+            selNames.Add(frame[3]);
+        }
         return Board(frame, boardState);
     }
 
