@@ -27,7 +27,7 @@ namespace galneTra
 		/// </summary>
 		public int DoorOpenMagnet_Status = DOOR_STATUS_OFF;
 		/// <summary>
-		/// The audit-read state of the programming form (FormProg01.2.cs), kept here.
+		/// The audit-read state of the programming form (FormProg01.ConstructorAndTimer.cs), kept here.
 		/// </summary>
 		public int havetoreadDataAudit = 0;
 		/// <summary>
