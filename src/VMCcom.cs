@@ -645,7 +645,7 @@ namespace galneTra
             else
             {
 
-                //DA455. adesso il prezzo arriva a cpu da gpu, e' necessario calcolarlo in base alla fascia di appartenenza
+                //adesso il prezzo arriva a cpu da gpu, e' necessario calcolarlo in base alla fascia di appartenenza
                 byte priceListInUse = getVMCDataFile().GetPriceListInUse(); ;
                 if (priceListInUse == NeoVMCDim.BYTE_NOT_USED)
                 {
@@ -763,7 +763,7 @@ namespace galneTra
                     priceListInUse = 1;
                 }
                 else
-                {	//DA455. non dovrebbe piu' servire perche' si e' sempre su una lista ben precisa
+                {	//non dovrebbe piu' servire perche' si e' sempre su una lista ben precisa
                     priceListInUse = getVMCDataFile().GetPriceListInUse();
                     if (priceListInUse == NeoVMCDim.BYTE_NOT_USED)
                     {
@@ -913,7 +913,7 @@ namespace galneTra
             // set variabili su VMCstatus per "attivazione commutatori fisici"
             getVMCStatus().SelectionType = NeoVMCDim.SELECTION_TYPE_TESTINDIVIDUAL;
 
-            // DA434. spostato qui. verra' eventualmente riabilitato nella ecb_sendTestIndividualService
+            // spostato qui. verra' eventualmente riabilitato nella ecb_sendTestIndividualService
             getVMCStatus().TestPaletteON =testPalette;
             getVMCStatus().TestTeaBagON = testTeaBag;
             getVMCStatus().TestCoverON = testCover;
@@ -952,7 +952,7 @@ namespace galneTra
 
 
             // ecb target
-            // DA400. Testing Test Cycles completa risposta al gruppo dopo un check da CPU andato bene. quindi anziché andare direttamente in start selection e passare dal check, lo facciamo adesso
+            // Testing Test Cycles completa risposta al gruppo dopo un check da CPU andato bene. quindi anziché andare direttamente in start selection e passare dal check, lo facciamo adesso
             ComStatus = ComStatusSelRequestCheckOK;
             getVMCStatus().SetSelectionRequestToCPU(); // setta la richiesta e l'inizializzazione di SelTiming + semaforino VMC
 
@@ -1104,7 +1104,7 @@ namespace galneTra
 
         private byte TxAllDataCPU(byte microDelayTx)
         {
-            // DA455. spegne l'interrupt  durante l'invio. poi lo riaccendiamo.
+            // spegne l'interrupt  durante l'invio. poi lo riaccendiamo.
             myInterruptTimer.Enabled = false;
 
             Globals.DEBUG_COMM_MSG(TxBufCPU, (int)TxCurrentCPU, (int)(TxSizeCPU - TxCurrentCPU));
@@ -1136,14 +1136,14 @@ namespace galneTra
                 Thread.Sleep(2);
                 serialCPU.Open();
 
-                // DA455. riaccende l'interrupt
+                // riaccende l'interrupt
                 myInterruptTimer.Enabled = true;
                 
                 return 1;
             }
             CommunicationCPUStatus = Comm_CPU_Rx;
 
-            // DA455. riaccende l'interrupt
+            // riaccende l'interrupt
             myInterruptTimer.Enabled = true;
 
             return 0;
@@ -1247,7 +1247,7 @@ namespace galneTra
                         }
 
 
-                        // DA309. il prezzo autoritario arriva al return del check selezioni
+                        // il prezzo autoritario arriva al return del check selezioni
                         // se il byte #10 *non* e' 0 allora il mode price e' >= 10. in questo caso il prezzo listino va inoltrato come controprova finale su Route Sp
                         if (RxSizeCPU > 11)
                         {

@@ -165,7 +165,6 @@ namespace galneTra
             else
             {
                 // gestione cashless with forced pricelist 
-                // pager 00000222 part 4
                 tempInt = (getVMCStatus().StatusFlagByte_B & 0xfE);
                 tempInt >>= 1;
                 getVMCStatus().CashlessWithHardcodedPriceList = (Byte)(tempInt);
@@ -329,7 +328,6 @@ namespace galneTra
         public UInt16 getTotalWaterOfSel(Byte SelNum)
         {
             //08/09/19
-            //GASTC0504-301
             //LA SOMMA DELLE EROGAZIONI DELL ordinazione PREMUTA 
             //DA ORIGINE GIADA SULLE EV COLD E SE HOT SOLO SU ID 1 E ID 2,
             //sommassimo le identificazioni : ID 1 , ID 2, ID 31, ID32, ID 51, ED ID 52 !!

@@ -198,7 +198,7 @@ namespace galneTra
         public byte NumContainerPm4;
         public byte NumContainerFbt;
 
-        //stato interno P465
+        //stato interno
         //Flag che viene settato a true non appena una selezione preleva la preselazione
         public bool isTherePreSel_ReplaceProd;
         public bool isTherePreSel_NoCup;
@@ -231,7 +231,6 @@ namespace galneTra
         public uint DecimalDiv = 1;                   //Divisione per pagamento da file
 
         //-------------------------- Gestione Calibration -------------------
-        //131125 - item 9
         public DateTime[] YearDiscountTimestamps;
         public int YearDiscountCurrentIndex;
 
