@@ -331,12 +331,12 @@ namespace galneTra
                 totEspressoSelected = 0, totNumPayoutsFreeVend = 0,
                 dateFirstInstall = 0, timeFirstInstall = 0,
                 dateLastResetPC = 0, timeLastResetPC = 0, totValueEjectedChangeGiver = 0, partValueEjectedChangeGiver = 0;
-            uint[] totEspressoSelectedSellist = new uint[NUM_DECOUNTERS];
-            uint[] partEspressoSelectedSellist = new uint[NUM_DECOUNTERS];
+            uint[] totCountPerSelection = new uint[NUM_DECOUNTERS];
+            uint[] partCountPerSelection = new uint[NUM_DECOUNTERS];
             uint[] decounters = new uint[20];
             int k;
             for (k = 0; k < NUM_DECOUNTERS; k++)
-                totEspressoSelectedSellist[k] = partEspressoSelectedSellist[k] = 0;
+                totCountPerSelection[k] = partCountPerSelection[k] = 0;
             for (k = 0; k < 20; k++)
                 decounters[k] = 0;
 
@@ -409,8 +409,8 @@ namespace galneTra
                 numSelezioniDaLeggere = 50;
             else
                 numSelezioniDaLeggere = (int)NUM_DECOUNTERS;
-            BufferUtils.readUINTArray(fs, (uint)numSelezioniDaLeggere, ref totEspressoSelectedSellist);
-            BufferUtils.readUINTArray(fs, (uint)numSelezioniDaLeggere, ref partEspressoSelectedSellist);
+            BufferUtils.readUINTArray(fs, (uint)numSelezioniDaLeggere, ref totCountPerSelection);
+            BufferUtils.readUINTArray(fs, (uint)numSelezioniDaLeggere, ref partCountPerSelection);
             // Old files had 20 decounters; the others in the 64-entry array keep their reset value
             // of zero.
             BufferUtils.readUINTArray(fs, 20, ref decounters);
@@ -452,8 +452,8 @@ namespace galneTra
 
                 for (int i = 0; i < numSelezioniDaLeggere; i++)
                 {
-                    selezioniNormali.dettaglioPerSelezione[i].totale = totEspressoSelectedSellist[i];
-                    selezioniNormali.dettaglioPerSelezione[i].parziale = partEspressoSelectedSellist[i];
+                    selezioniNormali.dettaglioPerSelezione[i].totale = totCountPerSelection[i];
+                    selezioniNormali.dettaglioPerSelezione[i].parziale = partCountPerSelection[i];
                 }
                 // The old free-vend count is loaded into the test selections and the old total
                 // selections count into free-vend; the old files held no partials for these, so

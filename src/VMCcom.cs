@@ -385,7 +385,7 @@ namespace galneTra
         public void prepareCommandZ( eZCommand cmd, byte [] payload)
         {
             byte txIndex = 0;
-            CommandCPUType =(byte) CommandZ;
+            CommandCPUType = CommandZ;
             TxBufCPU[txIndex++] = 35;
             TxBufCPU[txIndex++] = CommandCPUType;
             TxBufCPU[txIndex++] = 0;
@@ -607,7 +607,7 @@ namespace galneTra
             byte[] localArray = getVMCDataFile().SelectionWarmupBuffer();
             VMCstatus ptrVMCstatus = Globals.getVMCStatus();
             byte dim = 0;
-            CommandCPUType = (byte)CommandCPUWithSubcommand;
+            CommandCPUType = CommandCPUWithSubcommand;
             CommandCPUSubCommand = CommandCPUSubCommandSellWarmup;
             TxBufCPU[dim++] = 35;
             TxBufCPU[dim++] = CommandCPUType;
@@ -746,7 +746,7 @@ namespace galneTra
 
         private void PrepareCommandStartSelection()
         {
-            CommandCPUType = (byte)(CommandCPUStartSelection);
+            CommandCPUType = CommandCPUStartSelection;
             byte dim;
             if ((getVMCStatus().SelectionType == NeoVMCDim.SELECTION_TYPE_Test) ||
                  (getVMCStatus().SelectionType == NeoVMCDim.SELECTION_TYPE_TESTINDIVIDUAL))
@@ -852,20 +852,20 @@ namespace galneTra
                         }
                         else
                         {
-                            bool flag_spaaded = true;
+                            bool searching = true;
                             int index_complete_string_node =  TMON_File_Buffer_index + TMON_MAX_TX_BUFFER_SIZE - 1 ; 
 
-                            while (flag_spaaded) // cerco l'ultima apertura di tag completa
+                            while (searching) // cerco l'ultima apertura di tag completa
                             {
                                 if (index_complete_string_node == TMON_File_Buffer_index)
                                 {
                                     len_file_xml_send = TMON_MAX_TX_BUFFER_SIZE;
-                                    flag_spaaded = false;
+                                    searching = false;
                                 }
                                 if (TMON_File_Buffer[index_complete_string_node] == ';' || TMON_File_Buffer[index_complete_string_node] == '>' || TMON_File_Buffer[index_complete_string_node] == 13 )
                                 {
                                     len_file_xml_send = (index_complete_string_node + 1) - TMON_File_Buffer_index;
-                                    flag_spaaded = false;
+                                    searching = false;
                                 }
                                 else
                                 {
@@ -878,7 +878,7 @@ namespace galneTra
                         }
 
                         for (int k = 0; k < len_file_xml_send; k++)
-                            TxBufCPU[dim++] = (byte)(TMON_File_Buffer[TMON_File_Buffer_index++]);
+                            TxBufCPU[dim++] = TMON_File_Buffer[TMON_File_Buffer_index++];
                     }
                     break;
 
@@ -979,13 +979,13 @@ namespace galneTra
 							File.Delete(destFileFullPath);
 						}
 
-            FileStream fsTmon = new FileStream(destFileFullPath, FileMode.Create);
+            FileStream fs = new FileStream(destFileFullPath, FileMode.Create);
 
-            BinaryWriter bw = new BinaryWriter(fsTmon);
+            BinaryWriter bw = new BinaryWriter(fs);
             bw.Write(EvaDtsArray, 0, (int)EvaDtsArrayIndex);
 
             bw.Close();
-            fsTmon.Close();
+            fs.Close();
 
 
 
@@ -2433,7 +2433,7 @@ namespace galneTra
 
             CommandCPUType = CommandExtended;
             TxBufCPU[dim++] = 35;
-            TxBufCPU[dim++] = (byte)(CommandCPUType);
+            TxBufCPU[dim++] = CommandCPUType;
             dim++;
             TxBufCPU[dim++] = ExtendedSubCmdDescaling;
             TxBufCPU[dim++] = (byte)(cmd);

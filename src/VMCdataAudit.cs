@@ -384,7 +384,7 @@ namespace galneTra
         }
 
         // ERROR_DEVICE_CODE_VMC, ERROR_DEVICE_CODE_EspressoGroup, ERROR_DEVICE_CODE_IceModule, ERROR_DEVICE_CODE_DB1, ERROR_DEVICE_CODE_DB2, ERROR_DEVICE_CODE_TeaBag, ERROR_DEVICE_CODE_CupCover
-        public void WriteEvent_Error(Byte ERROR_DEVICE_CODE_, Byte ErrorCode, Byte ErrorType)
+        public void WriteEvent_Error(Byte errorDeviceCode, Byte ErrorCode, Byte ErrorType)
         {
             Byte byteArrCounter = 0;
 
@@ -397,7 +397,7 @@ namespace galneTra
             EventArray[byteArrCounter++] = (Byte)dt.Hour;
             EventArray[byteArrCounter++] = (Byte)dt.Minute;
             EventArray[byteArrCounter++] = (Byte)dt.Second;         // [6]
-            EventArray[byteArrCounter++] = ERROR_DEVICE_CODE_;      // [7] Error Device Code
+            EventArray[byteArrCounter++] = errorDeviceCode;      // [7] Error Device Code
             EventArray[byteArrCounter++] = ErrorCode;               // [8] Error Code
             EventArray[byteArrCounter++] = ErrorType;               // [9] Error Type
             EventArray[byteArrCounter++] = 0;
@@ -498,8 +498,8 @@ namespace galneTra
             {
                 // 16 is used as a neutral marker meaning "no wash open". 255 in the wash variable
                 // means the same thing. A new washing start is accepted only in this state.
-                Byte EVENT_USEFUL_FOR_RETURNING_LAST = 16;
-                Byte WASH_USEFUL_FOR_RETURNING_LAST = 255;
+                Byte lastWashEvent = 16;
+                Byte openWashType = 255;
 
                 // Ring buffer that keeps only the most recent entries, so a long log needs no more
                 // memory than the result size.
@@ -520,7 +520,7 @@ namespace galneTra
                         case EVENT_CODE_WashingStart:
                             // A washing start while another wash is still open is ignored until a
                             // washing end, a non-sanitary initial-check end or a reset arrives.
-                            if (    (16 == EVENT_USEFUL_FOR_RETURNING_LAST)
+                            if (    (16 == lastWashEvent)
 		                            && ((event_[7] == 2) || (event_[7] == 1) || (event_[7] == 3) || (event_[7] == 0)))
                             {
 
@@ -544,8 +544,8 @@ namespace galneTra
                                     strEvent = Globals.getLocale().msg(eMsgSta.WashAuto);
                                 }
                                                                                                                                     // add new event to circ buffer
-                                EVENT_USEFUL_FOR_RETURNING_LAST = EVENT_CODE_WashingStart;
-                                WASH_USEFUL_FOR_RETURNING_LAST = event_[7];
+                                lastWashEvent = EVENT_CODE_WashingStart;
+                                openWashType = event_[7];
 
                                 eventsCircBuffer[indexFirstUnusedItemOfCircBuffer] = String.Format("{0:dd/MM/yyyy HH:mm} - {1}", evtDt, strEvent);
 
@@ -563,10 +563,10 @@ namespace galneTra
                         case EVENT_CODE_WashingEnd:
                             // Closing a wash only clears the open state. No entry is added for the
                             // end itself.
-                            if (WASH_USEFUL_FOR_RETURNING_LAST != 255) // esci se non ho letto nessun evento
+                            if (openWashType != 255) // esci se non ho letto nessun evento
                             {
-                                EVENT_USEFUL_FOR_RETURNING_LAST = 16;   // il carattere #16 ? usato per trasformare qualsiasi evento in un carattere non utile
-                                WASH_USEFUL_FOR_RETURNING_LAST = 255;
+                                lastWashEvent = 16;   // il carattere #16 ? usato per trasformare qualsiasi evento in un carattere non utile
+                                openWashType = 255;
                             }
                             break;
 
@@ -574,9 +574,9 @@ namespace galneTra
                         // entry. The open state is kept, so each further check end also adds one.
                         // For any other wash type, the open state is simply cleared.
                         case EVENT_CODE_InitialCheckEnd:    // alla fine, se ci ? stato un lavaggio devo cambiare lo stato e devo aggiungere lo stato e devo aggiungere il check iniziale
-                            if (EVENT_CODE_WashingStart == EVENT_USEFUL_FOR_RETURNING_LAST)
+                            if (EVENT_CODE_WashingStart == lastWashEvent)
                             {
-                                if (WASH_USEFUL_FOR_RETURNING_LAST == 2)
+                                if (openWashType == 2)
                                 {
                                     DateTime evtDt = new DateTime(event_[3] + 2000, (int)event_[2], (int)event_[1], (int)event_[4], (int)event_[5], (int)event_[6]);
 
@@ -593,8 +593,8 @@ namespace galneTra
                                 }
                                 else
                                 {
-                                    EVENT_USEFUL_FOR_RETURNING_LAST = 16;   // il carattere #16 ? usato per trasformare qualsiasi evento in un carattere non utile
-                                    WASH_USEFUL_FOR_RETURNING_LAST = 255;
+                                    lastWashEvent = 16;   // il carattere #16 ? usato per trasformare qualsiasi evento in un carattere non utile
+                                    openWashType = 255;
                                 }
                             }
                             break;
@@ -602,8 +602,8 @@ namespace galneTra
                         // A reset of the wash log drops everything collected so far. Only washes
                         // after the last reset are returned.
                         case EVENT_CODE_ResetLavaggiLog:
-                            EVENT_USEFUL_FOR_RETURNING_LAST = 16;   // il carattere #16 ? usato per trasformare qualsiasi evento in un carattere non utile
-                            WASH_USEFUL_FOR_RETURNING_LAST = 255;
+                            lastWashEvent = 16;   // il carattere #16 ? usato per trasformare qualsiasi evento in un carattere non utile
+                            openWashType = 255;
                             indexFirstUnusedItemOfCircBuffer = 0;
                             firstWrittenEventOfCircBuffer = -1;
                             break;

@@ -41,19 +41,19 @@ namespace galneTra {
         ushort Durata;
         sbyte CalibProd;
 
-        byte LastPrd = getVMCStatus().DeviceID;
+        byte deviceID = getVMCStatus().DeviceID;
         Durata = getVMCStatus().DurationTime;
         // The device ID picks the calibration table: IDs up to NumProducts index CalibP from 1,
         // IDs 31 to 39 index CalibVH, 51 to 59 index CalibVC, and 21 or 22 use the espresso pump
         // value. Any other ID gets no calibration. An ID of 0 would index CalibP at -1.
-        if (LastPrd <= VMCGen.NumProducts) {
-          CalibProd = (sbyte)VMCxxx.CalibP[LastPrd - 1];
-        } else if ((LastPrd >= (0 + 31)) && (LastPrd < (9 + 31))) {
-          CalibProd = (sbyte)VMCxxx.CalibVH[LastPrd - 31];
-        } else if ((LastPrd >= (0 + 51)) && (LastPrd < (9 + 51))) {
-          CalibProd = (sbyte)VMCxxx.CalibVC[LastPrd - 51];
-        } else if ((LastPrd == 21) || (LastPrd == 22)) {
-          CalibProd = (sbyte)VMCxxx.CalibEspressoPump;
+        if (deviceID <= VMCGen.NumProducts) {
+          CalibProd = VMCxxx.CalibP[deviceID - 1];
+        } else if ((deviceID >= (0 + 31)) && (deviceID < (9 + 31))) {
+          CalibProd = VMCxxx.CalibVH[deviceID - 31];
+        } else if ((deviceID >= (0 + 51)) && (deviceID < (9 + 51))) {
+          CalibProd = VMCxxx.CalibVC[deviceID - 51];
+        } else if ((deviceID == 21) || (deviceID == 22)) {
+          CalibProd = VMCxxx.CalibEspressoPump;
         } else {
           CalibProd = 0;
         }
@@ -61,11 +61,11 @@ namespace galneTra {
         // A calibration of zero leaves the duration as it is. Only a non-zero value from the
         // matching table changes the time sent.
         if (CalibProd != 0) {
-          Durata = AdjustProd(Durata, (sbyte)CalibProd, 1);
+          Durata = AdjustProd(Durata, CalibProd, 1);
         }
 
         TxBufCPU[ui8_size++] = 1;         // Dispositivo assegnato 1
-        TxBufCPU[ui8_size++] = LastPrd;         // Numero dispositivo
+        TxBufCPU[ui8_size++] = deviceID;         // Numero dispositivo
         TxBufCPU[ui8_size++] = 0;
         // High byte of the duration goes into the upper nibble: a duration of 600 gives 600/256 =
         // 2, so this byte is 0x20 and the next is 600 & 0xFF = 88. A duration of 4096 or more no
@@ -219,19 +219,19 @@ namespace galneTra {
       // Sixteen accept flags are packed into one 16-bit mask, with entry i as bit i. This only
       // works if each entry is 0 or 1; a larger value adds into higher bits.
       ushort ui16_msk = 1;
-      ushort ui16_tmp = 0;
-      ushort ui16_tmp2 = 0;
+      ushort acceptedWithKeyMask = 0;
+      ushort acceptedNoKeyMask = 0;
       for (i = 0; i < 16; i++) {
-        ui16_tmp = (ushort)(ui16_tmp + VMCPay.MDBAcceptedWithKey[i] * ui16_msk);
-        ui16_tmp2 = (ushort)(ui16_tmp2 + VMCPay.MDBAcceptedNoKey[i] * ui16_msk);
+        acceptedWithKeyMask = (ushort)(acceptedWithKeyMask + VMCPay.MDBAcceptedWithKey[i] * ui16_msk);
+        acceptedNoKeyMask = (ushort)(acceptedNoKeyMask + VMCPay.MDBAcceptedNoKey[i] * ui16_msk);
 
         ui16_msk = (ushort)(ui16_msk << 1);
       }
 
-      TxBufCPU[ui8_size++] = (byte)(ui16_tmp);
-      TxBufCPU[ui8_size++] = (byte)(ui16_tmp >> 8);
-      TxBufCPU[ui8_size++] = (byte)(ui16_tmp2);
-      TxBufCPU[ui8_size++] = (byte)(ui16_tmp2 >> 8);
+      TxBufCPU[ui8_size++] = (byte)(acceptedWithKeyMask);
+      TxBufCPU[ui8_size++] = (byte)(acceptedWithKeyMask >> 8);
+      TxBufCPU[ui8_size++] = (byte)(acceptedNoKeyMask);
+      TxBufCPU[ui8_size++] = (byte)(acceptedNoKeyMask >> 8);
       for (i = 0; i < 6; i++) {
         TxBufCPU[ui8_size++] = VMCPay.TubeMin[i];
       }

@@ -74,7 +74,7 @@ namespace galneTra
 					allFilelinesSinlgeStringWithAllValues += singleString;
 
 				string finalString = "</VMCSel>"; // per ulteriore controllo finale
-				int tagInit = (int)0;
+				int tagInit = 0;
 				// If the plain "<VMCSel>" form is absent, the opening tag is assumed to carry
 				// attributes, and tagInit records that.
 				int initPos = allFilelinesSinlgeStringWithAllValues.IndexOf("<VMCSel>");
@@ -94,24 +94,24 @@ namespace galneTra
 				// later indexes.
 				sel = Utils.Split(allFilelinesSinlgeStringWithInitCfgValues, finalString);
 
-				for (int numSel = 0; numSel < (int)sel.Length; numSel++)
+				for (int numSel = 0; numSel < sel.Length; numSel++)
 				{
 					if (sel[numSel] != "")
 					{
 						string sXML_customSelValuesTmp = "";
-						string _val;
-						if (tagInit == (int)0)
+						string openingTag;
+						if (tagInit == 0)
 						{
-							_val = "<VMCSel>";
+							openingTag = "<VMCSel>";
 						}
 						else
 						{
 							// With attributes on the tag, everything up to the first '>' is
 							// treated as the opening tag and stripped.
-							int _c = sel[numSel].IndexOf(">");
-							_val = sel[numSel].Substring(0, _c + 1);
+							int tagEnd = sel[numSel].IndexOf(">");
+							openingTag = sel[numSel].Substring(0, tagEnd + 1);
 						}
-						sXML_customSelValuesTmp = sel[numSel].Replace(_val, "");
+						sXML_customSelValuesTmp = sel[numSel].Replace(openingTag, "");
 						sXML_customSelValuesTmp = sXML_customSelValuesTmp.Replace("</VMCSel>", "");
 						ReadVMCSelValues(numSel, sXML_customSelValuesTmp);
 					}
@@ -687,7 +687,7 @@ namespace galneTra
 				this.readItemValueInt(ref sXML, "H" + (j + 1), ref speed_ml_sec_per_10[(int)eValveSpeed.normal]); // normal speed
 				this.readItemValueInt(ref sXML, "H" + (j + 1) + "_fast", ref speed_ml_sec_per_10[(int)eValveSpeed.fast]); // fast speed
 				this.readItemValueInt(ref sXML, "H" + (j + 1) + "_slow", ref speed_ml_sec_per_10[(int)eValveSpeed.slow]); // slow speed
-				for (int i = 0; i < (int)speed_ml_sec_per_10.Length; i++)
+				for (int i = 0; i < speed_ml_sec_per_10.Length; i++)
 				{
 					eValveSpeed speed = (eValveSpeed)i;
 					num = speed_ml_sec_per_10[(int)speed];

@@ -190,21 +190,21 @@ namespace galneTra
             // it when CPU flag bit 0x40 is set.
             for (Byte nIndex = 0; nIndex < nNumPreselezioniAttive; nIndex++)
             {
-                Byte selectionGrubbingPrice = getVMCStatus().currentActivePreselection.getPreselNumByIndex(nIndex);
+                Byte preselNum = getVMCStatus().currentActivePreselection.getPreselNumByIndex(nIndex);
 
-                if (this.VMCSelections[selectionGrubbingPrice - 1].PreSelActivation[selNum1based - 1] != 0)
+                if (this.VMCSelections[preselNum - 1].PreSelActivation[selNum1based - 1] != 0)
                 {
                     byte myPreSelFlag = getVMCStatus().currentActivePreselection.getCPUFlagByIndex(nIndex);
 
                     if ((myPreSelFlag & 0x40) != 0)
                     {
                         modifPriceForCombinedSel -=
-                            (Int16)this.VMCSelections[selectionGrubbingPrice - 1].Prices[priceListInUse];
+                            (Int16)this.VMCSelections[preselNum - 1].Prices[priceListInUse];
                     }
                     else
                     {
                         modifPriceForCombinedSel +=
-                            (Int16)this.VMCSelections[selectionGrubbingPrice - 1].Prices[priceListInUse];
+                            (Int16)this.VMCSelections[preselNum - 1].Prices[priceListInUse];
                     }
                 }
             }

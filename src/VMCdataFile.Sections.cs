@@ -490,13 +490,13 @@ namespace galneTra {
       string strValues = "";
 
 
-      bool flagSomething = false;
+      bool anyDayScheduled = false;
       // A day whose on and off times are all zero is left out. On read, its missing A/B keys must
       // decode to 0:00.
       for (i = 0; i < 7; i++) {
         if ((VMCPwr.VMC_OnHour[i] + VMCPwr.VMC_OnMinute[i] + VMCPwr.VMC_OffHour[i] +
                 VMCPwr.VMC_OffMinute[i]) != 0) {
-          flagSomething = true;
+          anyDayScheduled = true;
           strValues += addItemInt("A" + (i + 1).ToString(), (VMCPwr.VMC_OnHour[i] * 100) + VMCPwr.VMC_OnMinute[i]);
           strValues += addItemInt("B" + (i + 1).ToString(), (VMCPwr.VMC_OffHour[i] * 100) + VMCPwr.VMC_OffMinute[i]);
         }
@@ -504,7 +504,7 @@ namespace galneTra {
 
       // Standby temperatures and the backlight flag are written only if at least one day has a
       // power schedule.
-      if (flagSomething) {
+      if (anyDayScheduled) {
         strValues += addItemInt("H", VMCPwr.VMC_TempH_Standby);
         strValues += addItemInt("E", VMCPwr.VMC_TempE_Standby);
         strValues += addItemInt("BK", VMCPwr.FlagBacklightOffStandby);

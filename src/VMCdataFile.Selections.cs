@@ -352,7 +352,7 @@ namespace galneTra
             // would underflow to 255 before it is packed.
             byte BufBytePointer = 0;
 
-            byte Espresso, CupJugPreinfTime;
+            byte Espresso, numIgnitionsBytePos;
             int Accensioni;
             byte num_merge = 0;
             byte FlagCC;
@@ -447,10 +447,10 @@ namespace galneTra
             // price list. For example, selection 5 on price list 2 gives 5 + 64 = 69. Selections
             // above 63 lose their high bits.
             TxBufCPU[BufBytePointer++] = (byte)(((SelNum & 0x3F) + (64 * priceListInUse)));
-            TxBufCPU[BufBytePointer++] = (VMCSelections[SelNum - 1].PreinfusionTime == 0 ? (byte)(0) : VMCSelections[SelNum - 1].PreinfusionTime);
+            TxBufCPU[BufBytePointer++] = VMCSelections[SelNum - 1].PreinfusionTime;
             // Remembers where the ignition count byte sits, so the count can be rewritten after
             // the extra pre-dose slices are appended.
-            CupJugPreinfTime = BufBytePointer;
+            numIgnitionsBytePos = BufBytePointer;
             TxBufCPU[BufBytePointer++] = NumAccensioniReali;
             Accensioni = VMCSelections[SelNum - 1].NumAccensioni;
             // The loop covers the larger of the stored ignition count and NumAccensioniReali.
@@ -661,7 +661,7 @@ namespace galneTra
                 }
                 // Rewrites the count byte, because the appended pulses increased
                 // NumAccensioniReali.
-                TxBufCPU[CupJugPreinfTime] = NumAccensioniReali;
+                TxBufCPU[numIgnitionsBytePos] = NumAccensioniReali;
             }
             TxBufCPU[BufBytePointer++] = VMCSelections[SelNum - 1].Varitherm_Temperature;
             tempShort = 0;

@@ -324,8 +324,7 @@ namespace galneTra
                 //per quell'elemento è disabilitato.
                 if (SelectionWarmupEvHotTimeoutMin > 0 || SelectionWarmupEspressoTimeoutMin > 0)
                 {
-                    int i = 0;
-                    byte deviceEspressoInvolved = (byte)i;
+                    byte deviceEspressoInvolved = 0;
                     byte deviceEvHotInvolved = 0;
 
                     // WarmupUsedDevice reports, through the two refs, which devices this selection
@@ -333,8 +332,7 @@ namespace galneTra
                     // valve 2, and so on.
                     if (VMCSelections[selNum - 1].WarmupUsedDevice(ref deviceEspressoInvolved, ref deviceEvHotInvolved))
                     {
-                        DateTime now = new DateTime();
-                        now = System.DateTime.Now;
+                        DateTime now = System.DateTime.Now;
 
                         if (!updateTime)
                         {
@@ -772,9 +770,9 @@ namespace galneTra
                     case eParametroAccensione.duration:
                         // For a hot valve, param1 holds the valve speed, and each speed has its
                         // own conversion factor.
-                        eValveSpeed th_vs = VMCSelections[selNum].getIgnitionParam1(accNum).viewAs_valveSpeed();
+                        eValveSpeed valveSpeed = VMCSelections[selNum].getIgnitionParam1(accNum).viewAs_valveSpeed();
 
-                        if (VMCGen.getSingleConversionFactorVH(th_vs, valveNum).isZero() == false)
+                        if (VMCGen.getSingleConversionFactorVH(valveSpeed, valveNum).isZero() == false)
                         {
                             return eUnitaMisuraAccensione.millilitri;
                         }
@@ -936,12 +934,12 @@ namespace galneTra
                     }
                     else if (IsIgnition_EVhot(deviceID))
                     {
-                        eValveSpeed th_vs = VMCSelections[i].getIgnitionParam1(j).viewAs_valveSpeed();
+                        eValveSpeed valveSpeed = VMCSelections[i].getIgnitionParam1(j).viewAs_valveSpeed();
                         UInt16 orig = VMCSelections[i].getIgnitionDuration(j).viewAs_dsec();
 
-                        SingleConvFactorVH orig_fc = VMCGen.getSingleConversionFactorVH(th_vs, valveNum);
+                        SingleConvFactorVH orig_fc = VMCGen.getSingleConversionFactorVH(valveSpeed, valveNum);
 
-                        UInt16 temp = priv_ricalcolaTempoAccensione_dsec(orig, orig_fc, new_fattoriConversioneVH[valveNum].getSingleFactor(th_vs));
+                        UInt16 temp = priv_ricalcolaTempoAccensione_dsec(orig, orig_fc, new_fattoriConversioneVH[valveNum].getSingleFactor(valveSpeed));
 
                         VMCSelections[i].internal_setIgnitionDuration(j, new SelDuration(temp));
                     }

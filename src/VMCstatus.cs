@@ -1742,10 +1742,10 @@ public eVMCSelectionAvailError isSelectionAvailable(byte selNum1Based, bool bFai
             // Bits 2 to 4 of the options carry a sugar level from 0 to 7. Level 0 restores the
             // default. Otherwise the slider gets level - 1 and DeltaSug = slider - 3. For example,
             // level 5 gives a slider of 4 and DeltaSug +1.
-            uint sv3 = SRQ_ItemOptGet();
-            sv3 = (uint)(((int)sv3) >> 2);
-            sv3 &= 0x07;
-            switch (sv3)
+            uint sugarLevel = SRQ_ItemOptGet();
+            sugarLevel >>= 2;
+            sugarLevel &= 0x07;
+            switch (sugarLevel)
             {
                 case 0:
                     DeltaSug = DeltaSugDefault;
@@ -1755,8 +1755,8 @@ public eVMCSelectionAvailError isSelectionAvailable(byte selNum1Based, bool bFai
                     break;
                 case 1:
                 default:
-                    Globals.form40LuceX2.SugarBar.Value = (int) sv3 - 1 ;
-                    DeltaSug = Globals.form40LuceX2.SugarBar.Value - (int) 3;
+                    Globals.form40LuceX2.SugarBar.Value = (int) sugarLevel - 1 ;
+                    DeltaSug = Globals.form40LuceX2.SugarBar.Value - 3;
                     break;
             }
             Globals.form40LuceX2.sugarChangedFlag = true;
