@@ -396,7 +396,7 @@ namespace galneTra
                                                 iVMCSel = Int32.Parse(xmlReader.GetAttribute("S")); 
                                             } 
                                             catch { }
-                                            if ((iVMCSel >= 1)&&(iVMCSel <= 64))
+                                            if ((iVMCSel >= 1)&&(iVMCSel <= VMCConfig.NUM_MAX_SELECTIONS))
                                             {
                                                 // per VMCSel la fonte del file ha l'indice 1-based.
                                                 // il quasi tutto il resto hlene numerose "sem" e "slot" sono 0-based.

@@ -175,7 +175,7 @@ namespace galneTra
                 labelInitStatus.Text = labelInitStatus.Text + "\nPress Prog to quit";
                 // Key code 9 is the Prog key. It skips the first installation, but the flag is not
                 // saved here, so it only lasts for this session.
-                if(getVMCStatus().Kpressed == (byte)9) {
+                if(getVMCStatus().Kpressed == VMCstatus.KpressedValProg) {
                     getVMCDataFile().VMCAdv.InstallationFlag = 1;
                     myTimerCounter = 0;
                     getVMCCom().RequestCPUreset = 1;
@@ -190,7 +190,7 @@ namespace galneTra
 
             if((getVMCDataFile().VMCAdv.InstallationFlag == 1) && System.IO.Directory.Exists(Form00Boot.FolderPenDrive)) {
                 labelInitStatus.Text = labelInitStatus.Text + "\nPress Prog to check for USB updates";
-                if(getVMCStatus().Kpressed == (byte)9) {
+                if(getVMCStatus().Kpressed == VMCstatus.KpressedValProg) {
                     labelInitStatus.Text = "Restarting...";
                     this.Refresh();
                     myTimer.Enabled = false;

@@ -140,17 +140,17 @@ namespace galneTra
             switch(speed) {
 
                 case eValveSpeed.slow:
-                    return 8;
+                    return VMCConfig.VALVE_SPEED_8;
 
                 case eValveSpeed.normal:
-                    return 11;
+                    return VMCConfig.VALVE_SPEED_11;
 
                 case eValveSpeed.fast:
-                    return 15;
+                    return VMCConfig.VALVE_SPEED_15;
 
             }
 
-            return 11;
+            return VMCConfig.VALVE_SPEED_11;
         }
 
         /// <summary>
@@ -161,13 +161,13 @@ namespace galneTra
         {
             switch(speed) {
 
-                case 8:
+                case VMCConfig.VALVE_SPEED_8:
                     return eValveSpeed.slow;
 
-                case 11:
+                case VMCConfig.VALVE_SPEED_11:
                     return eValveSpeed.normal;
 
-                case 15:
+                case VMCConfig.VALVE_SPEED_15:
                     return eValveSpeed.fast;
 
             }

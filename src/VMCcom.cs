@@ -1711,12 +1711,12 @@ namespace galneTra
 
                     break;
                 case CommandCPUWithSubcommand:
-                    if (RxBufCPU[0] == 42 && RxBufCPU[2] == 75 && (byte)(0x30) == RxBufCPU[3] && CommandCPUSubCommand == 0x30)
+                    if (RxBufCPU[0] == 42 && RxBufCPU[2] == CommandCPUWithSubcommand && CommandCPUSubCommandSellWarmup == RxBufCPU[3] && CommandCPUSubCommand == CommandCPUSubCommandSellWarmup)
                     {
                         Globals.DEBUGMSG("Receive Answer to SelWarmup Cmd");
 
                         byte resultOfWarmupCmd = RxBufCPU[4];
-                        getVMCDataFile().SelectionWarmupState = 2;
+                        getVMCDataFile().SelectionWarmupState = VMCdataFile.SEL_WARMUP_STATE_WAIT;
 
                         CommandCPUType = CommandCPUSubCommand = 0;
                     }
@@ -1939,10 +1939,10 @@ namespace galneTra
                 {
                     PrepareCommandDescalingRequest(DescalingCommand);
                 }
-                else if (1 == getVMCDataFile().SelectionWarmupState)
+                else if (VMCdataFile.SEL_WARMUP_STATE_TOSEND == getVMCDataFile().SelectionWarmupState)
                 {
                     PrepareCommandSellWarmup();
-                    getVMCDataFile().SelectionWarmupState = (byte)(2);
+                    getVMCDataFile().SelectionWarmupState = VMCdataFile.SEL_WARMUP_STATE_WAIT;
 
                     getVMCDataFile().SelectionWarmupCommandTimeoutSet();
                 }
@@ -1957,11 +1957,11 @@ namespace galneTra
                         }
                         else if (ComStatus == ComStatusSelRequestWarmup)
                         {
-                            if ((byte)2 == warmUpState /*SELECTION_WARMUP_WARMING*/)
+                            if (VMCdataFile.SEL_WARMUP_STATE_WAIT == warmUpState)
                             {
                                 PrepareCommandCheckStatus_R();
                             }
-                            else if ((byte)3 == warmUpState /*SELECTION_WARMUP_COMPLETED*/)
+                            else if (VMCdataFile.SEL_WARMUP_STATE_ENDCYCLE == warmUpState)
                             {
                                 Globals.DEBUGMSG("Selection warmup activated and complete");
 
@@ -1978,11 +1978,11 @@ namespace galneTra
                         }
                         else if (ComStatus == ComStatusSelRequestCheckOK)// sulla risposta PrepareCommandSellRequest() ---> VMC di la SEL OK
                         {
-                            if ((byte)0 == warmUpState /*SELECTION_WARMUP_NONE*/)
+                            if (VMCdataFile.SEL_WARMUP_STATE_IDLE == warmUpState)
                             {
                                 if (getVMCDataFile().SelectionWarmupBySelection(getVMCStatus().getSelectionPressed(), false))
                                 {
-                                    getVMCDataFile().SelectionWarmupState = (byte)1;
+                                    getVMCDataFile().SelectionWarmupState = VMCdataFile.SEL_WARMUP_STATE_TOSEND;
                                     ComStatus = ComStatusSelRequestWarmup;
                                     Globals.DEBUGMSG("Selection warmup activated");
                                 }

@@ -521,40 +521,40 @@ namespace galneTra {
     public bool isIgnition_Espresso(byte pDeviceID)
 
     {
-      return ((pDeviceID == 21) || (pDeviceID == 22));
+      return ((pDeviceID == BASEID_MOTOR_E) || (pDeviceID == BASEID_MOTOR_E + 1));
     }
 
     public bool IsIgnition_Soluble(byte pDeviceID)
 
     {
       // This covers IDs 0 to 20, so IDs 21 and 22 belong to espresso instead.
-      return (pDeviceID < 21);
+      return (pDeviceID < BASEID_MOTOR_E);
     }
 
     public bool IsIgnition_EVhot(byte pDeviceID)
 
     {
-      return ((pDeviceID >= (0 + 31)) && (pDeviceID < (9 + 31)));
+      return ((pDeviceID >= BASEID_EVHOT) && (pDeviceID < BASEID_EVHOT + 9));
     }
 
     public bool isIgnition_MixerHot(byte pDeviceID)
 
     {
       // This is the range 61 to 69, the same one the type-254 test uses for its first device.
-      return ((pDeviceID >= (40 + 21)) && (pDeviceID < (49 + 21)));
+      return ((pDeviceID >= BASEID_MIXERHOT) && (pDeviceID < BASEID_MIXERHOT + 9));
     }
 
     public bool IsIgnition_EVCold(byte pDeviceID)
 
     {
       // This is the range 51 to 59, matching CalibVC and the cold check used for selections.
-      return ((pDeviceID >= (8 + 43)) && (pDeviceID < (17 + 43)));
+      return ((pDeviceID >= BASEID_EVCOLD) && (pDeviceID < BASEID_EVCOLD + 9));
     }
 
     public bool IsIgnition_BagBox(byte pDeviceID)
 
     {
-      return ((pDeviceID == 91) || (pDeviceID == 92));
+      return ((pDeviceID == BASEID_BAGBOX) || (pDeviceID == BASEID_BAGBOX + 1));
     }
 
   }

@@ -637,14 +637,14 @@ namespace galneTra
             TMON_CPU_request = RxBufCPU[29];
             TMON_CPU_selNum = RxBufCPU[30];
 
-            if (getVMCCom().TMON_status != 0)
+            if (getVMCCom().TMON_status != VMCcom.TMON_status_FREE)
             {
                 getVMCCom().TMON_timer_timeout++;
                 // The timeout is counted in frames. 300 increments give 300*100*2 = 60000, after
                 // which the pending TMON request is dropped.
-                if ((getVMCCom().TMON_timer_timeout * 100 * 2) >= (60000))
+                if ((getVMCCom().TMON_timer_timeout * 100 * 2) >= VMCcom.TMON_timeour_MSEC)
                 {
-                    getVMCCom().TMON_status = 0;
+                    getVMCCom().TMON_status = VMCcom.TMON_status_FREE;
                 }
 
                 // The pending read request is copied into TMON_CPU_request only on the first tick
@@ -819,7 +819,7 @@ namespace galneTra
                     }
                     else
                     {
-                        getVMCDataFile().SelectionWarmupState = 3;
+                        getVMCDataFile().SelectionWarmupState = VMCdataFile.SEL_WARMUP_STATE_ENDCYCLE;
                         SetSelectionRequestToCPU();
                     }
                 }else
@@ -830,9 +830,9 @@ namespace galneTra
                 }
                 else if (eVMCState.PreparazioneBevanda == VMCstate &&
                             eVMCState.Disponibile == VMCstate_prev &&
-                            getVMCDataFile().SelectionWarmupState == 3)
+                            getVMCDataFile().SelectionWarmupState == VMCdataFile.SEL_WARMUP_STATE_ENDCYCLE)
                 {
-                    getVMCDataFile().SelectionWarmupState = 0;
+                    getVMCDataFile().SelectionWarmupState = VMCdataFile.SEL_WARMUP_STATE_IDLE;
                 }
             }
 
@@ -841,9 +841,9 @@ namespace galneTra
             if ((eVMCState.SelWarmupInProgress == VMCstate) &&
                 (eVMCState.SelWarmupInProgress != VMCstate_prev))
             {
-                if (2 != getVMCDataFile().SelectionWarmupState)
+                if (VMCdataFile.SEL_WARMUP_STATE_WAIT != getVMCDataFile().SelectionWarmupState)
                 {
-                    getVMCDataFile().SelectionWarmupState = 2;
+                    getVMCDataFile().SelectionWarmupState = VMCdataFile.SEL_WARMUP_STATE_WAIT;
                     Globals.DEBUGMSG("Forced Entering in SelWarmup");
                 }
             }
@@ -1911,7 +1911,7 @@ public eVMCSelectionAvailError isSelectionAvailable(byte selNum1Based, bool bFai
                 selSpare2Price = selSpare1Price = 0;
                 selectionToBeIgnited = 0;
                 SelectionStatus = SelectionStatusRequestToCPU;
-                Globals.getVMCCom().ComStatus = 4;
+                Globals.getVMCCom().ComStatus = VMCcom.ComStatusSelRequestWarmup;
             }
             return started;
         }
@@ -1985,7 +1985,7 @@ public eVMCSelectionAvailError isSelectionAvailable(byte selNum1Based, bool bFai
                             DB2State_old = 0;
                             if (getVMCDataFile().VMCPay.PaymentType == 4)
                             {
-                                getVMCCom().CommandCPUGettType = 3;
+                                getVMCCom().CommandCPUGettType = VMCcom.CommandCPUGettType_CoinMechStatus;
                                 getVMCCom().RequestCPUGett = 1;
                             }
                         }
@@ -2115,7 +2115,7 @@ public eVMCSelectionAvailError isSelectionAvailable(byte selNum1Based, bool bFai
                 {
                     Xtra_Counter_init = 0;
                     XtraConnectedNum = 1;
-                    getVMCCom().CommandCPUGettType = 12;
+                    getVMCCom().CommandCPUGettType = VMCcom.CommandCPUGettType_XtraGetNumConnected;
                     getVMCCom().RequestCPUGett = 1;
                 }
             }
@@ -2158,7 +2158,7 @@ public eVMCSelectionAvailError isSelectionAvailable(byte selNum1Based, bool bFai
             {
                 buttonXtra.Enabled = false;
                 buttonXtra.Visible = false;
-                getVMCCom().CommandCPUGettType = 11;
+                getVMCCom().CommandCPUGettType = VMCcom.CommandCPUGettType_XtraCommand;
                 getVMCCom().CommandCPUGettParam = 1;
                 getVMCCom().RequestCPUGett = 1;
             }
@@ -2166,7 +2166,7 @@ public eVMCSelectionAvailError isSelectionAvailable(byte selNum1Based, bool bFai
 
         public void Xtra_ExitProg()
         {
-            getVMCCom().CommandCPUGettType = 11;
+            getVMCCom().CommandCPUGettType = VMCcom.CommandCPUGettType_XtraCommand;
             getVMCCom().CommandCPUGettParam = 3;
             getVMCCom().RequestCPUGett = 1;
         }

@@ -708,7 +708,7 @@ namespace galneTra.Prog
 
                     labelParamDescSet(TRANSLATE(eMsgProg.DeviceTestInitializing), false);
 
-                    getVMCCom().CommandCPUGettType = 10;
+                    getVMCCom().CommandCPUGettType = VMCcom.CommandCPUGettType_LavaggioSanitario;
                     getVMCCom().CommandCPUGettParam = (ushort)priv_getParamNumericValue();
                     getVMCCom().LavaggioSanitario_state = 1;
                     getVMCCom().RequestCPUGett = 1;
@@ -753,7 +753,7 @@ namespace galneTra.Prog
                 getVMCDataAudit().WriteEvent_ResetPartialMan();
 
                 showPleaseWait(1);
-                getVMCCom().CommandCPUGettType = 8;
+                getVMCCom().CommandCPUGettType = VMCcom.CommandCPUGettType_ResetCounterDA;
                 getVMCCom().CommandCPUGettParam = 1;
                 getVMCCom().RequestCPUGett = 1;
                 getVMCDataAudit().counterFile_resetPartialCountersAndWriteFile();
@@ -774,7 +774,7 @@ namespace galneTra.Prog
             if (myProgEl[GetIndexSelected()].ParamKey == "DA_FullReset")
             {
                 // Type 8 with param 2 is the full reset; the local audit files are wiped as well.
-                getVMCCom().CommandCPUGettType = 8;
+                getVMCCom().CommandCPUGettType = VMCcom.CommandCPUGettType_ResetCounterDA;
                 getVMCCom().CommandCPUGettParam = 2;
                 getVMCCom().RequestCPUGett = 1;
 
@@ -833,7 +833,7 @@ namespace galneTra.Prog
                 if (1 != getVMCCom().RequestCPUGett)
                 {
                     Globals.DEBUGMSG(string.Format("MDBCoinEject button pressed ->{0}", (int)getVMCCom().RequestCPUGett));
-                    getVMCCom().CommandCPUGettType = 2;
+                    getVMCCom().CommandCPUGettType = VMCcom.CommandCPUGettType_ManualEjectCoin;
                     // The entered tube number is one-based and the CPU param is zero-based.
                     getVMCCom().CommandCPUGettParam = (ushort)(paramNumeric.Value - 1);
                     getVMCCom().RequestCPUGett = 1;
@@ -973,7 +973,7 @@ namespace galneTra.Prog
                     return;
                 }
 
-                getVMCCom().CommandCPUGettType = 20;
+                getVMCCom().CommandCPUGettType = VMCcom.CommandCPUGettType_Varigrind_SetRotation;
                 // The param is set after the request flag, so the CPU side has to read it later
                 // than the flag.
                 getVMCCom().RequestCPUGett = 1; // il comando deve partire
@@ -1027,7 +1027,7 @@ namespace galneTra.Prog
                     return;
                 }
 
-                getVMCCom().CommandCPUGettType = 19;
+                getVMCCom().CommandCPUGettType = VMCcom.CommandCPUGettType_ModemTest;
                 getVMCCom().RequestCPUGett = 1; // il comando deve partire
 
                 timerTask.setWhat(FormProg01.TimerTask.eTask.ModemTest);

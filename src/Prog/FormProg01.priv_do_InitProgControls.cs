@@ -565,7 +565,7 @@ namespace galneTra.Prog
                         // Command type 11 with param taken from the element's value enters the
                         // Xtra menu; exit sends the same type with param 3 and stops the timer
                         // task.
-                        getVMCCom().CommandCPUGettType = 11;
+                        getVMCCom().CommandCPUGettType = VMCcom.CommandCPUGettType_XtraCommand;
                         getVMCCom().CommandCPUGettParam = (UInt16)myProgEl[GetIndexSelected()].value;
                         getVMCCom().RequestCPUGett = (byte)0x1;
                         timerTask.setWhat(TimerTask.eTask.XtraMenuProgramming);
@@ -573,7 +573,7 @@ namespace galneTra.Prog
                     }
                     else if (myProgEl[GetIndexSelected()].ParamKey == "Xtra_ExitProg")
                     {
-                        getVMCCom().CommandCPUGettType = 11;
+                        getVMCCom().CommandCPUGettType = VMCcom.CommandCPUGettType_XtraCommand;
                         getVMCCom().CommandCPUGettParam = (UInt16)3;
                         getVMCCom().RequestCPUGett = (byte)0x1;
                         timerTask.setWhat(TimerTask.eTask.None);

@@ -17,7 +17,7 @@ namespace BoardStandIn
     partial class Machine
     {
         public int DescalingStep = 0;                   // 1..N while the cycle runs, 0 = not running
-        public byte DescalingStateBefore = 2;           // the state to go back to at the end
+        public byte DescalingStateBefore = StateReady;         // the state to go back to at the end
         public DateTime DescalingStepEnd = DateTime.MaxValue; // end of a timed step
 
         const byte NoButton = 255, NoTime = 0;
@@ -39,7 +39,7 @@ namespace BoardStandIn
         public string DescalingStart()
         {
             if (DescalingStep != 0) return "descaling already running, step " + DescalingStep;
-            DescalingStateBefore = State == DescalingState ? (byte)2 : State;
+            DescalingStateBefore = State == DescalingState ? StateReady : State;
             State = DescalingState;
             DescalingEnter(1);
             return "descaling started (state 21), step 1 of " + DescalingSteps.Length;

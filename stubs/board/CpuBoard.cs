@@ -12,7 +12,7 @@ namespace BoardStandIn
     partial class Machine
     {
         // eVMCState values fixed by the team (Disponibile = 2 ready, InitialCheck = 5, ...)
-        public byte State = 2;
+        public byte State = StateReady;
         public byte ErrorCode = 0;
         public char ErrorType = ' ';
         public int Credit = 0;             // cents
