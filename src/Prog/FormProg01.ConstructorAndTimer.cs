@@ -71,13 +71,13 @@ namespace galneTra.Prog
 			labelProgTree.Text = TRANSLATE(eMsgProg.ProgrammingMainTitle);
 
 			getVMCStatus().LastSelectionKeyPressed = (int)KP.B0_NO_VALUE;
-			getVMCStatus().DeltaSug = getVMCStatus().DeltaSugDefault;// fix bug #6901 sviluppare la rimozione delle 2ł nella segnalazione Delta
+			getVMCStatus().DeltaSug = getVMCStatus().DeltaSugDefault;// sviluppare la rimozione delle 2ł nella segnalazione Delta
 			getVMCStatus().DeltaCof = 0;
 			getVMCStatus().DeltaCho = 0;
 			getVMCStatus().DeltaMil = 0;
 			getVMCStatus().DeltaVan = 0;
 			getVMCStatus().DeltaPmx = 0;
-			getVMCStatus().DeltaTea = 0; // #8073 gestione delta gruppo: Inserire parametri TEAMax/TEAMin
+			getVMCStatus().DeltaTea = 0; // gestione delta gruppo: Inserire parametri TEAMax/TEAMin
 
 			{
 				this.ClientSize = new Size(VMCConfig.getScreenW(), VMCConfig.getScreenH());
@@ -860,7 +860,7 @@ namespace galneTra.Prog
 						break;
 
 					case TimerTask.eTask.SelectioWarmupActivation:
-						// 05/11/2012 delibera 101
+						// 05/11/2012
 						if ((int)eSelectionWarmupState.ON == getVMCDataFile().SelectionWarmupState && eVMCState.SelWarmupInProgress != getVMCStatus().VMCstate)
 						{
 							if (getVMCDataFile().SelectionWarmupCommandTimeoutIsExpired())
