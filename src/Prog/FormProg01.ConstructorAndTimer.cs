@@ -268,12 +268,12 @@ namespace galneTra.Prog
 		private string device_getDeviceNodeLabelName(byte deviceID, byte accNum)
 		{
 			string sRis = "";
-			byte prodottoType = getVMCDataFile().fromDeviceIDToProdottoNum(deviceID);
+			byte prodottoIndex = getVMCDataFile().fromDeviceIDToProdottoNum(deviceID);
 			// A product number of 255 means the device has no product, and the label is then
 			// empty. accNum is shown counting from 1.
-			if (prodottoType != 255)
+			if (prodottoIndex != 255)
 			{
-				sRis = "[" + (accNum + 1).ToString() + "]" + getVMCDataFile().getDeviceStringByIndex(prodottoType);
+				sRis = "[" + (accNum + 1).ToString() + "]" + getVMCDataFile().getDeviceStringByIndex(prodottoIndex);
 			}
 			return sRis;
 		}
@@ -614,11 +614,11 @@ namespace galneTra.Prog
 						// The first tick selects the free vend. Every tick after that polls the
 						// test. A nonzero result ends it, and 1 adds the last flow for the
 						// Varigrind reference selections.
-						int rise = fms.test_update(labelParamDesc);
-						if (rise != 0)
+						int testResult = fms.test_update(labelParamDesc);
+						if (testResult != 0)
 						{
 							hidePleaseWaitNow();
-							if (rise == 1)
+							if (testResult == 1)
 							{
 								if (getVMCStatus().getSelectionPressed() == getVMCDataFile().VMCAdv.Varigrind_SelReference_Grinder_A ||
 									getVMCStatus().getSelectionPressed() == getVMCDataFile().VMCAdv.Varigrind_SelReference_Grinder_B)

@@ -455,18 +455,18 @@ namespace galneTra.Prog {
                             // Param1 and param2 nodes sit three and four past the device node;
                             // their labels, descriptions and editors follow the new device.
                             int locNdx = GetIndexSelected() + 3;
-                            string param1Label = "";
-                            string param1Desc = "";
-                            galneTra.ProgEl.eShow param1Show = ProgEl.eShow.none;
-                            device_getParam1LabelDescriptionAndAction(iDevId, ref param1Label, ref param1Desc, ref param1Show);
-                            myProgEl[locNdx].setLabelNode(INDENTAZIONE_4 + param1Label);
-                            myProgEl[locNdx].setDescription(param1Desc);
-                            myProgEl[locNdx].setWhatToShow(param1Show);
+                            string paramLabel = "";
+                            string paramDesc = "";
+                            galneTra.ProgEl.eShow paramShow = ProgEl.eShow.none;
+                            device_getParam1LabelDescriptionAndAction(iDevId, ref paramLabel, ref paramDesc, ref paramShow);
+                            myProgEl[locNdx].setLabelNode(INDENTAZIONE_4 + paramLabel);
+                            myProgEl[locNdx].setDescription(paramDesc);
+                            myProgEl[locNdx].setWhatToShow(paramShow);
                             ++locNdx;
-                            device_getParam2LabelDescriptionAndAction(iDevId, ref param1Label, ref param1Desc, ref param1Show);
-                            myProgEl[locNdx].setLabelNode(INDENTAZIONE_4 + param1Label);
-                            myProgEl[locNdx].setDescription(param1Desc);
-                            myProgEl[locNdx].setWhatToShow(param1Show);
+                            device_getParam2LabelDescriptionAndAction(iDevId, ref paramLabel, ref paramDesc, ref paramShow);
+                            myProgEl[locNdx].setLabelNode(INDENTAZIONE_4 + paramLabel);
+                            myProgEl[locNdx].setDescription(paramDesc);
+                            myProgEl[locNdx].setWhatToShow(paramShow);
                             this.ResumeLayout();
                         }
                     }

@@ -257,15 +257,15 @@ namespace galneTra.Prog
 
                 VMCdataFile.ConvFactorP[] fcList;
                 int index;
-                decimal mlInputati;
+                decimal grammiInputati;
                 VMCdataFile.ConvFactorP fc;
 
                 fcList = getVMCDataFile().getListaFattoriDiConversioneProd();
                 index = myProgEl[GetIndexSelected()].ArrayIndex;
-                mlInputati = myProgEl[GetIndexSelected()].value;
+                grammiInputati = myProgEl[GetIndexSelected()].value;
                 // The factor comes from the millilitres entered by the user, with 10 as the second
                 // argument.
-                fc = getVMCDataFile().VMCGen.calcConversionFactorProd(mlInputati, 10.0M);
+                fc = getVMCDataFile().VMCGen.calcConversionFactorProd(grammiInputati, 10.0M);
 
                 // This compares references, not values, so any newly created factor object counts
                 // as changed and triggers the recalculation.
@@ -560,7 +560,7 @@ namespace galneTra.Prog
 
                     int nSel;
                     int accens;
-                    int tag2;
+                    int savedSelectedIndex;
 
                     nSel = myProgEl[GetIndexSelected()].SelNum - 1;
                     accens = (int)myProgEl[GetIndexSelected()].value;
@@ -575,7 +575,7 @@ namespace galneTra.Prog
 
                     Globals.DEBUGMSG("add accensione. Sel=" + (nSel + 1).ToString() + ", accensione=" + accens.ToString());
 
-                    tag2 = GetIndexSelected();
+                    savedSelectedIndex = GetIndexSelected();
 
                     showPleaseWait(1);
                     SuspendLayout();
@@ -588,7 +588,7 @@ namespace galneTra.Prog
                     treeViewProg.Nodes.Clear();
                     BuildProgTree();
 
-                    treeViewProg.SelectedNode = myProgEl[tag2 + 2 + (5 * accens)].pNode;
+                    treeViewProg.SelectedNode = myProgEl[savedSelectedIndex + 2 + (5 * accens)].pNode;
 
                     ResumeLayout();
                     hidePleaseWaitNow();
@@ -1089,27 +1089,27 @@ namespace galneTra.Prog
             }
             else if ("VMCAdv_SelEvHotWarmupTest" == myProgEl[GetIndexSelected()].ParamKey)
             {
-                byte warmupSec;
-                byte sel3;
+                byte warmupDsec;
+                byte valveMask;
                 int k;
                 
                 // The duration comes from the node before this one. The value here is the
                 // one-based valve number, turned into a bit mask: valve n gives 2^n, so valve 1
                 // gives 2 and valve 3 gives 8. Being a byte, it wraps to 0 past valve 7.
-                warmupSec = (byte)myProgEl[GetIndexSelected()-1].value;
+                warmupDsec = (byte)myProgEl[GetIndexSelected()-1].value;
 
-                if ( (warmupSec > 0 ) &&
+                if ( (warmupDsec > 0 ) &&
                      (myProgEl[GetIndexSelected()].value > 0) )
                 {
-                    sel3 = 2;
+                    valveMask = 2;
                     for (k = 0 ; k < (myProgEl[GetIndexSelected()].value - 1) ; k++)
                     {
-                        sel3 *= 2;
+                        valveMask *= 2;
                     }
 
                     // The log shows the mask halved, which is bit n-1.
-                    Globals.DEBUGMSG(String.Format("SelectionWarmupTest on EVHot={0:x2} duration {1}dsec", sel3 / 2, warmupSec));
-                    if (getVMCStatus().SelectionWarmupStart(sel3, warmupSec))
+                    Globals.DEBUGMSG(String.Format("SelectionWarmupTest on EVHot={0:x2} duration {1}dsec", valveMask / 2, warmupDsec));
+                    if (getVMCStatus().SelectionWarmupStart(valveMask, warmupDsec))
                     {
                         OperationActive = true;
 

@@ -225,22 +225,22 @@ namespace galneTra.Prog
         {
             string prodotto = this.getVMCDataFile().VMCGen.ProductsName[indexProdotto];
             // The quantity shown is what the factor gives for 10 seconds.
-            decimal grammi_500_sec = this.getVMCDataFile().VMCGen.getConversionFactorP(indexProdotto).calcQuantitaInGrammiProdotta_time_sec(10m);
-            string s = TRANSLATE(eMsgProg.ConvFactor_Prod_Desc, indexProdotto + 1, prodotto, grammi_500_sec.ToString("N1"));
+            decimal grammi_10sec = this.getVMCDataFile().VMCGen.getConversionFactorP(indexProdotto).calcQuantitaInGrammiProdotta_time_sec(10m);
+            string s = TRANSLATE(eMsgProg.ConvFactor_Prod_Desc, indexProdotto + 1, prodotto, grammi_10sec.ToString("N1"));
             return s;
         }
 
         private string getIntegratedCalibrationResultDesc(int indexProdotto)
         {
             string prodotto = this.getVMCDataFile().VMCGen.ProductsName[indexProdotto];
-            decimal grammi_500_sec = this.getVMCDataFile().VMCGen.getConversionFactorP(indexProdotto).calcQuantitaInGrammiProdotta_time_sec(10m);
+            decimal grammi_10sec = this.getVMCDataFile().VMCGen.getConversionFactorP(indexProdotto).calcQuantitaInGrammiProdotta_time_sec(10m);
             // Integer arithmetic: with a pastille height of 35 and SelParam1 of 70, grInt is 35 *
             // 1000 / 70 = 500.
             int grInt = this.getVMCStatus().Variflex_PastilleHeightLastSel * 1000 / this.getVMCStatus().SelParam1;
             string s = TRANSLATE(eMsgProg.Calibration_Integrated_Result, 
                     indexProdotto + 1, 
                     prodotto, 
-                    grammi_500_sec.ToString("N1"),
+                    grammi_10sec.ToString("N1"),
                     this.getVMCStatus().Variflex_PastilleHeightLastSel,
                     grInt
                 );

@@ -12,7 +12,7 @@ namespace galneTra.Prog
 //*************************************************************************************
 		private void SaveNodesVal()
 		{
-			int wI, wQ;
+			int warmupInterval, warmupDurationDsec;
 			
 			VMCdataFile.VMCSelectionType R1SelX;
 			byte x;
@@ -394,14 +394,14 @@ namespace galneTra.Prog
 					// passed to the data file's setter instead of being assigned field by field.
 					// The espresso pair exists only on non-normal machines, while the EVHot pair
 					// is always present.
-					wI = (int)myProgEl[pIndex++].value;
-					wQ = (int)myProgEl[pIndex++].value;
-					getVMCDataFile().SelectionWarmupEspressoSet(wI, wQ);
+					warmupInterval = (int)myProgEl[pIndex++].value;
+					warmupDurationDsec = (int)myProgEl[pIndex++].value;
+					getVMCDataFile().SelectionWarmupEspressoSet(warmupInterval, warmupDurationDsec);
 				}
 		
-				wI = (int)myProgEl[pIndex++].value;
-				wQ = (int)myProgEl[pIndex++].value;
-				getVMCDataFile().SelectionWarmupEvHotSet(wI, wQ);
+				warmupInterval = (int)myProgEl[pIndex++].value;
+				warmupDurationDsec = (int)myProgEl[pIndex++].value;
+				getVMCDataFile().SelectionWarmupEvHotSet(warmupInterval, warmupDurationDsec);
 
 
 

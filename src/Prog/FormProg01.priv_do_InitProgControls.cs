@@ -12,7 +12,7 @@ namespace galneTra.Prog
             int arrayIndex;
             int valveSpeed;
             eUnitaMisuraAccensione unitaMisura;
-            String dataFile;
+            String productName;
             byte devID;
             int tag_node = 0;
             // si nasconde tutto
@@ -30,7 +30,7 @@ namespace galneTra.Prog
             if ((GetIndexSelected() >= TAGINDEX_FCONVP_START) && (GetIndexSelected() < TAGINDEX_FCONVP_END))
             {
                 arrayIndex = myProgEl[GetIndexSelected()].ArrayIndex;
-                dataFile = getVMCDataFile().VMCGen.ProductsName[arrayIndex];
+                productName = getVMCDataFile().VMCGen.ProductsName[arrayIndex];
 
                 // The device ID is stored as text in additional param 1; int.Parse throws on a
                 // non-numeric value, and the cast to byte keeps only the low 8 bits.
@@ -41,7 +41,7 @@ namespace galneTra.Prog
                 {
                     if (getVMCDataFile().isIgnition_Espresso(devID))
                     {
-                        labelParamDesc.Text = "You can't set calibration factor for " + dataFile + " because this machine does not has Variflex";
+                        labelParamDesc.Text = "You can't set calibration factor for " + productName + " because this machine does not has Variflex";
                     }
                     else
                     {
@@ -657,19 +657,19 @@ namespace galneTra.Prog
             // recomputed here, overriding earlier Left and Width settings.
             if (paramButton.Visible)
             {
-                int delta_y = 30;
+                int gapX = 30;
                 paramButton.Width = paramNumeric.Width;
                 if (paramNumeric.Visible)
                 {
                     // On screens other than LCD43i the gap beside the numeric field is halved from
                     // 30 to 15.
                     if (VMCConfig.isScreen_LCD43i() == false)
-                        delta_y = delta_y / 2;
+                        gapX = gapX / 2;
                     paramButton.Top = paramNumeric.Top;
                     if (labelUnitaMisura.Visible)
                         paramButton.Left = labelUnitaMisura.Right + 15;
                     else
-                        paramButton.Left = paramNumeric.Right + delta_y;
+                        paramButton.Left = paramNumeric.Right + gapX;
                 }
                 else
                 {
@@ -680,7 +680,7 @@ namespace galneTra.Prog
                         if (VMCConfig.isScreen_LCD43i())
                         {
                             paramButton.Top = paramCombo.Top;
-                            paramButton.Left = paramCombo.Right + delta_y;
+                            paramButton.Left = paramCombo.Right + gapX;
                         }
                     }
                     else

@@ -23,7 +23,7 @@ namespace galneTra.Prog
             int tagindex;
             VMCdataFile.VMCSelectionType ms;
             byte tmpIndex, tmpIndex2, accidx;
-            byte devideset;
+            byte deviceID;
             string strlabel, strdesc;
             ProgEl.eShow action;
             int minVal, maxVal;
@@ -712,12 +712,12 @@ namespace galneTra.Prog
                         tmpIndex2 = L2;
                         m = (byte)(tmpIndex2 + 1);
 
-                        devideset = getVMCDataFile().VMCSelections[tmpIndex2].DeviceID[accidx];
-                        strlabel = device_getDeviceNodeLabelName(devideset, accidx);
+                        deviceID = getVMCDataFile().VMCSelections[tmpIndex2].DeviceID[accidx];
+                        strlabel = device_getDeviceNodeLabelName(deviceID, accidx);
 
                         // The device combo lists all known devices, whatever the 0..20 range
                         // passed here.
-                        myProgEl[pIndex] = new ProgEl(devideset, "VMCSelections_DeviceID", m, accidx,
+                        myProgEl[pIndex] = new ProgEl(deviceID, "VMCSelections_DeviceID", m, accidx,
                                                       strlabel, TRANSLATE(eMsgProg.SelIgnDeviceID_Desc, accidx + 1), 0, 20, ProgEl.eShow.combo, false, pIndex);
                         myProgEl[pIndex].setComboValues(getVMCDataFile().getDeviceStingList(), getVMCDataFile().getDeviceIDList(), getVMCDataFile().getNumDevices());
                         treeViewProg.Nodes[L0].Nodes[L1].Nodes[tmpIndex2].Nodes[L3].Nodes.Add(myProgEl[pIndex++].pNode);
@@ -737,18 +737,18 @@ namespace galneTra.Prog
                         maxVal = 255;
                         // Param1 of soluble devices is limited to 0..3. All other devices allow
                         // 0..255.
-                        if (getVMCDataFile().getDeviceType(devideset) == eVMCDeviceType.solubile)
+                        if (getVMCDataFile().getDeviceType(deviceID) == eVMCDeviceType.solubile)
                         {
                             maxVal = 3;
                         }
                         // The device helpers overwrite strlabel, strdesc and action, so the device
                         // label computed above is used only by the device element.
-                        device_getParam1LabelDescriptionAndAction(devideset, ref strlabel, ref strdesc, ref action);
+                        device_getParam1LabelDescriptionAndAction(deviceID, ref strlabel, ref strdesc, ref action);
                         myProgEl[pIndex] = new ProgEl(0, "VMCSelections_SelParam1", m, accidx,
                                                       INDENTAZIONE_4 + strlabel,
                                                       strdesc, minVal, maxVal, action, false, pIndex);
                         treeViewProg.Nodes[L0].Nodes[L1].Nodes[tmpIndex2].Nodes[L3].Nodes.Add(myProgEl[pIndex++].pNode);
-                        device_getParam2LabelDescriptionAndAction(devideset, ref strlabel, ref strdesc, ref action);
+                        device_getParam2LabelDescriptionAndAction(deviceID, ref strlabel, ref strdesc, ref action);
                         myProgEl[pIndex] = new ProgEl(getVMCDataFile().VMCSelections[tmpIndex2].ignitionParam2[accidx], "VMCSelections_SelParam2", m, accidx,
                                                       INDENTAZIONE_4 + strlabel,
                                                       strdesc, 0, 255, action, false, pIndex);
@@ -799,9 +799,9 @@ namespace galneTra.Prog
             L2 = 0;
             while (L2 < getVMCDataFile().getNumDevices())
             {
-                devideset = getVMCDataFile().getDeviceIDByIndex(L2);
+                deviceID = getVMCDataFile().getDeviceIDByIndex(L2);
                 strlabel = getVMCDataFile().getDeviceStringByIndex(L2);
-                s = strlabel + "[ID: " + devideset + "]";
+                s = strlabel + "[ID: " + deviceID + "]";
                 myProgEl[pIndex] = new ProgEl(20, "DeviceTest", 0, (byte)L2,
                                               s, TRANSLATE(eMsgProg.DeviceTest_Desc, s), 0, 4095, ProgEl.eShow.action, false, pIndex);
                 treeViewProg.Nodes[L0].Nodes[L1].Nodes.Add(myProgEl[pIndex++].pNode);

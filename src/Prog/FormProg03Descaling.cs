@@ -363,20 +363,20 @@ namespace galneTra.Prog
                     {
                         // Try to find the corresponding action for the pressed key
                         // buttonKey sono i pulsanti associati, es 2 tasti 1 verde e 1 rosso.
-                        byte buttonCount = 0;
+                        byte buttonSlot = 0;
                         // Finds the first slot whose key matches the released key and which has a
                         // message, so a key tied to a hidden button does nothing.
-                        while ((buttonCount < buttonKey.Length) &&
-                                (buttonIndex[buttonCount] == messageIndexInvalid || buttonKey[buttonCount] != keyActive))
+                        while ((buttonSlot < buttonKey.Length) &&
+                                (buttonIndex[buttonSlot] == messageIndexInvalid || buttonKey[buttonSlot] != keyActive))
                         {
-                            ++buttonCount;
+                            ++buttonSlot;
                         }
 
-                        if (buttonCount < buttonKey.Length)
+                        if (buttonSlot < buttonKey.Length)
                         {
                             // The machine gets the 1-based slot number, not the key code: key 1
                             // sends 1 and key 13 sends 2.
-                            getVMCCom().DescalingCommandSet((byte)(buttonCount + 1));
+                            getVMCCom().DescalingCommandSet((byte)(buttonSlot + 1));
                         }
                     }
                 }
