@@ -459,12 +459,12 @@ namespace galneTra.Prog {
                             string paramDesc = "";
                             galneTra.ProgEl.eShow paramShow = ProgEl.eShow.none;
                             device_getParam1LabelDescriptionAndAction(iDevId, ref paramLabel, ref paramDesc, ref paramShow);
-                            myProgEl[locNdx].setLabelNode(INDENTAZIONE_4 + paramLabel);
+                            myProgEl[locNdx].setLabelNode(INDENTAZIONE_2 + paramLabel);
                             myProgEl[locNdx].setDescription(paramDesc);
                             myProgEl[locNdx].setWhatToShow(paramShow);
                             ++locNdx;
                             device_getParam2LabelDescriptionAndAction(iDevId, ref paramLabel, ref paramDesc, ref paramShow);
-                            myProgEl[locNdx].setLabelNode(INDENTAZIONE_4 + paramLabel);
+                            myProgEl[locNdx].setLabelNode(INDENTAZIONE_2 + paramLabel);
                             myProgEl[locNdx].setDescription(paramDesc);
                             myProgEl[locNdx].setWhatToShow(paramShow);
                             this.ResumeLayout();

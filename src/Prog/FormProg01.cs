@@ -23,10 +23,7 @@ namespace galneTra.Prog
 
         private const int NUM_EVENTS_TO_DISPLAY = 50;
 
-        /// <summary>
-        /// Despite its name, this indentation string holds two spaces.
-        /// </summary>
-        private const String INDENTAZIONE_4 = "  ";
+        private const String INDENTAZIONE_2 = "  ";
         /// <summary>
         /// ProgElNum and TAGINDEX_NODE_SELNAME share the value 3000, so a tree tag at the start of
         /// the selection-name band equals the element count; changing one without the other shifts

@@ -693,14 +693,14 @@ namespace galneTra.Prog
                     // The "add ignition" picker starts one past the last ignition, at a position
                     // from 1 to count+1. For example, with 3 ignitions it shows 4 with range 1..4.
                     myProgEl[pIndex] = new ProgEl(tmpIndex + 1, "VMCSelections_AddAccensione", (byte)(L2 + 1), 0,
-                                                  INDENTAZIONE_4 + TRANSLATE(eMsgProg.SelIgnAdd),
+                                                  INDENTAZIONE_2 + TRANSLATE(eMsgProg.SelIgnAdd),
                                                   TRANSLATE(eMsgProg.SelIgnAdd_Desc), 1, tmpIndex + 1, ProgEl.eShow.numericUpDown, false, pIndex);
                     treeViewProg.Nodes[L0].Nodes[L1].Nodes[L2].Nodes.Add(myProgEl[pIndex++].pNode);
                     L3++;
                     // The "remove ignition" picker starts at the last ignition with range
                     // 1..count. With zero ignitions the range is 1..0.
                     myProgEl[pIndex] = new ProgEl((byte)(ms.NumAccensioni), "VMCSelections_RemoveAccensione", (byte)(L2 + 1), 0,
-                                                  INDENTAZIONE_4 + TRANSLATE(eMsgProg.SelIgnRemove),
+                                                  INDENTAZIONE_2 + TRANSLATE(eMsgProg.SelIgnRemove),
                                                   TRANSLATE(eMsgProg.SelIgnRemove_Desc), 1, tmpIndex, ProgEl.eShow.numericUpDown, false, pIndex);
                     treeViewProg.Nodes[L0].Nodes[L1].Nodes[L2].Nodes.Add(myProgEl[pIndex++].pNode);
                     L3++;
@@ -724,11 +724,11 @@ namespace galneTra.Prog
 
                         // Duration and param1 start at 0 here rather than at a stored value.
                         myProgEl[pIndex] = new ProgEl(0, "VMCSelections_DurationTime", m, accidx,
-                                                      INDENTAZIONE_4 + TRANSLATE(eMsgProg.SelIgnDurationTime), "", 0, 4095, ProgEl.eShow.numericUpDown, false, pIndex);
+                                                      INDENTAZIONE_2 + TRANSLATE(eMsgProg.SelIgnDurationTime), "", 0, 4095, ProgEl.eShow.numericUpDown, false, pIndex);
                         treeViewProg.Nodes[L0].Nodes[L1].Nodes[tmpIndex2].Nodes[L3].Nodes.Add(myProgEl[pIndex++].pNode);
 
                         myProgEl[pIndex] = new ProgEl(getVMCDataFile().VMCSelections[tmpIndex2].DelayTime[accidx], "VMCSelections_DelayTime", m, accidx,
-                                                      INDENTAZIONE_4 + TRANSLATE(eMsgProg.SelIgnDelayTime),
+                                                      INDENTAZIONE_2 + TRANSLATE(eMsgProg.SelIgnDelayTime),
                                                       TRANSLATE(eMsgProg.SelIgnDelayTime_Desc), 0, 4095, ProgEl.eShow.numericUpDown, false, pIndex);
                         treeViewProg.Nodes[L0].Nodes[L1].Nodes[tmpIndex2].Nodes[L3].Nodes.Add(myProgEl[pIndex++].pNode);
                         strdesc = string.Empty;
@@ -745,12 +745,12 @@ namespace galneTra.Prog
                         // label computed above is used only by the device element.
                         device_getParam1LabelDescriptionAndAction(deviceID, ref strlabel, ref strdesc, ref action);
                         myProgEl[pIndex] = new ProgEl(0, "VMCSelections_SelParam1", m, accidx,
-                                                      INDENTAZIONE_4 + strlabel,
+                                                      INDENTAZIONE_2 + strlabel,
                                                       strdesc, minVal, maxVal, action, false, pIndex);
                         treeViewProg.Nodes[L0].Nodes[L1].Nodes[tmpIndex2].Nodes[L3].Nodes.Add(myProgEl[pIndex++].pNode);
                         device_getParam2LabelDescriptionAndAction(deviceID, ref strlabel, ref strdesc, ref action);
                         myProgEl[pIndex] = new ProgEl(getVMCDataFile().VMCSelections[tmpIndex2].ignitionParam2[accidx], "VMCSelections_SelParam2", m, accidx,
-                                                      INDENTAZIONE_4 + strlabel,
+                                                      INDENTAZIONE_2 + strlabel,
                                                       strdesc, 0, 255, action, false, pIndex);
                         treeViewProg.Nodes[L0].Nodes[L1].Nodes[tmpIndex2].Nodes[L3].Nodes.Add(myProgEl[pIndex++].pNode);
                     }
@@ -913,13 +913,13 @@ namespace galneTra.Prog
                     0, 2000000000, ProgEl.eShow.numericUpDown, false, pIndex);
                 treeViewProg.Nodes[L0].Nodes.Add(myProgEl[pIndex++].pNode);
                 myProgEl[pIndex] = new ProgEl((int)getVMCDataAudit().DACounter.decounters[L1], "DecounterValue", 0, L1,
-                    INDENTAZIONE_4 + TRANSLATE(eMsgProg.DecounterValue, L1 + 1),
+                    INDENTAZIONE_2 + TRANSLATE(eMsgProg.DecounterValue, L1 + 1),
                     string.Format(TRANSLATE(eMsgProg.DecounterValue_Desc) + TRANSLATE((eMsgProg)((int)eMsgProg.DecounterLimitText01 + L1)),
                         L1 + 1),
                     0, 2000000000, ProgEl.eShow.numericUpDown, true, pIndex);
                 treeViewProg.Nodes[L0].Nodes.Add(myProgEl[pIndex++].pNode);
                 myProgEl[pIndex] = new ProgEl(0, "DecounterReset", 0, L1,
-                    INDENTAZIONE_4 + TRANSLATE(eMsgProg.DecounterReset, L1 + 1),
+                    INDENTAZIONE_2 + TRANSLATE(eMsgProg.DecounterReset, L1 + 1),
                     string.Format(TRANSLATE(eMsgProg.DecounterReset_Desc) + TRANSLATE((eMsgProg)((int)eMsgProg.DecounterLimitText01 + L1)),
                         L1 + 1),
                     0, 0, ProgEl.eShow.action, false, pIndex);
