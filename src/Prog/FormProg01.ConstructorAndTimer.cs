@@ -13,7 +13,7 @@ namespace galneTra.Prog
 		private string debugMessage = String.Empty;
 		private TimerTask timerTask = new TimerTask();
 		private FullMachineTestStatus fms = new FullMachineTestStatus();
-		private ProgEl[] myProgEl = new ProgEl[3000];
+		private ProgEl[] myProgEl = new ProgEl[ProgElNum];
 		private int[] TAGINDEX_INIZIO_SINGOLA_SELEZIONE = new int[64];
 		private int[] TAGINDEX_INIZIO_SELEZIONE = new int[64];
 
@@ -288,7 +288,7 @@ namespace galneTra.Prog
 
 			treeViewProg.Nodes.Clear();
 			// ProgrammingType 0 builds the full tree, and any other value builds the short one.
-			if (ProgrammingType == 0)
+			if (ProgrammingType == PROG_MENU_FULL)
 			{
 				BuildProgTree();
 			}
@@ -313,7 +313,7 @@ namespace galneTra.Prog
 				// ProgrammingType 1 is the short tree. Here the key opens full programming,
 				// through the PIN screen when a PIN is set. In full programming the key saves,
 				// resets the CPU and restarts the machine.
-				if (ProgrammingType == 1)
+				if (ProgrammingType == PROG_MENU_SHORT)
 				{
 					myTimer.Enabled = false;
 					labelProgTree.Text = "Entering full programming...";
@@ -436,15 +436,15 @@ namespace galneTra.Prog
 								}
 								// Valve device numbers start at 31. The tree node's array index
 								// picks the valve, so index 2 tests device 33.
-								byte deviceNumber = (byte)(31 + myProgEl[GetIndexSelected()].ArrayIndex);
+								byte deviceNumber = (byte)(VMCdataFile.BASEID_EVHOT + myProgEl[GetIndexSelected()].ArrayIndex);
 								eValveSpeed valveSpeed = (eValveSpeed)int.Parse(myProgEl[GetIndexSelected()].getAdditionalParam1());
 								// Runs the valve for 100 with the speed of the selected node and a
 								// last argument of 90. Completion is handled by the
 								// GrinderCalibration case after 12 s.
 								getVMCCom().runDeviceTest(deviceNumber,
-														(ushort)decimal.Floor(100.00m),
+														100,
 														Globals.valveSpeedToInteger(valveSpeed),
-														90);
+														TEMPERATURA_DA_USARE_DURANTE_CALIBRAZIONE_EVHot);
 								showPleaseWait(1);
 								timerTask.setWhat(TimerTask.eTask.GrinderCalibration);
 							}
@@ -628,7 +628,7 @@ namespace galneTra.Prog
 							}
 							// The vend is marked as a free coin before EndSelection(true) is
 							// called, so it is closed as a free vend.
-							getVMCStatus().SelectionType = (byte)eSelectionType.FREEVEND_COIN;
+							getVMCStatus().SelectionType = eSelectionType.FREEVEND_COIN;
 							getVMCStatus().EndSelection(true);
 							FreeVend_AccLess_End();
 							getVMCStatus().LastSelectionKeyPressed = (int)KP.B0_NO_VALUE;

@@ -403,7 +403,7 @@ namespace galneTra.Prog {
             }
             // Selection-name and audit-field nodes use the combo for something else and must not
             // write into the element values.
-            if (tag > 3000 && tag < TAGINDEX_NODE_SELNAME_MAX) {
+            if (tag > TAGINDEX_NODE_SELNAME && tag < TAGINDEX_NODE_SELNAME_MAX) {
                 return;
             }
             if (tag > TAGINDEX_NODE_AUDITFIELD && tag < TAGINDEX_NODE_AUDITFIELD_MAX) {
@@ -412,7 +412,7 @@ namespace galneTra.Prog {
             // Selection type is skipped here because its value is only stored after the checks
             // below.
             if (this.SaveEnabled && myProgEl[GetIndexSelected()].ParamKey != "VMCSelections_SelType") {
-                myProgEl[GetIndexSelected()].value = (decimal)myProgEl[GetIndexSelected()].ComboValues[paramCombo.SelectedIndex];
+                myProgEl[GetIndexSelected()].value = myProgEl[GetIndexSelected()].ComboValues[paramCombo.SelectedIndex];
             }
             switch (myProgEl[GetIndexSelected()].ParamKey) {
                 case "VMCSelections_SelType": {// caso in cui sto editando il tipo di selezione
@@ -566,57 +566,57 @@ namespace galneTra.Prog {
             int iMulti = 1;
             // The mechanical sugar keys act as increase and decrease.
             if (this.getVMCStatus().SugarKeyPlus_MechPressed != 0) {
-                Kpressed = 4;
+                Kpressed = PCAP_KEY_PLUS;
             }
             if (this.getVMCStatus().SugarKeyMinus_MechPressed != 0) {
-                Kpressed = 5;
+                Kpressed = PCAP_KEY_MINUS;
             }
 
             // Keys 9 to 20 are increase/decrease with a step of 10 up to 1000000; even keys
             // decrease.
-            if (Kpressed == 9) { Kpressed = 4; iMulti = 10; }
-            if (Kpressed == 10) { Kpressed = 5; iMulti = 10; }
-            if (Kpressed == 11) { Kpressed = 4; iMulti = 100; }
-            if (Kpressed == 12) { Kpressed = 5; iMulti = 100; }
-            if (Kpressed == 13) { Kpressed = 4; iMulti = 1000; }
-            if (Kpressed == 14) { Kpressed = 5; iMulti = 1000; }
-            if (Kpressed == 15) { Kpressed = 4; iMulti = 10000; }
-            if (Kpressed == 16) { Kpressed = 5; iMulti = 10000; }
-            if (Kpressed == 17) { Kpressed = 4; iMulti = 100000; }
-            if (Kpressed == 18) { Kpressed = 5; iMulti = 100000; }
-            if (Kpressed == 19) { Kpressed = 4; iMulti = 1000000; }
-            if (Kpressed == 20) { Kpressed = 5; iMulti = 1000000; }
+            if (Kpressed == PCAP_KEY_PLUS10) { Kpressed = PCAP_KEY_PLUS; iMulti = 10; }
+            if (Kpressed == PCAP_KEY_MINUS10) { Kpressed = PCAP_KEY_MINUS; iMulti = 10; }
+            if (Kpressed == PCAP_KEY_PLUS100) { Kpressed = PCAP_KEY_PLUS; iMulti = 100; }
+            if (Kpressed == PCAP_KEY_MINUS100) { Kpressed = PCAP_KEY_MINUS; iMulti = 100; }
+            if (Kpressed == PCAP_KEY_PLUS1000) { Kpressed = PCAP_KEY_PLUS; iMulti = 1000; }
+            if (Kpressed == PCAP_KEY_MINUS1000) { Kpressed = PCAP_KEY_MINUS; iMulti = 1000; }
+            if (Kpressed == PCAP_KEY_PLUS10000) { Kpressed = PCAP_KEY_PLUS; iMulti = 10000; }
+            if (Kpressed == PCAP_KEY_MINUS10000) { Kpressed = PCAP_KEY_MINUS; iMulti = 10000; }
+            if (Kpressed == PCAP_KEY_PLUS100000) { Kpressed = PCAP_KEY_PLUS; iMulti = 100000; }
+            if (Kpressed == PCAP_KEY_MINUS100000) { Kpressed = PCAP_KEY_MINUS; iMulti = 100000; }
+            if (Kpressed == PCAP_KEY_PLUS1000000) { Kpressed = PCAP_KEY_PLUS; iMulti = 1000000; }
+            if (Kpressed == PCAP_KEY_MINUS1000000) { Kpressed = PCAP_KEY_MINUS; iMulti = 1000000; }
             switch (Kpressed) {
-                case 6: // up
+                case PCAP_KEY_UP:
                     treeViewProg.Focus();
                     // Arrow moves are sent as repeated virtual key presses (0x25–0x28 are left,
                     // up, right, down), one per multiplier step.
                     for (; iMulti > 0; --iMulti) {
-                        keybd_event(0x26, 0, 0, 0);
+                        keybd_event(VK_UP, 0, 0, 0);
                     }
                     return;
-                case 1: // down
+                case PCAP_KEY_DOWN:
                     treeViewProg.Focus();
                     for (; iMulti > 0; --iMulti) {
-                        keybd_event(0x28, 0, 0, 0);
+                        keybd_event(VK_DOWN, 0, 0, 0);
                     }
                     return;
-                case 3: // left
+                case PCAP_KEY_LEFT:
                     treeViewProg.Focus();
                     for (; iMulti > 0; --iMulti) {
-                        keybd_event(0x25, 0, 0, 0);
+                        keybd_event(VK_LEFT, 0, 0, 0);
                     }
                     return;
-                case 2: // right
+                case PCAP_KEY_RIGHT:
                     treeViewProg.Focus();
                     for (; iMulti > 0; --iMulti) {
-                        keybd_event(0x27, 0, 0, 0);
+                        keybd_event(VK_RIGHT, 0, 0, 0);
                     }
                     return;
             }
             switch (Kpressed) {
-                case 5: // decrease param
-                case 4: // increase param
+                case PCAP_KEY_MINUS:
+                case PCAP_KEY_PLUS:
                     switch (myProgEl[GetIndexSelected()].whatToShow) {
                         case galneTra.ProgEl.eShow.numericUpDown:
                             if (paramNumeric.ReadOnly == false) {
@@ -626,29 +626,29 @@ namespace galneTra.Prog {
                                     // becomes 1.0.
                                     fChangeVal = fChangeVal * new decimal(1, 0, 0, false, 1);
                                 }
-                                if (Kpressed == 5) {
+                                if (Kpressed == PCAP_KEY_MINUS) {
                                     priv_addParamNumericValue(-fChangeVal);
                                 }
-                                if (Kpressed == 4) {
+                                if (Kpressed == PCAP_KEY_PLUS) {
                                     priv_addParamNumericValue(fChangeVal);
                                 }
                             }
                             break;
                         case galneTra.ProgEl.eShow.combo:
-                            if (Kpressed == 5) {
+                            if (Kpressed == PCAP_KEY_MINUS) {
                                 // Stepping past the ends of the combo stops at the
                                 // first or last entry.
                                 this.paramCombo.SelectedIndex = Math.Max(0, this.paramCombo.SelectedIndex - iMulti);
                             }
-                            if (Kpressed == 4) {
+                            if (Kpressed == PCAP_KEY_PLUS) {
                                 this.paramCombo.SelectedIndex = Math.Min(this.paramCombo.Items.Count - 1, this.paramCombo.SelectedIndex + iMulti);
                             }
                             break;
                         case galneTra.ProgEl.eShow.action:
-                            if (Kpressed == 5 && this.paramNumeric.Visible && paramNumeric.ReadOnly == false) {
+                            if (Kpressed == PCAP_KEY_MINUS && this.paramNumeric.Visible && paramNumeric.ReadOnly == false) {
                                 priv_addParamNumericValue(-iMulti);
                             }
-                            if (Kpressed == 4 && this.paramNumeric.Visible && paramNumeric.ReadOnly == false) {
+                            if (Kpressed == PCAP_KEY_PLUS && this.paramNumeric.Visible && paramNumeric.ReadOnly == false) {
                                 priv_addParamNumericValue(iMulti);
                             }
                             break;
@@ -656,7 +656,7 @@ namespace galneTra.Prog {
                     break;
                 case PCAP_KEY_7:
                     Globals.DEBUGMSG($"Prog::keyHandler PCAP_KEY_7");
-                    getVMCStatus().Kpressed = 10;
+                    getVMCStatus().Kpressed = (int)KP.B10_PLUS_TEN;
                     break;
                 case 8: // escape
                     bool bPressedByKeyboard = false;

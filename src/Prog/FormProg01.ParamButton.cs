@@ -49,7 +49,7 @@ namespace galneTra.Prog
             // Tags between 3000 and TAGINDEX_NODE_SELNAME_MAX are selection-name nodes. The index
             // k into TAGINDEX_INIZIO_SELEZIONE is the zero-based selection number, so selection
             // numbers are k + 1.
-            if ((tag > 3000) && (tag < TAGINDEX_NODE_SELNAME_MAX))
+            if ((tag > TAGINDEX_NODE_SELNAME) && (tag < TAGINDEX_NODE_SELNAME_MAX))
             {
                 int k, kMax;
 
@@ -412,7 +412,7 @@ namespace galneTra.Prog
                     getVMCStatus().LastSelectionKeyPressed = 0x00; // copre anche in caso credito non sufficiente erogazione bloccata
                 }
 
-                if (getVMCStatus().Kpressed == 10)
+                if (getVMCStatus().Kpressed == (int)KP.B10_PLUS_TEN)
                 {
                     getVMCStatus().Kpressed = 0x00; // copre anche in caso credito non sufficiente erogazione bloccata
                 }
@@ -681,7 +681,7 @@ namespace galneTra.Prog
                 }
                 else
                 {
-                    indexMix = (byte)(myProgEl[GetIndexSelected()].ArrayIndex);
+                    indexMix = myProgEl[GetIndexSelected()].ArrayIndex;
                     getVMCCom().runDeviceTest(indexMix, NUM_EVENTS_TO_DISPLAY, 0x00, 0x00);
                 }
 

@@ -1365,7 +1365,7 @@ namespace galneTra.Prog
             // value editors are hidden. The combo box and button stay untouched, and
             // InitProgControls still runs afterwards.
             if ((GetIndexSelected() > TAGINDEX_NODE_AUDITFIELD) && (GetIndexSelected() < TAGINDEX_NODE_AUDITFIELD_MAX) ||
-				(GetIndexSelected() > 3000) && (GetIndexSelected() < TAGINDEX_NODE_SELNAME_MAX))
+				(GetIndexSelected() > TAGINDEX_NODE_SELNAME) && (GetIndexSelected() < TAGINDEX_NODE_SELNAME_MAX))
 			{
                 SetIndexSelected(0);
                 paramNumeric.Visible = false;

@@ -330,7 +330,7 @@ namespace galneTra.Prog
                         // Every hot valve gets the same 3000 ms pulse. With DelayTime set to 0
                         // below, all valves start at the same moment, which gives the
                         // simultaneous-running test.
-                        getVMCDataFile().VMCSelections[numSel].internal_setIgnitionDuration(ii, new VMCdataFile.SelDuration((ushort)durata_hot));
+                        getVMCDataFile().VMCSelections[numSel].internal_setIgnitionDuration(ii, new VMCdataFile.SelDuration(durata_hot));
                         getVMCDataFile().VMCSelections[numSel].DelayTime[ii] = 0;
                         getVMCDataFile().VMCSelections[numSel].ProductVar[ii] = 0;
                         getVMCDataFile().VMCSelections[numSel].internal_setIgnitionParam1(ii, new VMCdataFile.SelParam1((byte)8)); // mix=8 - mix_waits_when_dispensing=1 + mix_later=0 (mix=8)
@@ -393,7 +393,7 @@ namespace galneTra.Prog
                     for (ii = 0; ii < getVMCDataFile().VMCSelections[numSel].NumAccensioni; ii++)
                     {
                         getVMCDataFile().VMCSelections[numSel].DeviceID[ii] = myDeviceID; // pa22x
-                        getVMCDataFile().VMCSelections[numSel].internal_setIgnitionDuration(ii, new VMCdataFile.SelDuration((ushort)durata_hot));
+                        getVMCDataFile().VMCSelections[numSel].internal_setIgnitionDuration(ii, new VMCdataFile.SelDuration(durata_hot));
                         getVMCDataFile().VMCSelections[numSel].DelayTime[ii] = 0;
                         getVMCDataFile().VMCSelections[numSel].ProductVar[ii] = 0;
                         getVMCDataFile().VMCSelections[numSel].internal_setIgnitionParam1(ii, new VMCdataFile.SelParam1((byte)8)); // mix=8 - mix_waits_when_dispensing=1 + mix_later=0 (mix=8)

@@ -217,7 +217,7 @@ namespace galneTra.Prog
                         // Drink-name nodes (3000 to TAGINDEX_NODE_SELNAME_MAX) and audit-field
                         // nodes get their combo or description from the block at the end of this
                         // method, so the generic combo fill is skipped for them.
-                        if ((tag_node <= 3000 || tag_node >= TAGINDEX_NODE_SELNAME_MAX) && (tag_node <= TAGINDEX_NODE_AUDITFIELD || tag_node >= TAGINDEX_NODE_AUDITFIELD_MAX))
+                        if ((tag_node <= TAGINDEX_NODE_SELNAME || tag_node >= TAGINDEX_NODE_SELNAME_MAX) && (tag_node <= TAGINDEX_NODE_AUDITFIELD || tag_node >= TAGINDEX_NODE_AUDITFIELD_MAX))
                         {
                             paramCombo.Visible = true;
                             paramCombo.Enabled = !myProgEl[GetIndexSelected()].readOnly;
@@ -237,7 +237,7 @@ namespace galneTra.Prog
                         switch (myProgEl[GetIndexSelected()].ParamKey)
                         {
                             case "VMCAdv_LanguageCode":
-                                if ((tag_node <= 3000 || tag_node >= TAGINDEX_NODE_SELNAME_MAX) && (tag_node <= TAGINDEX_NODE_AUDITFIELD || tag_node >= TAGINDEX_NODE_AUDITFIELD_MAX))
+                                if ((tag_node <= TAGINDEX_NODE_SELNAME || tag_node >= TAGINDEX_NODE_SELNAME_MAX) && (tag_node <= TAGINDEX_NODE_AUDITFIELD || tag_node >= TAGINDEX_NODE_AUDITFIELD_MAX))
                                 {
                                     paramButton.Text = "Refresh";
                                     paramButton.Text += " (7)";
@@ -599,7 +599,7 @@ namespace galneTra.Prog
             if (treeViewProg.SelectedNode.Tag != null)
             {
                 tag_node = (int)treeViewProg.SelectedNode.Tag;
-                if (tag_node > 3000 && tag_node < TAGINDEX_NODE_SELNAME_MAX)
+                if (tag_node > TAGINDEX_NODE_SELNAME && tag_node < TAGINDEX_NODE_SELNAME_MAX)
                 {
                     labelParamDesc.Visible = true;
                     labelParamDesc.Text = "Choose drink name and press button (7) for change";

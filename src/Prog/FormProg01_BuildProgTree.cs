@@ -275,7 +275,7 @@ namespace galneTra.Prog
             {
                 myProgEl[pIndex] = new ProgEl(k, "VMCAdv_SelEspressoWarmupInterval", 0, 0,
                                                 TRANSLATE(eMsgProg.SelWarmupEspressoInterval),
-                                                TRANSLATE(eMsgProg.SelWarmupEspressoInterval_Desc), 0, 65535, ProgEl.eShow.numericUpDown, false, pIndex);
+                                                TRANSLATE(eMsgProg.SelWarmupEspressoInterval_Desc), 0, Globals.MAXUSHORTVALUE, ProgEl.eShow.numericUpDown, false, pIndex);
                 treeViewProg.Nodes[L0].Nodes[L1].Nodes.Add(myProgEl[pIndex++].pNode);
                 myProgEl[pIndex] = new ProgEl(m, "VMCAdv_SelEspressoWarmupDuration", 0, 0,
                                                 TRANSLATE(eMsgProg.SelWarmupEspressoDuration),
@@ -287,7 +287,7 @@ namespace galneTra.Prog
             getVMCDataFile().SelectionWarmupEvHotGet(ref k, ref m);
             myProgEl[pIndex] = new ProgEl(k, "VMCAdv_SelEvHotWarmupInterval", 0, 0,
                                             TRANSLATE(eMsgProg.SelWarmupEvHotInterval),
-                                            TRANSLATE(eMsgProg.SelWarmupEvHotInterval_Desc), 0, 65535, ProgEl.eShow.numericUpDown, false, pIndex);
+                                            TRANSLATE(eMsgProg.SelWarmupEvHotInterval_Desc), 0, Globals.MAXUSHORTVALUE, ProgEl.eShow.numericUpDown, false, pIndex);
             treeViewProg.Nodes[L0].Nodes[L1].Nodes.Add(myProgEl[pIndex++].pNode);
             myProgEl[pIndex] = new ProgEl(m, "VMCAdv_SelEvHotWarmupDuration", 0, 0,
                                             TRANSLATE(eMsgProg.SelWarmupEvHotDuration),
@@ -413,7 +413,7 @@ namespace galneTra.Prog
             // (the parallel title).
             for (L3 = 0; L3 < 10; L3++)
             {
-                myProgEl[pIndex] = new ProgEl(getVMCDataFile().VMCPay.ParallelCoin[L3], "VMCPay_ParallelCoin", 0, (byte)L3, string.Format(TRANSLATE(eMsgProg.PaymentParallelCoin), Globals.textEnconding.GetString(tmpbyte, 0, 1)), string.Format(TRANSLATE(eMsgProg.PaymentParallelCoin_Desc), Globals.textEnconding.GetString(tmpbyte, 0, 1)), 0, Globals.MAXUSHORTVALUE, ProgEl.eShow.numericUpDown, false, pIndex);
+                myProgEl[pIndex] = new ProgEl(getVMCDataFile().VMCPay.ParallelCoin[L3], "VMCPay_ParallelCoin", 0, L3, string.Format(TRANSLATE(eMsgProg.PaymentParallelCoin), Globals.textEnconding.GetString(tmpbyte, 0, 1)), string.Format(TRANSLATE(eMsgProg.PaymentParallelCoin_Desc), Globals.textEnconding.GetString(tmpbyte, 0, 1)), 0, Globals.MAXUSHORTVALUE, ProgEl.eShow.numericUpDown, false, pIndex);
                 treeViewProg.Nodes[L0].Nodes[L1].Nodes[n].Nodes.Add(myProgEl[pIndex++].pNode);
                 tmpbyte[0]++;
             }
@@ -428,11 +428,11 @@ namespace galneTra.Prog
             treeViewProg.Nodes[L0].Nodes[L1].Nodes[n].Nodes.Add(myProgEl[pIndex++].pNode);
             myProgEl[pIndex] = new ProgEl(getVMCDataFile().VMCPay.MDBMaxCredit, "VMCPay_MaxCredit", 0, 0,
                                           TRANSLATE(eMsgProg.PaymentMDBMaxCredit),
-                                          TRANSLATE(eMsgProg.PaymentMDBMaxCredit_Desc), 0, 65535, ProgEl.eShow.numericUpDown, false, pIndex);
+                                          TRANSLATE(eMsgProg.PaymentMDBMaxCredit_Desc), 0, Globals.MAXUSHORTVALUE, ProgEl.eShow.numericUpDown, false, pIndex);
             treeViewProg.Nodes[L0].Nodes[L1].Nodes[n].Nodes.Add(myProgEl[pIndex++].pNode);
             myProgEl[pIndex] = new ProgEl(getVMCDataFile().VMCPay.MDBMaxChange, "VMCPay_MaxChange", 0, 0,
                                           TRANSLATE(eMsgProg.PaymentMDBMaxChange),
-                                          TRANSLATE(eMsgProg.PaymentMDBMaxChange_Desc), 0, 65535, ProgEl.eShow.numericUpDown, false, pIndex);
+                                          TRANSLATE(eMsgProg.PaymentMDBMaxChange_Desc), 0, Globals.MAXUSHORTVALUE, ProgEl.eShow.numericUpDown, false, pIndex);
             treeViewProg.Nodes[L0].Nodes[L1].Nodes[n].Nodes.Add(myProgEl[pIndex++].pNode);
             myProgEl[pIndex] = new ProgEl(getVMCDataFile().VMCPay.MDBVendingType, "VMCPay_MDBVendingType", 0, 0,
                                           TRANSLATE(eMsgProg.PaymentMDBVendingType),
@@ -440,7 +440,7 @@ namespace galneTra.Prog
             treeViewProg.Nodes[L0].Nodes[L1].Nodes[n].Nodes.Add(myProgEl[pIndex++].pNode);
             myProgEl[pIndex] = new ProgEl(getVMCDataFile().VMCPay.MDBTokenValue, "VMCPay_MDBTokenValue", 0, 0,
                                           TRANSLATE(eMsgProg.PaymentMDBTokenValue),
-                                          TRANSLATE(eMsgProg.PaymentMDBTokenValue_Desc), 0, 65535, ProgEl.eShow.numericUpDown, false, pIndex);
+                                          TRANSLATE(eMsgProg.PaymentMDBTokenValue_Desc), 0, Globals.MAXUSHORTVALUE, ProgEl.eShow.numericUpDown, false, pIndex);
             treeViewProg.Nodes[L0].Nodes[L1].Nodes[n].Nodes.Add(myProgEl[pIndex++].pNode);
             //MDBCoinEnableTable
             treeViewProg.Nodes[L0].Nodes[L1].Nodes[n].Nodes.Add(TRANSLATE(eMsgProg.PaymentMDBCoinEnableTableTitle));
@@ -450,10 +450,10 @@ namespace galneTra.Prog
             // flag (0..1) that share subindex L4.
             for (L4 = 0; L4 < 16; L4++)
             {
-                myProgEl[pIndex] = new ProgEl(getVMCDataFile().VMCPay.MDBAcceptedWithKey[L4], "VMCPay_MDBAcceptedWithKey", 0, (byte)L4, TRANSLATE(eMsgProg.PaymentMDBAcceptedWithKey, Globals.textEnconding.GetString(tmpbyte, 0, 1)), TRANSLATE(eMsgProg.PaymentMDBAcceptedWithKey_Desc), 0, 1, ProgEl.eShow.numericUpDown, false, pIndex);
+                myProgEl[pIndex] = new ProgEl(getVMCDataFile().VMCPay.MDBAcceptedWithKey[L4], "VMCPay_MDBAcceptedWithKey", 0, L4, TRANSLATE(eMsgProg.PaymentMDBAcceptedWithKey, Globals.textEnconding.GetString(tmpbyte, 0, 1)), TRANSLATE(eMsgProg.PaymentMDBAcceptedWithKey_Desc), 0, 1, ProgEl.eShow.numericUpDown, false, pIndex);
                 treeViewProg.Nodes[L0].Nodes[L1].Nodes[n].Nodes[L3].Nodes.Add(myProgEl[pIndex++].pNode);
 
-                myProgEl[pIndex] = new ProgEl(getVMCDataFile().VMCPay.MDBAcceptedNoKey[L4], "VMCPay_MDBAcceptedNoKey", 0, (byte)L4, TRANSLATE(eMsgProg.PaymentMDBAcceptedNoKey, Globals.textEnconding.GetString(tmpbyte, 0, 1)), TRANSLATE(eMsgProg.PaymentMDBAcceptedNoKey_Desc), 0, 1, ProgEl.eShow.numericUpDown, false, pIndex);
+                myProgEl[pIndex] = new ProgEl(getVMCDataFile().VMCPay.MDBAcceptedNoKey[L4], "VMCPay_MDBAcceptedNoKey", 0, L4, TRANSLATE(eMsgProg.PaymentMDBAcceptedNoKey, Globals.textEnconding.GetString(tmpbyte, 0, 1)), TRANSLATE(eMsgProg.PaymentMDBAcceptedNoKey_Desc), 0, 1, ProgEl.eShow.numericUpDown, false, pIndex);
                 treeViewProg.Nodes[L0].Nodes[L1].Nodes[n].Nodes[L3].Nodes.Add(myProgEl[pIndex++].pNode);
                 tmpbyte[0]++;
             }
@@ -538,7 +538,7 @@ namespace galneTra.Prog
                 tn = new TreeNode(s);
                 // Selection header nodes carry tag 3000 + selection number (selection 1 → 3001)
                 // and are coloured orange, unlike element nodes.
-                tagindex = 3000 + L2 + 1;
+                tagindex = TAGINDEX_NODE_SELNAME + L2 + 1;
                 TAGINDEX_INIZIO_SELEZIONE[L2] = tagindex;
                 tn.Tag = tagindex;
                 tn.ForeColor = System.Drawing.Color.Orange;
@@ -572,9 +572,9 @@ namespace galneTra.Prog
                     treeViewProg.Nodes[L0].Nodes[L1].Nodes[L2].Nodes.Add(TRANSLATE(eMsgProg.SelPriceTitle));
                     for (L4 = 0; L4 < 4; L4++)
                     {
-                        myProgEl[pIndex] = new ProgEl((int)(ms.Prices[L4]), "VMCSelections_Prices", (byte)(L2 + 1), (byte)L4,
+                        myProgEl[pIndex] = new ProgEl((int)(ms.Prices[L4]), "VMCSelections_Prices", (byte)(L2 + 1), L4,
                                                       TRANSLATE(eMsgProg.SelPrice, L4 + 1),
-                                                      TRANSLATE(eMsgProg.SelPrice_Desc, L4 + 1, L2 + 1), 0, 65535, ProgEl.eShow.numericUpDown, false, pIndex);
+                                                      TRANSLATE(eMsgProg.SelPrice_Desc, L4 + 1, L2 + 1), 0, Globals.MAXUSHORTVALUE, ProgEl.eShow.numericUpDown, false, pIndex);
                         treeViewProg.Nodes[L0].Nodes[L1].Nodes[L2].Nodes[L3].Nodes.Add(myProgEl[pIndex++].pNode);
                     }
                 }
@@ -665,9 +665,9 @@ namespace galneTra.Prog
                     treeViewProg.Nodes[L0].Nodes[L1].Nodes[L2].Nodes.Add(TRANSLATE(eMsgProg.SelPriceTitle));
                     for (L4 = 0; L4 < 4; L4++)
                     {
-                        myProgEl[pIndex] = new ProgEl((int)(ms.Prices[L4]), "VMCSelections_Prices", (byte)(L2 + 1), (byte)L4,
+                        myProgEl[pIndex] = new ProgEl((int)(ms.Prices[L4]), "VMCSelections_Prices", (byte)(L2 + 1), L4,
                                                       TRANSLATE(eMsgProg.SelPrice, L4 + 1),
-                                                      TRANSLATE(eMsgProg.SelPrice_Desc, L4 + 1, L2 + 1), 0, 65535, ProgEl.eShow.numericUpDown, false, pIndex);
+                                                      TRANSLATE(eMsgProg.SelPrice_Desc, L4 + 1, L2 + 1), 0, Globals.MAXUSHORTVALUE, ProgEl.eShow.numericUpDown, false, pIndex);
                         treeViewProg.Nodes[L0].Nodes[L1].Nodes[L2].Nodes[L3].Nodes.Add(myProgEl[pIndex++].pNode);
                     }
 
@@ -676,7 +676,7 @@ namespace galneTra.Prog
                     treeViewProg.Nodes[L0].Nodes[L1].Nodes[L2].Nodes.Add(TRANSLATE(eMsgProg.SelCupDiscountTitle));
                     for (L4 = 0; L4 < 4; L4++)
                     {
-                        myProgEl[pIndex] = new ProgEl((int)(ms.Discounts[L4]), "VMCSelections_CupDiscounts", (byte)(L2 + 1), (byte)L4,
+                        myProgEl[pIndex] = new ProgEl((int)(ms.Discounts[L4]), "VMCSelections_CupDiscounts", (byte)(L2 + 1), L4,
                                                       TRANSLATE(eMsgProg.SelCupDiscount, L4 + 1),
                                                       TRANSLATE(eMsgProg.SelCupDiscount_Desc, L4 + 1, L2 + 1), 0, 5, ProgEl.eShow.numericUpDown, false, pIndex);
                         treeViewProg.Nodes[L0].Nodes[L1].Nodes[L2].Nodes[L3].Nodes.Add(myProgEl[pIndex++].pNode);
@@ -699,7 +699,7 @@ namespace galneTra.Prog
                     L3++;
                     // The "remove ignition" picker starts at the last ignition with range
                     // 1..count. With zero ignitions the range is 1..0.
-                    myProgEl[pIndex] = new ProgEl((byte)(ms.NumAccensioni), "VMCSelections_RemoveAccensione", (byte)(L2 + 1), 0,
+                    myProgEl[pIndex] = new ProgEl(ms.NumAccensioni, "VMCSelections_RemoveAccensione", (byte)(L2 + 1), 0,
                                                   INDENTAZIONE_2 + TRANSLATE(eMsgProg.SelIgnRemove),
                                                   TRANSLATE(eMsgProg.SelIgnRemove_Desc), 1, tmpIndex, ProgEl.eShow.numericUpDown, false, pIndex);
                     treeViewProg.Nodes[L0].Nodes[L1].Nodes[L2].Nodes.Add(myProgEl[pIndex++].pNode);
@@ -765,9 +765,9 @@ namespace galneTra.Prog
             {
                 // Two free-vend actions per selection, the normal one and the one without
                 // accessories. Both carry the 1-based selection number and the 0-based subindex.
-                myProgEl[pIndex] = new ProgEl(0, "FreeVend", (byte)(L1 + 1), (byte)L1, TRANSLATE(eMsgProg.FreeVendSel, L1 + 1, TRANSLATE_SELECTION(L1)), TRANSLATE(eMsgProg.FreeVendSel_Desc, L1 + 1, TRANSLATE_SELECTION(L1)), 0, 0, ProgEl.eShow.action, false, pIndex);
+                myProgEl[pIndex] = new ProgEl(0, "FreeVend", (byte)(L1 + 1), L1, TRANSLATE(eMsgProg.FreeVendSel, L1 + 1, TRANSLATE_SELECTION(L1)), TRANSLATE(eMsgProg.FreeVendSel_Desc, L1 + 1, TRANSLATE_SELECTION(L1)), 0, 0, ProgEl.eShow.action, false, pIndex);
                 treeViewProg.Nodes[L0].Nodes.Add(myProgEl[pIndex++].pNode);
-                myProgEl[pIndex] = new ProgEl(0, "FreeVend_AccLess", (byte)(L1 + 1), (byte)L1, TRANSLATE(eMsgProg.FreeVendSel, L1 + 1, TRANSLATE_SELECTION(L1)) + " * " + TRANSLATE(eMsgProg.FreeVendSelWithoutAcc), TRANSLATE(eMsgProg.FreeVendSel, L1 + 1, TRANSLATE_SELECTION(L1)) + " * " + TRANSLATE(eMsgProg.FreeVendSelWithoutAcc), 0, 0, ProgEl.eShow.action, false, pIndex);
+                myProgEl[pIndex] = new ProgEl(0, "FreeVend_AccLess", (byte)(L1 + 1), L1, TRANSLATE(eMsgProg.FreeVendSel, L1 + 1, TRANSLATE_SELECTION(L1)) + " * " + TRANSLATE(eMsgProg.FreeVendSelWithoutAcc), TRANSLATE(eMsgProg.FreeVendSel, L1 + 1, TRANSLATE_SELECTION(L1)) + " * " + TRANSLATE(eMsgProg.FreeVendSelWithoutAcc), 0, 0, ProgEl.eShow.action, false, pIndex);
                 treeViewProg.Nodes[L0].Nodes.Add(myProgEl[pIndex++].pNode);
 
             }
@@ -785,7 +785,7 @@ namespace galneTra.Prog
                 s = s2;
             // L1 equals NumSelections after the loop, so this element's index is NumSelections + 1
             // and its subindex is NumSelections.
-            myProgEl[pIndex] = new ProgEl(1, "FreeVendStartEvent", (byte)(L1 + 1), (byte)L1, TRANSLATE(eMsgProg.FreeVendStartEvent), TRANSLATE(eMsgProg.FreeVendStartEvent_Desc) + s, 0, UInt16.MaxValue, ProgEl.eShow.action, false, pIndex);
+            myProgEl[pIndex] = new ProgEl(1, "FreeVendStartEvent", (byte)(L1 + 1), L1, TRANSLATE(eMsgProg.FreeVendStartEvent), TRANSLATE(eMsgProg.FreeVendStartEvent_Desc) + s, 0, UInt16.MaxValue, ProgEl.eShow.action, false, pIndex);
             treeViewProg.Nodes[L0].Nodes.Add(myProgEl[pIndex++].pNode);
 
             //TEST COMPONENTI
@@ -802,13 +802,13 @@ namespace galneTra.Prog
                 deviceID = getVMCDataFile().getDeviceIDByIndex(L2);
                 strlabel = getVMCDataFile().getDeviceStringByIndex(L2);
                 s = strlabel + "[ID: " + deviceID + "]";
-                myProgEl[pIndex] = new ProgEl(20, "DeviceTest", 0, (byte)L2,
+                myProgEl[pIndex] = new ProgEl(20, "DeviceTest", 0, L2,
                                               s, TRANSLATE(eMsgProg.DeviceTest_Desc, s), 0, 4095, ProgEl.eShow.action, false, pIndex);
                 treeViewProg.Nodes[L0].Nodes[L1].Nodes.Add(myProgEl[pIndex++].pNode);
                 L2++;
             }
             //Palette
-            L2 = (byte)getVMCDataFile().getNumDevices();
+            L2 = getVMCDataFile().getNumDevices();
             myProgEl[pIndex] = new ProgEl(20, "DeviceTest", 0, L2,
                                           TRANSLATE(eMsgProg.DeviceTestPalette), TRANSLATE(eMsgProg.DeviceTestPalette_Desc), 0, 4095, ProgEl.eShow.action, false, pIndex);
             treeViewProg.Nodes[L0].Nodes[L1].Nodes.Add(myProgEl[pIndex++].pNode);
@@ -953,19 +953,19 @@ namespace galneTra.Prog
             // Monday.
             for (L2 = 0; L2 < 7; L2++)
             {
-                myProgEl[pIndex] = new ProgEl(getVMCDataFile().VMCPwr.VMC_OnHour[L2], "VMCPwr.VMC_OnHour", (byte)L2, 0,
+                myProgEl[pIndex] = new ProgEl(getVMCDataFile().VMCPwr.VMC_OnHour[L2], "VMCPwr.VMC_OnHour", L2, 0,
                                               TRANSLATE(eMsgProg.EnergySavingOnHour) + TRANSLATE((eMsgProg)((int)eMsgProg.EnergySavingMonday + L2)),
                                               TRANSLATE(eMsgProg.EnergySavingOnHour) + TRANSLATE((eMsgProg)((int)eMsgProg.EnergySavingMonday + L2)), 0, 23, ProgEl.eShow.numericUpDown, false, pIndex);
                 treeViewProg.Nodes[L0].Nodes[L1].Nodes.Add(myProgEl[pIndex++].pNode);
-                myProgEl[pIndex] = new ProgEl(getVMCDataFile().VMCPwr.VMC_OnMinute[L2], "VMCPwr.VMC_OnMinute", (byte)L2, 0,
+                myProgEl[pIndex] = new ProgEl(getVMCDataFile().VMCPwr.VMC_OnMinute[L2], "VMCPwr.VMC_OnMinute", L2, 0,
                                               TRANSLATE(eMsgProg.EnergySavingOnMinute) + TRANSLATE((eMsgProg)((int)eMsgProg.EnergySavingMonday + L2)),
                                               TRANSLATE(eMsgProg.EnergySavingOnMinute) + TRANSLATE((eMsgProg)((int)eMsgProg.EnergySavingMonday + L2)), 0, 59, ProgEl.eShow.numericUpDown, false, pIndex);
                 treeViewProg.Nodes[L0].Nodes[L1].Nodes.Add(myProgEl[pIndex++].pNode);
-                myProgEl[pIndex] = new ProgEl(getVMCDataFile().VMCPwr.VMC_OffHour[L2], "VMCPwr.VMC_OffHour", (byte)L2, 0,
+                myProgEl[pIndex] = new ProgEl(getVMCDataFile().VMCPwr.VMC_OffHour[L2], "VMCPwr.VMC_OffHour", L2, 0,
                                               TRANSLATE(eMsgProg.EnergySavingOffHour) + TRANSLATE((eMsgProg)((int)eMsgProg.EnergySavingMonday + L2)),
                                               TRANSLATE(eMsgProg.EnergySavingOffHour) + TRANSLATE((eMsgProg)((int)eMsgProg.EnergySavingMonday + L2)), 0, 23, ProgEl.eShow.numericUpDown, false, pIndex);
                 treeViewProg.Nodes[L0].Nodes[L1].Nodes.Add(myProgEl[pIndex++].pNode);
-                myProgEl[pIndex] = new ProgEl(getVMCDataFile().VMCPwr.VMC_OffMinute[L2], "VMCPwr.VMC_OffMinute", (byte)L2, 0,
+                myProgEl[pIndex] = new ProgEl(getVMCDataFile().VMCPwr.VMC_OffMinute[L2], "VMCPwr.VMC_OffMinute", L2, 0,
                                               TRANSLATE(eMsgProg.EnergySavingOffMinute) + TRANSLATE((eMsgProg)((int)eMsgProg.EnergySavingMonday + L2)),
                                               TRANSLATE(eMsgProg.EnergySavingOffMinute) + TRANSLATE((eMsgProg)((int)eMsgProg.EnergySavingMonday + L2)), 0, 59, ProgEl.eShow.numericUpDown, false, pIndex);
                 treeViewProg.Nodes[L0].Nodes[L1].Nodes.Add(myProgEl[pIndex++].pNode);
@@ -985,16 +985,16 @@ namespace galneTra.Prog
             // minute.
             for (L2 = 0; L2 < 3; L2++)
             {
-                myProgEl[pIndex] = new ProgEl(getVMCDataFile().VMCPwr.Happy_OnHour[L2], "VMCPwr.Happy_OnHour", (byte)L2, 0,
+                myProgEl[pIndex] = new ProgEl(getVMCDataFile().VMCPwr.Happy_OnHour[L2], "VMCPwr.Happy_OnHour", L2, 0,
                                               TRANSLATE(eMsgProg.HappyHourOnHour) + (L2 + 1).ToString(), TRANSLATE(eMsgProg.HappyHourOnHour) + (L2 + 1).ToString(), 0, 23, ProgEl.eShow.numericUpDown, false, pIndex);
                 treeViewProg.Nodes[L0].Nodes[L1].Nodes.Add(myProgEl[pIndex++].pNode);
-                myProgEl[pIndex] = new ProgEl(getVMCDataFile().VMCPwr.Happy_OnMinute[L2], "VMCPwr.Happy_OnMinute", (byte)L2, 0,
+                myProgEl[pIndex] = new ProgEl(getVMCDataFile().VMCPwr.Happy_OnMinute[L2], "VMCPwr.Happy_OnMinute", L2, 0,
                                               TRANSLATE(eMsgProg.HappyHourOnMinute) + (L2 + 1).ToString(), TRANSLATE(eMsgProg.HappyHourOnMinute) + (L2 + 1).ToString(), 0, 59, ProgEl.eShow.numericUpDown, false, pIndex);
                 treeViewProg.Nodes[L0].Nodes[L1].Nodes.Add(myProgEl[pIndex++].pNode);
-                myProgEl[pIndex] = new ProgEl(getVMCDataFile().VMCPwr.Happy_OffHour[L2], "VMCPwr.Happy_OffHour", (byte)L2, 0,
+                myProgEl[pIndex] = new ProgEl(getVMCDataFile().VMCPwr.Happy_OffHour[L2], "VMCPwr.Happy_OffHour", L2, 0,
                                               TRANSLATE(eMsgProg.HappyHourOffHour) + (L2 + 1).ToString(), TRANSLATE(eMsgProg.HappyHourOffHour) + (L2 + 1).ToString(), 0, 23, ProgEl.eShow.numericUpDown, false, pIndex);
                 treeViewProg.Nodes[L0].Nodes[L1].Nodes.Add(myProgEl[pIndex++].pNode);
-                myProgEl[pIndex] = new ProgEl(getVMCDataFile().VMCPwr.Happy_OffMinute[L2], "VMCPwr.Happy_OffMinute", (byte)L2, 0,
+                myProgEl[pIndex] = new ProgEl(getVMCDataFile().VMCPwr.Happy_OffMinute[L2], "VMCPwr.Happy_OffMinute", L2, 0,
                                               TRANSLATE(eMsgProg.HappyHourOffMinute) + (L2 + 1).ToString(), TRANSLATE(eMsgProg.HappyHourOffMinute) + (L2 + 1).ToString(), 0, 59, ProgEl.eShow.numericUpDown, false, pIndex);
                 treeViewProg.Nodes[L0].Nodes[L1].Nodes.Add(myProgEl[pIndex++].pNode);
             }
@@ -1024,7 +1024,7 @@ namespace galneTra.Prog
             slogs = getVMCDataAudit().readErrorsFromFiles(NUM_EVENTS_TO_DISPLAY, ref nLogs);
             for (L1 = 0; L1 < nLogs; L1++)
             {
-                myProgEl[pIndex] = new ProgEl((int)(L1 + 1), "EventLog_Errors", 0, (byte)L1, slogs[L1], TRANSLATE(eMsgProg.ErrorsLogExplanation) + "\r" + slogs[L1], 0, int.MaxValue, ProgEl.eShow.numericUpDown, true, pIndex);
+                myProgEl[pIndex] = new ProgEl(L1 + 1, "EventLog_Errors", 0, L1, slogs[L1], TRANSLATE(eMsgProg.ErrorsLogExplanation) + "\r" + slogs[L1], 0, int.MaxValue, ProgEl.eShow.numericUpDown, true, pIndex);
                 treeViewProg.Nodes[L0].Nodes.Add(myProgEl[pIndex++].pNode);
             }
 
@@ -1116,7 +1116,7 @@ namespace galneTra.Prog
                 }
                 tmp2 = "";
                 myProgEl[pIndex] = new ProgEl(0, "VMCGen_ConvFactor_Prod", 0, L2,
-                                              s, tmp2, 0, 65535, ProgEl.eShow.numericUpDown, false, pIndex);
+                                              s, tmp2, 0, Globals.MAXUSHORTVALUE, ProgEl.eShow.numericUpDown, false, pIndex);
                 // The device ID travels with the element as its additional parameter.
                 myProgEl[pIndex].setAdditionalParam1(tmpIndex.ToString());
                 treeViewProg.Nodes[L0].Nodes[L1].Nodes.Add(myProgEl[pIndex++].pNode);
@@ -1132,7 +1132,7 @@ namespace galneTra.Prog
                 // normal, fast) under it. The speed index 0..2 is carried as the additional
                 // parameter. The valve node's index equals L2 because each valve adds one node at
                 // this level.
-                myProgEl[pIndex] = new ProgEl(0, "VMCGen_ConvFactor_ValveH_titolo", 0, (byte)L2, s, "", 0, 0, ProgEl.eShow.none, true, pIndex);
+                myProgEl[pIndex] = new ProgEl(0, "VMCGen_ConvFactor_ValveH_titolo", 0, L2, s, "", 0, 0, ProgEl.eShow.none, true, pIndex);
                 treeViewProg.Nodes[L0].Nodes[L1].Nodes.Add(myProgEl[pIndex++].pNode);
                 string[] validVHTitleList = new string[3];
                 validVHTitleList[0] = TRANSLATE(eMsgProg.ValveAtSlowSpeed);
@@ -1141,7 +1141,7 @@ namespace galneTra.Prog
                 for (L3 = 0; L3 < 3; L3++)
                 {
                     tmp = "";
-                    myProgEl[pIndex] = new ProgEl(0, "VMCGen_ConvFactor_ValveH", 0, (byte)L2, validVHTitleList[L3], tmp, 0, 65535, ProgEl.eShow.numericUpDown, false, pIndex);
+                    myProgEl[pIndex] = new ProgEl(0, "VMCGen_ConvFactor_ValveH", 0, L2, validVHTitleList[L3], tmp, 0, Globals.MAXUSHORTVALUE, ProgEl.eShow.numericUpDown, false, pIndex);
                     myProgEl[pIndex].setAdditionalParam1(L3.ToString());
                     treeViewProg.Nodes[L0].Nodes[L1].Nodes[L2].Nodes.Add(myProgEl[pIndex++].pNode);
                 }
@@ -1153,7 +1153,7 @@ namespace galneTra.Prog
             for (L2 = 0; L2 < numProds; L2++)
             {
                 // Product and valve calibrations all range −80..80.
-                myProgEl[pIndex] = new ProgEl((int)getVMCDataFile().VMCxxx.CalibP[L2], "VMCxxx_CalibP", 0, (byte)L2,
+                myProgEl[pIndex] = new ProgEl((int)getVMCDataFile().VMCxxx.CalibP[L2], "VMCxxx_CalibP", 0, L2,
                                               TRANSLATE(eMsgProg.VariousCalibProduct, L2 + 1), string.Format(TRANSLATE(eMsgProg.VariousCalibProduct_Desc) + " - " +
                                               getVMCDataFile().VMCGen.ProductsName[L2], L2 + 1), -80, 80, ProgEl.eShow.numericUpDown, false, pIndex);
                 treeViewProg.Nodes[L0].Nodes[L1].Nodes.Add(myProgEl[pIndex++].pNode);
@@ -1162,7 +1162,7 @@ namespace galneTra.Prog
             treeViewProg.Nodes[L0].Nodes.Add(TRANSLATE(eMsgProg.VariousCalibValveHotTitle));
             for (L2 = 0; L2 < numValvesHot; L2++)
             {
-                myProgEl[pIndex] = new ProgEl((int)getVMCDataFile().VMCxxx.CalibVH[L2], "VMCxxx_CalibVH", 0, (byte)L2,
+                myProgEl[pIndex] = new ProgEl((int)getVMCDataFile().VMCxxx.CalibVH[L2], "VMCxxx_CalibVH", 0, L2,
                                               TRANSLATE(eMsgProg.VariousCalibValveHot, L2 + 1), TRANSLATE(eMsgProg.VariousCalibValveHot_Desc, L2 + 1), -80, 80, ProgEl.eShow.numericUpDown, false, pIndex);
                 treeViewProg.Nodes[L0].Nodes[L1].Nodes.Add(myProgEl[pIndex++].pNode);
             }
@@ -1170,7 +1170,7 @@ namespace galneTra.Prog
             treeViewProg.Nodes[L0].Nodes.Add(TRANSLATE(eMsgProg.VariousCalibValveColdTitle));
             for (L2 = 0; L2 < getVMCDataFile().VMCGen.NumValvesCold; L2++)
             {
-                myProgEl[pIndex] = new ProgEl((int)getVMCDataFile().VMCxxx.CalibVC[L2], "VMCxxx_CalibVC", 0, (byte)L2,
+                myProgEl[pIndex] = new ProgEl((int)getVMCDataFile().VMCxxx.CalibVC[L2], "VMCxxx_CalibVC", 0, L2,
                                               TRANSLATE(eMsgProg.VariousCalibValveCold, L2 + 1), TRANSLATE(eMsgProg.VariousCalibValveCold_Desc, L2 + 1), -80, 80, ProgEl.eShow.numericUpDown, false, pIndex);
                 treeViewProg.Nodes[L0].Nodes[L1].Nodes.Add(myProgEl[pIndex++].pNode);
             }
@@ -1200,12 +1200,12 @@ namespace galneTra.Prog
                 myProgEl[pIndex] = new ProgEl(getVMCDataFile().VMCxxx.Varigrind_FlowDefault_A,
                     "VMCxxx_Varigrind_FlowDefault", 0, 0, "Grinder 1 default flow",
                     "This will be the default flow for grinder 1 [CC*100/sec], for the reference selection",
-                    0, 65535, ProgEl.eShow.numericUpDown, false, pIndex);
+                    0, Globals.MAXUSHORTVALUE, ProgEl.eShow.numericUpDown, false, pIndex);
                 treeViewProg.Nodes[L0].Nodes[L1].Nodes.Add(myProgEl[pIndex++].pNode);
                 myProgEl[pIndex] = new ProgEl(getVMCDataFile().VMCxxx.Varigrind_FlowDefault_B,
                     "VMCxxx_Varigrind_FlowDefault", 0, 1, "Grinder 2 default flow",
                     "This will be the default flow for grinder 2 [CC*100/sec], for the reference selection",
-                    0, 65535, ProgEl.eShow.numericUpDown, false, pIndex);
+                    0, Globals.MAXUSHORTVALUE, ProgEl.eShow.numericUpDown, false, pIndex);
                 treeViewProg.Nodes[L0].Nodes[L1].Nodes.Add(myProgEl[pIndex++].pNode);
                 myProgEl[pIndex] = new ProgEl(getVMCDataFile().VMCxxx.Varigrind_Rotation_Grinder_A,
                     "VMCxxx_Varigrind_Rotation_Grinder", 0, 0, "Grinder A rotation", "Set Grinder A rotation [°]",

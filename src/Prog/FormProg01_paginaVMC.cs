@@ -173,7 +173,7 @@ namespace galneTra.Prog
         }
         private void priv_numericUpDown_addValue(NumericUpDown obj, decimal d)
         {
-            priv_numericUpDown_setValue(obj, (decimal)(obj.Value + d));
+            priv_numericUpDown_setValue(obj, obj.Value + d);
         }
         /// <summary>
         /// Out-of-range values clamp instead of throwing: above Maximum becomes Maximum, anything
