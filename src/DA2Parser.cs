@@ -405,8 +405,8 @@ namespace galneTra
                                             }
                                         }
                                     }
-                                    Section nuovaVoce = addSubsection(name1, szcount);
-                                    rapporto += nuovaVoce.parseXML(xmlReader);
+                                    Section nuovaSezione = addSubsection(name1, szcount);
+                                    rapporto += nuovaSezione.parseXML(xmlReader);
                                 }
                                 break;
                             case XmlNodeType.EndElement:
@@ -491,9 +491,8 @@ namespace galneTra
                         ch = sXML[i];
                         if (ch != '=')
                         {
-                            string r = "error parsing section " + getName() +
+                            return "error parsing section " + getName() +
                                 " @" + i.ToString() + ": expected [=], found [" + ch + "]\n";
-                            return r;
                         }
 
                         // ok trovato "="
@@ -508,9 +507,8 @@ namespace galneTra
                         {
                             if (!DA2Parser.extractString(ref sXML, ref i, n, ref valore))
                             {
-                                string r = "error parsing section " + getName() +
+                                return "error parsing section " + getName() +
                                     " @" + i.ToString() + ": expected a string\n";
-                                return r;
                             }
                         }
                         else if (ch == '?')  // c'è un punto di domanda al posto del numero
@@ -525,9 +523,8 @@ namespace galneTra
                             // reported as an error.
                             if (!DA2Parser.extractNumber(ref sXML, ref i, n, ref valore))
                             {
-                                string r = "error parsing section " + getName() +
+                                return "error parsing section " + getName() +
                                     " @" + i.ToString() + ": expected a number\n";
-                                return r;
                             }
                         }
 
@@ -538,9 +535,8 @@ namespace galneTra
                         ch = sXML[i];
                         if (ch != ';')
                         {
-                            string r = "error parsing section " + getName() +
+                            return "error parsing section " + getName() +
                                 " @" + i.ToString() + ": expected [;], found [" + ch + "]\n";
-                            return r;
                         }
 
                         // ok trovato ";"
@@ -562,9 +558,8 @@ namespace galneTra
                     }
                     else
                     {
-                        string r = "error parsing section " + getName()
+                        return "error parsing section " + getName()
                             + " @" + i.ToString() + ": expected a letter, found [" + ch + "]\n";
-                        return r;
                     }
                 }
                 return informe;
@@ -849,8 +844,7 @@ namespace galneTra
                 int j = xml.IndexOf("<", i);
                 if (j < 0)
                     return "no valid tag found after <?...?>";
-                string s = xml.Substring(0, i) + "<quaradexVMCSettings>" + xml.Substring(j);
-                xml = s;
+                xml = xml.Substring(0, i) + "<quaradexVMCSettings>" + xml.Substring(j);
             }
             Globals.DEBUGMSG("DA2Parser::parseXMLFromString() => " + xml);
 

@@ -152,8 +152,7 @@ namespace galneTra
         /// </summary>
         public Directories()
         {
-            Module[] mdules = System.Reflection.Assembly.GetExecutingAssembly().GetModules();
-            WorkingDir = System.IO.Path.GetDirectoryName(mdules[0].FullyQualifiedName);
+            WorkingDir = System.IO.Path.GetDirectoryName(System.Reflection.Assembly.GetExecutingAssembly().GetModules()[0].FullyQualifiedName);
             parentRoot = System.IO.Path.GetDirectoryName(WorkingDir);
             GUIdirPath = parentRoot + "\\calvivelGUI";
 
@@ -265,16 +264,16 @@ namespace galneTra
 
             try
             {
-                StreamReader sw;
+                StreamReader reader;
                 string filename = GUIdirPath + "\\web\\pageSel" + SelNum.ToString().PadLeft(2, '0') + ".html";
                 if (!File.Exists(filename))
                 {
                     return false;
                 }
 
-                sw = File.OpenText(filename);
+                reader = File.OpenText(filename);
                 string line = null, neddle;
-                while ((line = sw.ReadLine()) != null)
+                while ((line = reader.ReadLine()) != null)
                 {
                     // The scan stops at the end of the head, so tags placed in the body are
                     // ignored.
@@ -316,7 +315,7 @@ namespace galneTra
                         // aborts the whole progress bar.
                         if (!getTrueImgPath(ref PB_img_background))
                         {
-                            sw.Close();     //  la progressBar non c'e'...usa quella di default
+                            reader.Close();     //  la progressBar non c'e'...usa quella di default
                             return false;
                         }
 
@@ -328,7 +327,7 @@ namespace galneTra
                         ReadItemValueStr(ref line, ref PB_img_foreground);
                         if (!getTrueImgPath(ref PB_img_foreground))
                         {
-                            sw.Close();     //  la progressBar non c'e'...usa quella di default
+                            reader.Close();     //  la progressBar non c'e'...usa quella di default
                             return false;
                         }
 
@@ -340,7 +339,7 @@ namespace galneTra
                         ReadItemValueStr(ref line, ref PB_img_overlay);
                         if (!getTrueImgPath(ref PB_img_overlay))
                         {
-                            sw.Close();     //  la progressBar non c'e'...usa quella di default
+                            reader.Close();     //  la progressBar non c'e'...usa quella di default
                             return false;
                         }
 
@@ -353,7 +352,7 @@ namespace galneTra
                         break;
                     }
                 }
-                sw.Close();
+                reader.Close();
             }
             catch (Exception)
             {
@@ -492,16 +491,16 @@ namespace galneTra
 
             try
             {
-                StreamReader sw;
+                StreamReader reader;
                 string filename = Web01Standby;
                 if (!File.Exists(filename))
                 {
                     return false;
                 }
 
-                sw = File.OpenText(filename);
+                reader = File.OpenText(filename);
                 string line = null, neddle;
-                while ((line = sw.ReadLine()) != null)
+                while ((line = reader.ReadLine()) != null)
                 {
                     if (line.IndexOf("</head>") >= 0)
                     {
@@ -542,7 +541,7 @@ namespace galneTra
                         ReadItemValueStr(ref line, ref SB_img_background);
                         if (!getTrueImgPath(ref SB_img_background))
                         {
-                            sw.Close();     //  la sugarBar non c'e'...usa quella di default
+                            reader.Close();     //  la sugarBar non c'e'...usa quella di default
                             return false;
                         }
 
@@ -554,7 +553,7 @@ namespace galneTra
                         ReadItemValueStr(ref line, ref SB_img_foreground);
                         if (!getTrueImgPath(ref SB_img_foreground))
                         {
-                            sw.Close();     //  la sugarBar non c'e'...usa quella di default
+                            reader.Close();     //  la sugarBar non c'e'...usa quella di default
                             return false;
                         }
 
@@ -566,7 +565,7 @@ namespace galneTra
                         ReadItemValueStr(ref line, ref SB_img_overlay);
                         if (!getTrueImgPath(ref SB_img_overlay))
                         {
-                            sw.Close();     //  la sugarBar non c'e'...usa quella di default
+                            reader.Close();     //  la sugarBar non c'e'...usa quella di default
                             return false;
                         }
 
@@ -641,7 +640,7 @@ namespace galneTra
                     }
                 }
 
-                sw.Close();
+                reader.Close();
             }
             catch (Exception)
             {
@@ -661,16 +660,16 @@ namespace galneTra
             int R = 0, G = 0, B = 0;
             try
             {
-                StreamReader sw;
+                StreamReader reader;
                 string filename = Web01Standby;
                 if (!File.Exists(filename))
                 {
                     return false;
                 }
-                sw = File.OpenText(filename);
+                reader = File.OpenText(filename);
                 string line = null, neddle;
 
-                while ((line = sw.ReadLine()) != null)
+                while ((line = reader.ReadLine()) != null)
                 {
                     if (line.IndexOf("</head>") >= 0)
                     {
@@ -750,7 +749,7 @@ namespace galneTra
                         
                 }
 
-                sw.Close();
+                reader.Close();
             }
             catch (Exception)
             {
@@ -769,17 +768,17 @@ namespace galneTra
         {
             try
             {
-                StreamReader sw;
+                StreamReader reader;
 
                 string filename = GUIdirPath + "\\web\\pageMenu.js";
                 if (!File.Exists(filename))
                 {
                     return false;
                 }
-                sw = File.OpenText(filename);
-                string content = sw.ReadToEnd();
+                reader = File.OpenText(filename);
+                string content = reader.ReadToEnd();
 
-                sw.Close();
+                reader.Close();
 
                 string neddle = "var ScreenW = ";
 

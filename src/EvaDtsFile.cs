@@ -115,11 +115,11 @@ namespace galneTra
         /// These five hold the DXS elements in file order. A DXS element left empty keeps its ""
         /// default, because empty elements do not overwrite strings.
         /// </summary>
-        public string DSX_01;
-        public string DSX_02;
-        public string DSX_03;
-        public string DSX_04;
-        public string DSX_05;
+        public string DXS_01;
+        public string DXS_02;
+        public string DXS_03;
+        public string DXS_04;
+        public string DXS_05;
 
         public string ID101_MachineSerialNumber;     // Element 005     [AN(15)]
         public string ID102_MachineModelNumber;      // Element 006     [AN(15)]
@@ -310,11 +310,11 @@ namespace galneTra
             string strLine;
 
 
-            DSX_01 = "";
-            DSX_02 = "";
-            DSX_03 = "";
-            DSX_04 = "";
-            DSX_05 = "";
+            DXS_01 = "";
+            DXS_02 = "";
+            DXS_03 = "";
+            DXS_04 = "";
+            DXS_05 = "";
 
             ID101_MachineSerialNumber = "";
             ID102_MachineModelNumber = "";
@@ -512,8 +512,8 @@ namespace galneTra
                 EvaDtsFileParseRes = EvaDtsFileParseRes_OK;        // OK
 
                 // The reader is closed only on the success path, after the loop.
-                System.IO.StreamReader EvaDtsFile = new System.IO.StreamReader(FileEvaPath);
-                while ((strLine = EvaDtsFile.ReadLine()) != null)
+                System.IO.StreamReader reader = new System.IO.StreamReader(FileEvaPath);
+                while ((strLine = reader.ReadLine()) != null)
                 {
                     // Lines without '*' are skipped entirely and are not counted. The tag is the
                     // text before the first '*', and the value is everything after it, including
@@ -528,11 +528,11 @@ namespace galneTra
                         switch (RecordTag)
                         {
                             case EVADTS_Tag_ApplicationHeader:
-                                GetNextElementValueStr(ref RecordValue, ref DSX_01);
-                                GetNextElementValueStr(ref RecordValue, ref DSX_02);
-                                GetNextElementValueStr(ref RecordValue, ref DSX_03);
-                                GetNextElementValueStr(ref RecordValue, ref DSX_04);
-                                GetNextElementValueStr(ref RecordValue, ref DSX_05);
+                                GetNextElementValueStr(ref RecordValue, ref DXS_01);
+                                GetNextElementValueStr(ref RecordValue, ref DXS_02);
+                                GetNextElementValueStr(ref RecordValue, ref DXS_03);
+                                GetNextElementValueStr(ref RecordValue, ref DXS_04);
+                                GetNextElementValueStr(ref RecordValue, ref DXS_05);
                                 break;
 
                             case EVADTS_Tag_TransactionHeader:
@@ -663,8 +663,8 @@ namespace galneTra
                                 }
 
                                 // This is the price-list index as written in the file.
-                                uint sal = 0;
-                                GetNextElementValueInt(ref RecordValue, ref sal);
+                                uint priceList = 0;
+                                GetNextElementValueInt(ref RecordValue, ref priceList);
 
                                 // Detect PriceList as zero-index or not zero-index 
                                 // PriceList can be zero-index because of PA7 appearing in CU_O_x
@@ -674,7 +674,7 @@ namespace galneTra
                                 //                                0      |  DA (Cashless “type one”)
                                 //                                0      |  DB (Cashless “type two”)
                                 //                                0      |  TA (Transaction acceptance)
-                                if (!isPA7present && sal == 0)
+                                if (!isPA7present && priceList == 0)
                                         isPA7priceListZeroIndex = true;
 
                                 isPA7present = true;
@@ -683,25 +683,25 @@ namespace galneTra
                                 // wrap to 4294967295. The clamp below then stores it in the last
                                 // price list, 3.
                                 if (!isPA7priceListZeroIndex)
-                                    sal--;
+                                    priceList--;
 
                                 // Price lists beyond the array fold into the last slot. For
                                 // example, list 6 in a 1-based file becomes 5, and is then clamped
                                 // to 3.
-                                if (sal >= NumMaxPriceList)
-                                    sal = NumMaxPriceList - 1;
+                                if (priceList >= NumMaxPriceList)
+                                    priceList = NumMaxPriceList - 1;
 
                                 GetNextElementValueInt(ref RecordValue, ref ExcValue);
-                                PA704_Sel_PriceApplied[countSelections, sal, paytype] = ExcValue;
+                                PA704_Sel_PriceApplied[countSelections, priceList, paytype] = ExcValue;
 
                                 GetNextElementValueInt(ref RecordValue, ref ExcValue);
-                                PA705_Sel_Vend_F_Num[countSelections, sal, paytype] = ExcValue;
+                                PA705_Sel_Vend_F_Num[countSelections, priceList, paytype] = ExcValue;
                                 GetNextElementValueInt(ref RecordValue, ref ExcValue);
-                                PA706_Sel_Vend_F_Val[countSelections, sal, paytype] = ExcValue;
+                                PA706_Sel_Vend_F_Val[countSelections, priceList, paytype] = ExcValue;
                                 GetNextElementValueInt(ref RecordValue, ref ExcValue);
-                                PA707_Sel_Vend_P_Num[countSelections, sal, paytype] = ExcValue;
+                                PA707_Sel_Vend_P_Num[countSelections, priceList, paytype] = ExcValue;
                                 GetNextElementValueInt(ref RecordValue, ref ExcValue);
-                                PA708_Sel_Vend_P_Val[countSelections, sal, paytype] = ExcValue;
+                                PA708_Sel_Vend_P_Val[countSelections, priceList, paytype] = ExcValue;
                                 break;
 
                             case "CA1":
@@ -909,7 +909,7 @@ namespace galneTra
                 NumSelections = (short)(countSelections + 1);
                 NumEvents = (short)(countEvents + 1);
 
-                EvaDtsFile.Close();
+                reader.Close();
             }
             catch (Exception ex)
             {

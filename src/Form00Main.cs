@@ -129,8 +129,8 @@ namespace galneTra
 
 		private eFormRetCode showFormStart(int initErrorCode)
 		{
-			Form01Start form01User = new Form01Start(initErrorCode);
-			return priv_doShowForm(form01User, eFormID.start, true);
+			Form01Start form01Start = new Form01Start(initErrorCode);
+			return priv_doShowForm(form01Start, eFormID.start, true);
 		}
 
 		private eFormRetCode showForm40LuceX2()
@@ -173,9 +173,9 @@ namespace galneTra
 				}
 			}
 
-			galneTra.Prog.FormProg01 formProg00Full = new galneTra.Prog.FormProg01(0);
+			galneTra.Prog.FormProg01 formProg01Full = new galneTra.Prog.FormProg01(0);
 
-			return priv_doShowForm(formProg00Full, eFormID.prog, true);
+			return priv_doShowForm(formProg01Full, eFormID.prog, true);
 		}
 
 		/// <summary>

@@ -690,7 +690,7 @@ namespace galneTra
 				return;
 			}
 			currentPage = page;
-			Utils.mySetWebBroser(webBrowserPage, page, "");
+			Utils.mySetWebBrowser(webBrowserPage, page, "");
 		}
 
 		private static void priv_setText(Label label, string text)

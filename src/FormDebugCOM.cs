@@ -27,13 +27,13 @@ namespace galneTra
             // switches the interval to 15 s when minimised.
             this.timerBringToFront = new System.Windows.Forms.Timer();
             this.timerBringToFront.Interval = 3000;
-            this.timerBringToFront.Tick += new EventHandler(ontTimerBringToFront);
+            this.timerBringToFront.Tick += new EventHandler(onTimerBringToFront);
             this.timerBringToFront.Enabled = true;
 
             this.Text = VersionInfo.getGPU_FW_Ver_AsString(Globals.getVMCStatus());
         }
 
-        private void ontTimerBringToFront(object sender, EventArgs e)
+        private void onTimerBringToFront(object sender, EventArgs e)
         {
             if (this.Visible)
                 this.BringToFront();
@@ -191,9 +191,9 @@ namespace galneTra
                     Byte microImpFlag = buffer[4];
 
                     // Prints the flag bits least significant first, grouped 1, 2, 2, 2 and 1.
-                    String flags = Utils.isBitSet_string((byte)microImpFlag, 0) + " " + Utils.isBitSet_string((byte)microImpFlag, 1) + Utils.isBitSet_string((byte)microImpFlag, 2) + " " +
-                                    Utils.isBitSet_string((byte)microImpFlag, 3) + Utils.isBitSet_string((byte)microImpFlag, 4) + " " +
-                                    Utils.isBitSet_string((byte)microImpFlag, 5) + Utils.isBitSet_string((byte)microImpFlag, 6) + " " + Utils.isBitSet_string((byte)microImpFlag, 7);
+                    String flags = Utils.isBitSet_string(microImpFlag, 0) + " " + Utils.isBitSet_string(microImpFlag, 1) + Utils.isBitSet_string(microImpFlag, 2) + " " +
+                                    Utils.isBitSet_string(microImpFlag, 3) + Utils.isBitSet_string(microImpFlag, 4) + " " +
+                                    Utils.isBitSet_string(microImpFlag, 5) + Utils.isBitSet_string(microImpFlag, 6) + " " + Utils.isBitSet_string(microImpFlag, 7);
 
                     String gpuModeS = "";
 
@@ -233,11 +233,11 @@ namespace galneTra
                         // Byte i+2 holds the high bits of both times: the upper nibble extends the
                         // duration and the lower nibble extends the delay. E.g. 0x21 with tempo 5
                         // and pause 7 gives dur 2*256+5 = 517 and dly 1*256+7 = 263.
-                        Int32 nRipetRProd = (Int32)((buffer[i + 2] & 0xF0) >> 4);
-                        tempo += nRipetRProd * 256;
+                        Int32 highBits = (buffer[i + 2] & 0xF0) >> 4;
+                        tempo += highBits * 256;
 
-                        nRipetRProd = (Int32)((buffer[i + 2] & 0x0F));
-                        pause += nRipetRProd * 256;
+                        highBits = buffer[i + 2] & 0x0F;
+                        pause += highBits * 256;
 
                         String device = Globals.getVMCDataFile().fromDeviceToProductName(ch);
                         s += "    [" + device + "][dly:" + pause + "][dur:" + tempo + "][p1:" + microImpulsiAbilitati + "][p2:" + flagMicroImpulso + "]" + "\r\n";
@@ -296,13 +296,13 @@ namespace galneTra
             {
                 case 'R'://question stato
                     eVMCState state = (eVMCState)buffer[2];
-                    byte Kpressed = buffer[3];
-                    byte modalitaLavaggio = buffer[4];
+                    byte errCode = buffer[3];
+                    byte errType = buffer[4];
 
                     // Credit is three little-endian bytes, e.g. bytes 0x10 0x27 0x00 give 16 +
                     // 39*256 = 10000.
                     int cr = buffer[5] + (buffer[6] * 256) + (buffer[7] * 65536);
-                    Byte cp = buffer[14];
+                    Byte espressoCode = buffer[14];
 
                     // A status reply is logged only when a field changed since the last logged one
                     // or the R button set the force flag. Otherwise repeated polling would fill
@@ -311,9 +311,9 @@ namespace galneTra
                         (Globals.getVMCStatus().VMCstate != state) ||
                         (this.lastCPUStatus != state) ||
                         (this.lastCredito != cr) ||
-                        (this.lastErrCode != Kpressed) ||
-                        (this.lastErrType != modalitaLavaggio) ||
-                        (this.lastCodiceErroreEspresso != cp) ||
+                        (this.lastErrCode != errCode) ||
+                        (this.lastErrType != errType) ||
+                        (this.lastCodiceErroreEspresso != espressoCode) ||
                         this.lastStatusKeypressed != Globals.getVMCStatus().Kpressed)
                     {
                         // Cleared and the last values stored before formatting, so the three early
@@ -323,9 +323,9 @@ namespace galneTra
 
                         this.lastCPUStatus = state;
                         this.lastCredito = cr;
-                        this.lastErrCode = Kpressed;
-                        this.lastErrType = modalitaLavaggio;
-                        this.lastCodiceErroreEspresso = cp;
+                        this.lastErrCode = errCode;
+                        this.lastErrType = errType;
+                        this.lastCodiceErroreEspresso = espressoCode;
                         lastStatusKeypressed = Globals.getVMCStatus().Kpressed;
 
                         s = "";
@@ -358,16 +358,16 @@ namespace galneTra
                             default: s += buffer[2].ToString("X2"); break;
                         }
 
-                        s += " " + Kpressed.ToString("X2");
+                        s += " " + errCode.ToString("X2");
 
-                        // A non-zero wash mode is shown as a character, and zero is shown as "0".
-                        if (modalitaLavaggio > 0)
-                            s += ((Char)modalitaLavaggio).ToString();
+                        // A non-zero error type is shown as a character, and zero is shown as "0".
+                        if (errType > 0)
+                            s += ((Char)errType).ToString();
                         else
                             s += "0";
 
                         s += " cred:" + cr.ToString();
-                        if (cp > 0) s += " esp:" + cp.ToString();
+                        if (espressoCode > 0) s += " esp:" + espressoCode.ToString();
                         s += " Key:" + Globals.getVMCStatus().Kpressed.ToString();
 
                         this.addStatusMessage(s);

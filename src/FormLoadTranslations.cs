@@ -12,7 +12,7 @@ namespace galneTra
         private System.Windows.Forms.ProgressBar progressWait;
         private System.Windows.Forms.Label lblWait;
         private System.Windows.Forms.Panel pnlTop;
-        private System.Windows.Forms.Timer _t1;
+        private System.Windows.Forms.Timer _timer;
 
         bool _loadCompleted;
         bool _abort;
@@ -99,10 +99,10 @@ namespace galneTra
             progressWait.Maximum = 100;
             progressWait.Value = 0;
 
-            _t1 = new System.Windows.Forms.Timer();
-            _t1.Interval = _interval;
-            _t1.Tick += new EventHandler(TimerCallback);
-            _t1.Enabled = true;
+            _timer = new System.Windows.Forms.Timer();
+            _timer.Interval = _interval;
+            _timer.Tick += new EventHandler(TimerCallback);
+            _timer.Enabled = true;
 
 
             // Loading runs off the UI thread so the timer keeps ticking and the window stays
@@ -111,7 +111,7 @@ namespace galneTra
             
         }
 
-        private void LoadTranslations(object ThreadNumber)
+        private void LoadTranslations(object state)
         {
             bool result = false;
             try
@@ -183,7 +183,7 @@ namespace galneTra
             {
                 // Fill the bar before closing, whatever step it had reached.
                 progressWait.Value = progressWait.Maximum;
-                _t1.Enabled = false;
+                _timer.Enabled = false;
 
                 if (_abort)
                 {

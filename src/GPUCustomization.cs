@@ -65,11 +65,11 @@ namespace galneTra
         }
         private bool priv_getNodeValue(XmlDocument xml, string path, ref string out_value)
         {
-            XmlNode node_version = xml.SelectSingleNode(path);
-            if (node_version == null) return false;
+            XmlNode node = xml.SelectSingleNode(path);
+            if (node == null) return false;
 
             // Surrounding whitespace is trimmed so values like " 1 " still parse.
-            out_value = node_version.InnerText.Trim();
+            out_value = node.InnerText.Trim();
             return true;
         }
         

@@ -36,7 +36,7 @@ namespace galneTra
         /// <summary>
         /// UTF-7 is used as the shared text encoding.
         /// </summary>
-        public static UTF7Encoding textEnconding = new UTF7Encoding();
+        public static UTF7Encoding textEncoding = new UTF7Encoding();
         static Stopwatch timer = null;
         static Stack<sFormInStack> formStack = null;
         static Directories directories = null;

@@ -25,7 +25,7 @@ namespace galneTra
 
         //#####################################################################################
 
-        private MEMORYSTATUS statEX;
+        private MEMORYSTATUS memStatus;
 
         private long last_memoryLoad_0_100;
         private long last_phyMemory_avail;
@@ -36,7 +36,7 @@ namespace galneTra
         //#####################################################################################
         public OSMemoryInformation()
         {
-            statEX = new MEMORYSTATUS();
+            memStatus = new MEMORYSTATUS();
         }
         //#####################################################################################
         public void update(long timeNowMSec)
@@ -74,16 +74,16 @@ namespace galneTra
         private void queryOSMemoryInfo()
         {
             // nLength must hold the struct size before the call.
-            statEX.nLength = Marshal.SizeOf(typeof(MEMORYSTATUS));
-            GlobalMemoryStatus(out statEX);
+            memStatus.nLength = Marshal.SizeOf(typeof(MEMORYSTATUS));
+            GlobalMemoryStatus(out memStatus);
 
-            memoryLoad_0_100 = statEX.nMemoryLoad;
-            phyMemory_tot = statEX.uTotalPhys;
-            phyMemory_avail = statEX.uAvailPhys;
-            virtMemory_tot = statEX.uTotalVirtual;
-            virtMemory_avail = statEX.uAvailVirtual;
-            pageFile_tot = statEX.uTotalPageFile;
-            pageFile_avail = statEX.uAvailPageFile;
+            memoryLoad_0_100 = memStatus.nMemoryLoad;
+            phyMemory_tot = memStatus.uTotalPhys;
+            phyMemory_avail = memStatus.uAvailPhys;
+            virtMemory_tot = memStatus.uTotalVirtual;
+            virtMemory_avail = memStatus.uAvailVirtual;
+            pageFile_tot = memStatus.uTotalPageFile;
+            pageFile_avail = memStatus.uAvailPageFile;
         }
         //*************************************************************************************
         private void doLogToFile(string whatToLog)

@@ -566,11 +566,11 @@ namespace galneTra
             try
             {
                 string jsonFile = Path.Combine(this._destinationJsonPath, CURRENCIES_FILE_NAME);
-                Dictionary<string, string> allCurrenciess = this.LoadSingleJsonFile(jsonFile);
+                Dictionary<string, string> allCurrencies = this.LoadSingleJsonFile(jsonFile);
 
-                if (allCurrenciess != null)
+                if (allCurrencies != null)
                 {
-                    foreach (KeyValuePair<string, string> entry in allCurrenciess)
+                    foreach (KeyValuePair<string, string> entry in allCurrencies)
                     {
                         int code = this.ParseInt(entry.Key);
                         if (code != WRONG_INT)
@@ -935,10 +935,10 @@ namespace galneTra
             string currencyLabel = DEFAULT_CURRENCY;
 
             string jsonFile = Path.Combine(this._destinationJsonPath, CURRENCIES_FILE_NAME);
-            Dictionary<string, string> allCurrenciess = this.LoadSingleJsonFile(jsonFile);
-            if (allCurrenciess != null && allCurrenciess.Count > 0 && allCurrenciess.ContainsKey(currencyCode.ToString()))
+            Dictionary<string, string> allCurrencies = this.LoadSingleJsonFile(jsonFile);
+            if (allCurrencies != null && allCurrencies.Count > 0 && allCurrencies.ContainsKey(currencyCode.ToString()))
             {
-                string value = allCurrenciess[currencyCode.ToString()];
+                string value = allCurrencies[currencyCode.ToString()];
                 string[] currencyData = value.Split('|');
                 // A value with an empty symbol part uses the name part instead, e.g. "Lek|" gives
                 // "Lek". A value without a '|' throws.

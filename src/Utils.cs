@@ -209,10 +209,10 @@ namespace galneTra
             int v;
             int ID;
             int rv;
-            string volatileStr;
+            string msgText;
 
             ID = 0;
-            volatileStr = "";
+            msgText = "";
 
             while (xmlReader.Read())
             {
@@ -240,7 +240,7 @@ namespace galneTra
                         continue;
                     }
 
-                    rv = ReadItemValueStr(ref sXML, "T", ref volatileStr);
+                    rv = ReadItemValueStr(ref sXML, "T", ref msgText);
 
                     // An entry whose T field is missing is dropped without being stored.
                     if (rv == 0)
@@ -253,42 +253,42 @@ namespace galneTra
                             // Add throw, and that ends the whole load.
                             eMsgAudit = (eMsgAudit)v;
                             string msgAudit = "eMsgAudit."  + eMsgAudit.ToString();
-                            msgDict.Add(msgAudit, volatileStr);
+                            msgDict.Add(msgAudit, msgText);
                         }
                         else if (tagOpener == MsgExtElTag.ToLower())
                         {
                             eMsgExt eMsgExt;
                             eMsgExt = (eMsgExt)v;
                             string msgExt = "eMsgExt." + eMsgExt.ToString();
-                            msgDict.Add(msgExt, volatileStr);
+                            msgDict.Add(msgExt, msgText);
                         }
                         else if (tagOpener == MsgOffElTag.ToLower())
                         {
                             eMsgOFF eMsgOff;
                             eMsgOff = (eMsgOFF)v;
                             string msgOff = "eMsgOFF." + eMsgOff.ToString();
-                            msgDict.Add(msgOff, volatileStr);
+                            msgDict.Add(msgOff, msgText);
                         }
                         else if (tagOpener == MsgPrgElTag.ToLower())
                         {
                             eMsgProg eMsgProg;
                             eMsgProg = (eMsgProg)v;
                             string msgProg = "eMsgProg." + eMsgProg.ToString();
-                            msgDict.Add(msgProg, volatileStr);
+                            msgDict.Add(msgProg, msgText);
                         }
                         else if (tagOpener == MsgStaElTag.ToLower())
                         {
                             eMsgSta eMsgSta;
                             eMsgSta = (eMsgSta)v;
                             string msgSta = "eMsgSta." + eMsgSta.ToString();
-                            msgDict.Add(msgSta, volatileStr);
+                            msgDict.Add(msgSta, msgText);
                         }
                         else if (tagOpener == MsgUsrElTag.ToLower())
                         {
                             eMsgUsr eMsgUsr;
                             eMsgUsr = (eMsgUsr)v;
                             string msgUsr = "eMsgUsr." + eMsgUsr.ToString();
-                            msgDict.Add(msgUsr, volatileStr);
+                            msgDict.Add(msgUsr, msgText);
                         }
                     }
                 }
@@ -338,7 +338,7 @@ namespace galneTra
                 return "0";
         }
 
-        public static void stopWebBroser(WebBrowser myWebBrowser)
+        public static void stopWebBrowser(WebBrowser myWebBrowser)
         {
             Globals.DEBUGMSG("NAV: stop");
             myWebBrowser.Stop();
@@ -349,7 +349,7 @@ namespace galneTra
         /// Returns false and shows an error page in the browser when the file is missing or
         /// navigation throws. urlParams must be empty, not null, to mean there are no parameters.
         /// </summary>
-        public static bool mySetWebBroser(WebBrowser myWebBrowser, string webPage, string urlParams)
+        public static bool mySetWebBrowser(WebBrowser myWebBrowser, string webPage, string urlParams)
         {
             try
             {
@@ -591,12 +591,10 @@ namespace galneTra
                     IntPtr HWND_BROADCAST = (IntPtr)0xffff;
                     IntPtr WM_FONTCHANGE = (IntPtr)0x001D;
 
-                    IntPtr placefont = (IntPtr)0;
-                    IntPtr ret = (IntPtr)0;
                     // WM_FONTCHANGE is broadcast after each font so running windows pick up the
                     // new font. An exception from one font is reported and the loop goes on to the
                     // next.
-                    SendMessage(HWND_BROADCAST, (int)WM_FONTCHANGE, placefont, ret);
+                    SendMessage(HWND_BROADCAST, (int)WM_FONTCHANGE, IntPtr.Zero, IntPtr.Zero);
                 }
                 catch (Exception exp)
                 {

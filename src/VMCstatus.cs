@@ -421,7 +421,7 @@ namespace galneTra
             {
                 // The error text is the numeric code followed by the error type byte read as one
                 // character.
-                VMCerrorCodeString = String.Concat(VMCErrorCode.ToString(), Globals.textEnconding.GetString(RxBufCPU, 4, 1));
+                VMCerrorCodeString = String.Concat(VMCErrorCode.ToString(), Globals.textEncoding.GetString(RxBufCPU, 4, 1));
                 VMCerrorCodeString = VMCerrorCodeString.Trim();
             }
 
@@ -551,9 +551,9 @@ namespace galneTra
                                 try
                                 {
                                     VMCerrorCodeString = VMCErrorCode.ToString();
-                                    VMCerrorCodeString += Globals.textEnconding.GetString(RxBufCPU, 4, 1);
+                                    VMCerrorCodeString += Globals.textEncoding.GetString(RxBufCPU, 4, 1);
 
-                                    GroupEspressCodeString += Globals.textEnconding.GetString(RxBufCPU, 4, 1);
+                                    GroupEspressCodeString += Globals.textEncoding.GetString(RxBufCPU, 4, 1);
                                 }
                                 catch( Exception e1 )
                                 { }
@@ -724,7 +724,7 @@ namespace galneTra
                         // The message length is the length byte minus the time byte. After the
                         // switch, curMemIdx already points at the length byte, so the text starts
                         // two bytes later. For example, a length of 6 gives 5 characters.
-                        PaymentSystemMsg = Globals.textEnconding.GetString(RxBufCPU, (curMemIdx + 2), (RxBufCPU[(curMemIdx + 1 - 1)] - 1));
+                        PaymentSystemMsg = Globals.textEncoding.GetString(RxBufCPU, (curMemIdx + 2), (RxBufCPU[(curMemIdx + 1 - 1)] - 1));
                         break;
                     case (byte)'S':
                         switch (RxBufCPU[curMemIdx++])

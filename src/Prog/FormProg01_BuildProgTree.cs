@@ -407,13 +407,13 @@ namespace galneTra.Prog
             n++;
             treeViewProg.Nodes[L0].Nodes[L1].Nodes.Add(TRANSLATE(eMsgProg.PaymentParallelTitle));
             // The label letter starts at 'A' and goes up once per coin, so the ten parallel coins
-            // are labelled A..J through Globals.textEnconding.
+            // are labelled A..J through Globals.textEncoding.
             tmpbyte[0] = (byte)'A';
             // L3 is used here only as the coin subindex 0..9; the coin nodes hang under child n
             // (the parallel title).
             for (L3 = 0; L3 < 10; L3++)
             {
-                myProgEl[pIndex] = new ProgEl(getVMCDataFile().VMCPay.ParallelCoin[L3], "VMCPay_ParallelCoin", 0, L3, string.Format(TRANSLATE(eMsgProg.PaymentParallelCoin), Globals.textEnconding.GetString(tmpbyte, 0, 1)), string.Format(TRANSLATE(eMsgProg.PaymentParallelCoin_Desc), Globals.textEnconding.GetString(tmpbyte, 0, 1)), 0, Globals.MAXUSHORTVALUE, ProgEl.eShow.numericUpDown, false, pIndex);
+                myProgEl[pIndex] = new ProgEl(getVMCDataFile().VMCPay.ParallelCoin[L3], "VMCPay_ParallelCoin", 0, L3, string.Format(TRANSLATE(eMsgProg.PaymentParallelCoin), Globals.textEncoding.GetString(tmpbyte, 0, 1)), string.Format(TRANSLATE(eMsgProg.PaymentParallelCoin_Desc), Globals.textEncoding.GetString(tmpbyte, 0, 1)), 0, Globals.MAXUSHORTVALUE, ProgEl.eShow.numericUpDown, false, pIndex);
                 treeViewProg.Nodes[L0].Nodes[L1].Nodes[n].Nodes.Add(myProgEl[pIndex++].pNode);
                 tmpbyte[0]++;
             }
@@ -450,10 +450,10 @@ namespace galneTra.Prog
             // flag (0..1) that share subindex L4.
             for (L4 = 0; L4 < 16; L4++)
             {
-                myProgEl[pIndex] = new ProgEl(getVMCDataFile().VMCPay.MDBAcceptedWithKey[L4], "VMCPay_MDBAcceptedWithKey", 0, L4, TRANSLATE(eMsgProg.PaymentMDBAcceptedWithKey, Globals.textEnconding.GetString(tmpbyte, 0, 1)), TRANSLATE(eMsgProg.PaymentMDBAcceptedWithKey_Desc), 0, 1, ProgEl.eShow.numericUpDown, false, pIndex);
+                myProgEl[pIndex] = new ProgEl(getVMCDataFile().VMCPay.MDBAcceptedWithKey[L4], "VMCPay_MDBAcceptedWithKey", 0, L4, TRANSLATE(eMsgProg.PaymentMDBAcceptedWithKey, Globals.textEncoding.GetString(tmpbyte, 0, 1)), TRANSLATE(eMsgProg.PaymentMDBAcceptedWithKey_Desc), 0, 1, ProgEl.eShow.numericUpDown, false, pIndex);
                 treeViewProg.Nodes[L0].Nodes[L1].Nodes[n].Nodes[L3].Nodes.Add(myProgEl[pIndex++].pNode);
 
-                myProgEl[pIndex] = new ProgEl(getVMCDataFile().VMCPay.MDBAcceptedNoKey[L4], "VMCPay_MDBAcceptedNoKey", 0, L4, TRANSLATE(eMsgProg.PaymentMDBAcceptedNoKey, Globals.textEnconding.GetString(tmpbyte, 0, 1)), TRANSLATE(eMsgProg.PaymentMDBAcceptedNoKey_Desc), 0, 1, ProgEl.eShow.numericUpDown, false, pIndex);
+                myProgEl[pIndex] = new ProgEl(getVMCDataFile().VMCPay.MDBAcceptedNoKey[L4], "VMCPay_MDBAcceptedNoKey", 0, L4, TRANSLATE(eMsgProg.PaymentMDBAcceptedNoKey, Globals.textEncoding.GetString(tmpbyte, 0, 1)), TRANSLATE(eMsgProg.PaymentMDBAcceptedNoKey_Desc), 0, 1, ProgEl.eShow.numericUpDown, false, pIndex);
                 treeViewProg.Nodes[L0].Nodes[L1].Nodes[n].Nodes[L3].Nodes.Add(myProgEl[pIndex++].pNode);
                 tmpbyte[0]++;
             }
