@@ -331,11 +331,11 @@ namespace galneTra
                 totEspressoSelected = 0, totNumPayoutsFreeVend = 0,
                 dateFirstInstall = 0, timeFirstInstall = 0,
                 dateLastResetPC = 0, timeLastResetPC = 0, totValueEjectedChangeGiver = 0, partValueEjectedChangeGiver = 0;
-            uint[] totCountPerSelection = new uint[NUM_DECOUNTERS];
-            uint[] partCountPerSelection = new uint[NUM_DECOUNTERS];
+            uint[] totCountPerSelection = new uint[VMCConfig.NUM_MAX_SELECTIONS];
+            uint[] partCountPerSelection = new uint[VMCConfig.NUM_MAX_SELECTIONS];
             uint[] decounters = new uint[20];
             int k;
-            for (k = 0; k < NUM_DECOUNTERS; k++)
+            for (k = 0; k < VMCConfig.NUM_MAX_SELECTIONS; k++)
                 totCountPerSelection[k] = partCountPerSelection[k] = 0;
             for (k = 0; k < 20; k++)
                 decounters[k] = 0;
@@ -408,7 +408,7 @@ namespace galneTra
             if (fileVersion == 1)
                 numSelezioniDaLeggere = 50;
             else
-                numSelezioniDaLeggere = (int)NUM_DECOUNTERS;
+                numSelezioniDaLeggere = VMCConfig.NUM_MAX_SELECTIONS;
             BufferUtils.readUINTArray(fs, (uint)numSelezioniDaLeggere, ref totCountPerSelection);
             BufferUtils.readUINTArray(fs, (uint)numSelezioniDaLeggere, ref partCountPerSelection);
             // Old files had 20 decounters; the others in the 64-entry array keep their reset value

@@ -259,7 +259,7 @@ namespace galneTra
 				this.isThereVariflex = true;
 
 			this.isThereSelSnackNum = 0;
-			for (i = 0; i < 6; i++)
+			for (i = 0; i < VMCConfig.NUM_MAX_VALVEHOT; i++)
 				this.isThereSel_ValveH[i] = false;
 			for (ch1 = 0; ch1 < this.VMCGen.NumSelections; ch1++)
 			{

@@ -223,7 +223,7 @@ namespace galneTra
         //Variabili legate all'alternanza di grinder da usare
         private byte EspressoAlternateCurrentGrinder;               //0: prima 1: seconda
 
-        public bool[] isThereSel_ValveH = new bool[NUM_MAX_TUBES];
+        public bool[] isThereSel_ValveH = new bool[VMCConfig.NUM_MAX_VALVEHOT];
         public byte[] ProductMixerCombination = new byte[10];
         public byte[] ProductValveHCombination = new byte[10];
         public byte[] ProductValveCCombination = new byte[10];
@@ -429,7 +429,7 @@ namespace galneTra
             bool retval = false;
             byte checkMask = 0x01;
 
-            for (int i = 0; i < NUM_MAX_TUBES; i++)
+            for (int i = 0; i < VMCConfig.NUM_MAX_VALVEHOT; i++)
             {
                 if ((checkMask & deviceMask) == checkMask)
                 {
@@ -816,11 +816,9 @@ namespace galneTra
 
         public ConvFactorP[] getListaFattoriDiConversioneProd()
         {
-            // The loop bound is NUM_MAX_COIN_PARALLEL (10), and it is used here as the count of
-            // product conversion factors.
-            ConvFactorP[] retval = new ConvFactorP[NUM_MAX_COIN_PARALLEL];
+            ConvFactorP[] retval = new ConvFactorP[VMCConfig.NUM_MAX_PRODUCTS];
 
-            for (int i = 0; i < NUM_MAX_COIN_PARALLEL; i++)
+            for (int i = 0; i < VMCConfig.NUM_MAX_PRODUCTS; i++)
             {
                 retval[i] = VMCGen.getConversionFactorP(i);
             }
@@ -830,9 +828,9 @@ namespace galneTra
 
         public ConvFactorVH[] getListaFattoriDiConversioneValveH()
         {
-            ConvFactorVH[] retval = new ConvFactorVH[NUM_MAX_TUBES];
+            ConvFactorVH[] retval = new ConvFactorVH[VMCConfig.NUM_MAX_VALVEHOT];
 
-            for (int i = 0; i < NUM_MAX_TUBES; i++)
+            for (int i = 0; i < VMCConfig.NUM_MAX_VALVEHOT; i++)
             {
                 retval[i] = VMCGen.getWholeConversionFactorVH(i);
             }
@@ -956,12 +954,12 @@ namespace galneTra
 
             // The new factors are stored only after all recipes have been converted with the old
             // ones.
-            for (int i = 0; i < NUM_MAX_COIN_PARALLEL; i++)
+            for (int i = 0; i < VMCConfig.NUM_MAX_PRODUCTS; i++)
             {
                 VMCGen.internal_setConversionFactorP(i, new_fattoriConversioneP[i]);
             }
 
-            for (int i = 0; i < NUM_MAX_TUBES; i++)
+            for (int i = 0; i < VMCConfig.NUM_MAX_VALVEHOT; i++)
             {
                 VMCGen.internal_setWholeConversionFactorVH(i, new_fattoriConversioneVH[i]);
             }
@@ -971,9 +969,9 @@ namespace galneTra
         //ma tanto è verificato
         public void aggiornaRicetteDopoLetturaParzialeDaFile(ConvFactorP[] old_fattoriConversioneP, ConvFactorVH[] old_fattoriConversioneVH, DataFileReadInfo fileReadInfo)
         {
-            int k = NUM_MAX_COIN_PARALLEL;
+            int k = VMCConfig.NUM_MAX_PRODUCTS;
 
-            if (fileReadInfo.numProdotti < NUM_MAX_COIN_PARALLEL)
+            if (fileReadInfo.numProdotti < VMCConfig.NUM_MAX_PRODUCTS)
             {
                 k = fileReadInfo.numProdotti;
             }
@@ -989,9 +987,9 @@ namespace galneTra
                 }
             }
 
-            k = NUM_MAX_TUBES;
+            k = VMCConfig.NUM_MAX_VALVEHOT;
 
-            if (fileReadInfo.numVH < NUM_MAX_TUBES)
+            if (fileReadInfo.numVH < VMCConfig.NUM_MAX_VALVEHOT)
             {
                 k = fileReadInfo.numVH;
             }
