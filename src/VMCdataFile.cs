@@ -269,8 +269,8 @@ namespace galneTra
         public byte isSelectionWithEspress_grinderTime;
         public bool isSelWithCold;  //Flag per sconto
         public bool isSelWithFbt;   //Flag per selezioni con floating bottle
-        public bool isSelWithBB1;   //Flag per selezioni con Bani bottle 1
-        public bool isSelWithBB2;   //Flag per selezioni con Bani bottle 2
+        public bool isSelWithBB1;   //Flag per selezioni con bag-in-box 1
+        public bool isSelWithBB2;   //Flag per selezioni con bag-in-box 2
 
         //110416
         public bool isNowHappyHour;
