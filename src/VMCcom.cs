@@ -696,7 +696,7 @@ namespace galneTra
 
                 if (getVMCDataFile().noCup)
                     TxBufCPU[dim - 1] = NeoVMCDim.BYTE_PRESEL_NO_CUP;
-                if( getVMCDataFile().VMCSelections[getVMCStatus().getSelectionPressed() - 1].FlagCupSize == 1)
+                if( getVMCDataFile().VMCSelections[getVMCStatus().getSelectionPressed() - 1].FlagCupSize == VMCdataFile.FLAG_CUPSIZE_BIG)
                     TxBufCPU[dim - 2] = NeoVMCDim.BYTE_PRESEL_PLASTIC_CUP;
             }
 

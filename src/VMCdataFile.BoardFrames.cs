@@ -446,7 +446,7 @@ namespace galneTra {
     public bool isSelectionWithSmallCup(byte SelNum)
 
     {
-      if (VMCSelections[SelNum - 1].FlagCupSize == 0)
+      if (VMCSelections[SelNum - 1].FlagCupSize == FLAG_CUPSIZE_SMALL)
         return (true);
       else return (false);
     }
@@ -454,7 +454,7 @@ namespace galneTra {
     public bool isSelectionWithBigCup(byte SelNum)
 
     {
-      if (VMCSelections[SelNum - 1].FlagCupSize == 1)
+      if (VMCSelections[SelNum - 1].FlagCupSize == FLAG_CUPSIZE_BIG)
         return (true);
       else return (false);
     }

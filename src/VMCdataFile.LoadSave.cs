@@ -294,11 +294,11 @@ namespace galneTra
 				if (this.VMCSelections[ch1].getSelectionType() == eVMCSelectionType.bev)
 				{
 					// checkselections
-					if (this.VMCSelections[ch1].FlagCupSize == 1)
+					if (this.VMCSelections[ch1].FlagCupSize == FLAG_CUPSIZE_BIG)
 						this.isThereSel_BigCup = true;
 					if (this.VMCSelections[ch1].FlagReleaseCupCover != 0)
 						this.isThereSel_Cover = true;
-					if (this.VMCSelections[ch1].FlagCupSize != 4)
+					if (this.VMCSelections[ch1].FlagCupSize != FLAG_CUPSIZE_BIG_OR_SMALL)
 						this.isThereAllSelectionCup1orCup2 = false;
 
 					for (ch2 = 0; ch2 < this.VMCSelections[ch1].NumAccensioni; ch2++)

@@ -384,7 +384,7 @@ namespace galneTra
             byte FlagCupSize = VMCSelections[SelNum - 1].FlagCupSize;
             // Cup size 3 and 4 are mirror images that depend on EnableCupTX. Value 3 gives 0, or 1
             // when EnableCupTX is 1. Value 4 gives 1, or 0 when EnableCupTX is 1.
-            if (FlagCupSize == 3)
+            if (FlagCupSize == FLAG_CUPSIZE_SMALL_OR_BIG)
             {
                 FlagCupSize = 0;
                 if (this.getVMCStatus().EnableCupTX == 1)
@@ -392,7 +392,7 @@ namespace galneTra
                     FlagCupSize = 1;
                 }
             }
-            else if (FlagCupSize == 4)
+            else if (FlagCupSize == FLAG_CUPSIZE_BIG_OR_SMALL)
             {
                 FlagCupSize = 1;
                 if (this.getVMCStatus().EnableCupTX == 1)
@@ -403,7 +403,7 @@ namespace galneTra
             byte FlagNoCup = 0;
             // Cup size 2, or a no-cup request, clears the size bit and sets the no-cup bit
             // instead.
-            if (FlagCupSize == 2 || this.noCup)
+            if (FlagCupSize == FLAG_CUPSIZE_NOCUP || this.noCup)
             {
                 FlagCupSize = 0;
                 FlagNoCup = 1;

@@ -1239,7 +1239,7 @@ public eVMCSelectionAvailError isSelectionAvailable(byte selNum1Based, bool bFai
         // is set to 1. Value 2 needs the customer's own cup on the sensor.
         switch (Globals.getVMCDataFile().VMCSelections[selNum1Based - 1].FlagCupSize)
         {
-            case 0:
+            case VMCdataFile.FLAG_CUPSIZE_SMALL:
                 if (DB1State != 0)
                 {
                     //no tazza grande
@@ -1254,7 +1254,7 @@ public eVMCSelectionAvailError isSelectionAvailable(byte selNum1Based, bool bFai
                     }
                 }
                 break;
-            case 1:
+            case VMCdataFile.FLAG_CUPSIZE_BIG:
                 if (DB2State != 0)
                 {
                     //no tazza piccola
@@ -1269,7 +1269,7 @@ public eVMCSelectionAvailError isSelectionAvailable(byte selNum1Based, bool bFai
                     }
                 }
                 break;
-            case 3:
+            case VMCdataFile.FLAG_CUPSIZE_SMALL_OR_BIG:
                 if (DB1State != 0)
                 {
                     if (DB2State != 0)
@@ -1288,7 +1288,7 @@ public eVMCSelectionAvailError isSelectionAvailable(byte selNum1Based, bool bFai
                     EnableCupTX = 1;
                 }
                 break;
-            case 4:
+            case VMCdataFile.FLAG_CUPSIZE_BIG_OR_SMALL:
                 if (DB2State != 0)
                 {
                     if (DB1State != 0)
@@ -1305,7 +1305,7 @@ public eVMCSelectionAvailError isSelectionAvailable(byte selNum1Based, bool bFai
                     EnableCupTX = 1;
                 }
                 break;
-            case 2:
+            case VMCdataFile.FLAG_CUPSIZE_NOCUP:
                 //con cover
 
                 if (getVMCDataFile().isTherePreSel_NoCup)
@@ -1491,13 +1491,13 @@ public eVMCSelectionAvailError isSelectionAvailable(byte selNum1Based, bool bFai
                             // here.
                             if (( Globals.getVMCDataFile().PreSel_NoCup_SelNum == 0 ))
                             {
-                                if(  datafile.VMCSelections[i].FlagCupSize == 1 )
+                                if(  datafile.VMCSelections[i].FlagCupSize == VMCdataFile.FLAG_CUPSIZE_BIG )
                                 {
                                     if (DB2State != 0)
                                     {
                                         SelectionsAvailabilityFlags[i] = false;
                                     }
-                                }else if (datafile.VMCSelections[i].FlagCupSize == 0)
+                                }else if (datafile.VMCSelections[i].FlagCupSize == VMCdataFile.FLAG_CUPSIZE_SMALL)
                                 {
                                     if (DB1State != 0)
                                     {
