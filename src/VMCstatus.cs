@@ -229,7 +229,7 @@ namespace galneTra
         public byte SelectionPressed = 0;
         public byte SelectionLast = 0;
         public byte SelectionGroup = 0;
-        public byte SelectionStatus = 0;
+        public byte SelectionStatus = SelectionStatusNoSel;
 
         //--TIPO DI SELEZIONE - 1
         public byte SelectionType = 0;
@@ -343,7 +343,7 @@ namespace galneTra
         {
             ClearVMCstatusCom();
             SelectionPressed = 0;
-            SelectionStatus = 0;
+            SelectionStatus = SelectionStatusNoSel;
             currentActivePreselection.reset();
             SelPriceCPU = 0;
             SelPriceGPU = 0;
@@ -815,7 +815,7 @@ namespace galneTra
 
                         getVMCDataFile().SelectionWarmupReset();
 
-                        SelectionStatus = 0;
+                        SelectionStatus = SelectionStatusNoSel;
                     }
                     else
                     {
@@ -902,11 +902,11 @@ namespace galneTra
 
         public void SetSelectionActive()
         {
-            SelectionStatus = 3;
+            SelectionStatus = SelectionStatusActive;
         }
         public bool isSelectionRequestFromUser()
         {
-            if (SelectionStatus == 1)
+            if (SelectionStatus == SelectionStatusRequestFromUser)
                 return true;
             else
                 return false;
@@ -914,7 +914,7 @@ namespace galneTra
 
         public bool isSelectionRequestToCPU()
         {
-            if (SelectionStatus == 2)
+            if (SelectionStatus == SelectionStatusRequestToCPU)
                 return true;
             else
                 return false;
@@ -922,7 +922,7 @@ namespace galneTra
 
         public bool isSelectionActive()
         {
-            if (SelectionStatus == 3)
+            if (SelectionStatus == SelectionStatusActive)
                 return true;
             else
                 return false;
@@ -1069,7 +1069,7 @@ namespace galneTra
 
             selectionToBeIgnited = 0;
             SelectionPressed = 0;
-            SelectionStatus = 0;
+            SelectionStatus = SelectionStatusNoSel;
             EnableCupTX = 0;
             ClearPreselFlag();
             // Availability is refreshed last so that it sees SelectionPressed at 0 and can restore
