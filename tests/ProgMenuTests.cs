@@ -63,7 +63,12 @@ public class ProgMenuTests : IDisposable
     {
         if (com != null)
         {
-            prog?.Dispose();
+            if (prog != null)
+            {
+                // Its clock would go on ticking in other tests' message loops.
+                Prog<System.Windows.Forms.Timer>("myTimer").Dispose();
+                prog.Dispose();
+            }
             while (forms.Count > 0)
             {
                 Pop();
