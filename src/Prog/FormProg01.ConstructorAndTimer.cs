@@ -478,8 +478,8 @@ namespace galneTra.Prog
 					{
 						switch (Globals.form40LuceX2.havetoreadDataAudit)
 						{
-							// 1000 is reached when the transfer ends or the tick count runs out;
-							// the audit collected so far is written and the subtree built from it.
+							// 1000 is seen here only when the tick count runs out while the transfer
+							// is still active: the audit collected so far is written and shown.
 							case 1000:
 								getVMCCom().Eva_WriteFileFromArray(getVMCDataAudit().FileNameDA_EVA);
 								buildDataAuditSubtree(nodeDataAudit, false);
