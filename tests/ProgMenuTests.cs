@@ -63,12 +63,7 @@ public class ProgMenuTests : IDisposable
     {
         if (com != null)
         {
-            if (prog != null)
-            {
-                // Its clock would go on ticking in other tests' message loops.
-                Prog<System.Windows.Forms.Timer>("myTimer").Dispose();
-                prog.Dispose();
-            }
+            TestMachine.CloseMenu(prog);
             while (forms.Count > 0)
             {
                 Pop();

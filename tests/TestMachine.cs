@@ -136,6 +136,19 @@ internal static class TestMachine
     }
 
     /// <summary>
+    /// The menu disposed with its clock, which is not one of its components: left running, it
+    /// would go on ticking in other tests' message loops. Nothing when there is no menu.
+    /// </summary>
+    internal static void CloseMenu(FormProg01 prog)
+    {
+        if (prog != null)
+        {
+            ((Timer)Field(prog, "myTimer")).Dispose();
+            prog.Dispose();
+        }
+    }
+
+    /// <summary>
     /// The button of the node selected.
     /// </summary>
     internal static void Click(FormProg01 prog)
