@@ -290,9 +290,13 @@ namespace galneTra
             var fileVersion = BufferUtils.readUINT(fs); 
 
             // Versions 1 and 2 share the old flat layout and differ only in how many per-selection
-            // counters they hold.
+            // counters they hold. That layout is read from the file's start, checksum and version
+            // included.
             if (fileVersion == 1 || fileVersion == 2)
+            {
+                fs.BaseStream.Seek(0, SeekOrigin.Begin);
                 return deserializeV1(fs, fileVersion);
+            }
             return deserializeV3(fs);
         }
         private bool deserializeV3(BinaryReader fs)
