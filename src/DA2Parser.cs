@@ -150,21 +150,18 @@ namespace galneTra
         }
 
         /// <summary>
-        /// This accepts anything float.Parse accepts with the invariant culture, so "1.5" and "-2"
-        /// count as numbers. Empty text is not a number.
+        /// This accepts only the digits 0-9, as extractNumber reads an unquoted value back, so
+        /// "1.5" and "-2" are not numbers and are written quoted. Empty text is not a number.
         /// </summary>
         public static bool isANumber(string value)
         {
             if (value == "")
                 return false;
-            try 
-            { 
-                float f = float.Parse(value, CultureInfo.InvariantCulture); 
-            } 
-            catch 
+            foreach (char ch in value)
             {
-                return false;
-            } 
+                if ((ch < '0') || (ch > '9'))
+                    return false;
+            }
             return true;
         }
 

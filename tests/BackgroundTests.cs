@@ -265,17 +265,19 @@ public class BackgroundTests : IDisposable
         AssertCrc(answer, answer.IndexOf("<quaradexVMCSettings>") + "<quaradexVMCSettings>".Length);
     }
 
-    [Fact]
-    public void AModulesNameWithAnAmpersandIsWrittenSoTheSettingsFileLoadsAgain()
+    [Theory]
+    [InlineData("Milk &amp; Sugar", "Milk &")]
+    [InlineData("-1.5", "-1.5")]   // a name that reads as a signed or decimal number stays quoted
+    public void AModulesNameIsWrittenSoTheSettingsFileLoadsAgain(string name, string loaded)
     {
         Start(TestMachine.Shipped());
         VMCdataFile before = Globals.getVMCDataFile();
-        moduleXml = Encoding.ASCII.GetBytes("<?xml version=\"1.0\"?>\r<quaradexVMCSettings>\r<VMCSel S=\"2\">DN=\"Milk &amp; Sugar\";</VMCSel>\r" + ROOT_END + "\r");
+        moduleXml = Encoding.ASCII.GetBytes("<?xml version=\"1.0\"?>\r<quaradexVMCSettings>\r<VMCSel S=\"2\">DN=\"" + name + "\";</VMCSel>\r" + ROOT_END + "\r");
         tmonRequest = VMCstatus.TMON_CPU_request_WRITE_XML;
         TickUntil(() => Globals.getVMCDataFile() != before);
 
         Assert.Equal(0, Globals.getVMCDataFile().getLastLoadErrorCode());
-        Assert.StartsWith("Milk &", Globals.getVMCDataFile().VMCSelections[1].SelDisplayName);
+        Assert.StartsWith(loaded, Globals.getVMCDataFile().VMCSelections[1].SelDisplayName);
     }
 
     [Fact]
