@@ -4,6 +4,7 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Text;
+using System.Text.RegularExpressions;
 
 namespace galneTra
 {
@@ -484,8 +485,8 @@ namespace galneTra
 
         /// <summary>
         /// Code 0 means take the symbol from the active language file. Any other code is looked up
-        /// in the currencies file. Every text that contains the old symbol has it replaced by the
-        /// new one.
+        /// in the currencies file. Every text that contains the old symbol, not as part of a word,
+        /// has it replaced by the new one.
         /// </summary>
         public bool SetCurrency(ushort currencyCode)
         {
@@ -515,16 +516,19 @@ namespace galneTra
 
                 if (newDefCurrencyLabel != oldDefCurrencyLabel)
                 {
+                    // The old symbol is replaced only where it stands apart from letters, so a
+                    // symbol such as "L" leaves the letters of other words alone; "€" is replaced
+                    // wherever it stands.
+                    string oldLabelPattern = (char.IsLetter(oldDefCurrencyLabel[0]) ? @"(?<!\p{L})" : "") + Regex.Escape(oldDefCurrencyLabel) +
+                                             (char.IsLetter(oldDefCurrencyLabel[oldDefCurrencyLabel.Length - 1]) ? @"(?!\p{L})" : "");
                     List<string> keyList = new List<string>(this._currentMessages.Keys);
                     for (int i = 0; i < keyList.Count; i++)
                     {
                         string key = keyList[i];
                         string currentMessage = this._currentMessages[key];
-                        // Plain substring replacement. A short symbol such as "L" also changes
-                        // matching letters in unrelated words.
-                        if (currentMessage.Contains(oldDefCurrencyLabel))
+                        if (Regex.IsMatch(currentMessage, oldLabelPattern))
                         {
-                            currentMessage = currentMessage.Replace(oldDefCurrencyLabel, newDefCurrencyLabel);
+                            currentMessage = Regex.Replace(currentMessage, oldLabelPattern, m => newDefCurrencyLabel);
                             this._currentMessages[key] = currentMessage;
                         }
                     }
@@ -536,9 +540,9 @@ namespace galneTra
                     {
                         string defKey = defKeyList[j];
                         string defMessage = this._defaultMessages[defKey];
-                        if (defMessage.Contains(oldDefCurrencyLabel))
+                        if (Regex.IsMatch(defMessage, oldLabelPattern))
                         {
-                            defMessage = defMessage.Replace(oldDefCurrencyLabel, newDefCurrencyLabel);
+                            defMessage = Regex.Replace(defMessage, oldLabelPattern, m => newDefCurrencyLabel);
                             this._defaultMessages[defKey] = defMessage;
                         }
                     }

@@ -80,6 +80,20 @@ public class TranslationTests : IDisposable
     }
 
     [Fact]
+    public void ACurrencySpeltInLettersIsReplacedOnlyWhereItStandsApartFromWords()
+    {
+        File.WriteAllText(translationsFile, "[{\"lang_code\":\"0\",\"lang_name\":\"English\",\"lang_name_ext\":\"English\",\"Usr.Currency\":\"L\"," +
+            "\"Sta.ComErr\":\"Line error\",\"Prog.MassSetPrice\":\"Set all prices (L)\"}]");
+        File.WriteAllText(currenciesFile, CURRENCIES);
+        Assert.True(Translator.Instance.Init(translationsFile, currenciesFile, msgDir, true));
+
+        UserScreenTests.InitMachine(root, SETTINGS);
+
+        Assert.Equal("Line error", Globals.getLocale().msg(eMsgSta.ComErr));
+        Assert.Equal("Set all prices ($)", Globals.getLocale().msg(eMsgProg.MassSetPrice));
+    }
+
+    [Fact]
     public void ALanguageWithoutItsNamesFailsTheLoad()
     {
         // lang_name_ext is missing: FormLoadTranslations then closes with Abort and runOnce quits.
