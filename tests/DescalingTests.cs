@@ -152,6 +152,34 @@ public class DescalingTests : IDisposable
         Assert.False(com.DescalingCommandSet((byte)3));
     }
 
+    [Fact]
+    public void AReplyStartingFourBytesBeforeTheBufferEndIsNotRead()
+    {
+        using (FormProg03Descaling form = new FormProg03Descaling())
+        {
+            byte[] r = new byte[42];
+            form.ReceiveBufferProcess(r, r.Length - 4);
+        }
+    }
+
+    [Fact]
+    public void AskedToCloseTheScreenClosesEvenIfAChangedReplyComesBeforeItsNextTick()
+    {
+        boardState = 21;
+        descaling = Step(1, 2, 1, 0xFFFF, 0, NO_BUTTON);
+        Ticks(10);
+
+        eFormRetCode ret = ShowDescaling(false,
+            Until(() => Shown("TitleText") == Title(1, 2)),
+            Do(() =>
+            {
+                Globals.formDescaling.CloseDialog();
+                Globals.formDescaling.ReceiveBufferProcess(Step(2, 2, 1, 0xFFFF, 0, NO_BUTTON), 0);
+            }));
+
+        Assert.Equal(eFormRetCode.NONE, ret);
+    }
+
     // ---- the screen, shown as Form00Main shows it, with a script run on a 20 ms clock ----
 
     private eFormRetCode ShowDescaling(bool fromProg, params Func<bool>[] script)

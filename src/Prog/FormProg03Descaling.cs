@@ -218,10 +218,10 @@ namespace galneTra.Prog
             // changes a value.
             refreshRequire = false;
 
-            // A reply is read only when start lies before the last two bytes. Step, step count and
-            // message index use one byte each, the time uses two, then come up to two button
-            // bytes, so the time read can reach the bytes past end.
-            if (start < end)
+            // A reply is read only when its first five bytes lie before the last two bytes. Step,
+            // step count and message index use one byte each, the time uses two, then come up to
+            // two button bytes.
+            if ((start + 4) < end)
             {
                 // fase corrente
                 if (stepCurrent != buffer[start])
@@ -286,7 +286,8 @@ namespace galneTra.Prog
                 }
             }
 
-            if (refreshRequire == true)
+            // A pending close or debug text is not overwritten; it is carried out first.
+            if (refreshRequire == true && timerTask.what() != TimerTask.eTask.EndProg && timerTask.what() != TimerTask.eTask.debugMessage)
             {
                 Globals.DEBUGMSG("UpdateForm");
                 timerTask.setWhat(TimerTask.eTask.updateForm);
