@@ -299,7 +299,8 @@ namespace galneTra.Prog
         void myTimerTick(object sender, EventArgs e)
         {
             // Every request for the screen goes through timerTask and runs here on the UI thread
-            // every 250 ms. Only the last request set since the previous tick is carried out.
+            // every 250 ms. Only the last request set since the previous tick is carried out, but a
+            // reply's redraw does not replace a pending close or debug text.
             switch (timerTask.what())
             {
                 case TimerTask.eTask.EndProg:
